@@ -1,0 +1,258 @@
+using UnityEngine;
+using Spine;
+using System;
+using System.Collections.Generic;
+
+namespace BattleFSM
+{
+	/// <summary>
+	/// State that lets the player aim a picked item before it is used; Item_Reset needs no target
+	/// and goes straight to submit.
+	/// </summary>
+	public class PrepareItemState : BaseState
+	{
+		public const int STATE_WAIT = 1;
+		public const int STATE_CANCEL = 2;
+		public const int STATE_SUBMIT = 3;
+		private ItemUsingTipView _itemUsingView;
+		private int _state;
+		private ElfView _selectedElf;
+		private int _selectElfOrigType;
+
+		public PrepareItemState():base()
+		{
+		}
+
+		public override void Enter ()
+		{
+			base.Enter ();
+			this._state = STATE_WAIT;
+			switch(battleManager.usableItem)
+			{
+			case BattleItem.Type.Item_Bomb:
+				ShowItemUsingBoard();
+				// Handler is removed in Exit; adding it again without Exit would register the
+				// click twice.
+				battleManager.onElfClicked += new Callback<ElfView>(OnElfClicked);
+				break;
+			case BattleItem.Type.Item_Reset:
+				_state = STATE_SUBMIT;
+				break;
+			case BattleItem.Type.Item_Bottle:
+				ShowItemUsingBoard();
+				battleManager.onElfClicked += new Callback<ElfView>(OnElfClicked);
+				break;
+			}
+		}
+
+		public override void Update ()
+		{
+			base.Update ();
+
+			// Escape is read every frame while held, so the close-as-cancel path can fire more
+			// than once unless the state changes first.
+			if(Input.GetKey(KeyCode.Escape))
+			{
+				OnItemUsingViewClose(false);
+			}
+		}
+
+		public override void Exit ()
+		{
+			base.Exit ();
+			battleManager.onElfClicked -= new Callback<ElfView>(OnElfClicked);
+			if(_selectedElf != null)
+			{
+				// Puts the highlighted piece back to its normal draw order; OnElfClicked raises it
+				// to 2.
+				_selectedElf.SetFacadeOrder(-2);
+			}
+			_selectedElf = null;
+			_state = STATE_WAIT;
+		}
+
+		/// <summary>
+		/// STATE_WAIT keeps this state, submit goes to using the item and cancel returns to waiting
+		/// for input.
+		/// </summary>
+		public override int CheckTransitions ()
+		{
+			if(_state == STATE_SUBMIT)
+			{
+				return BattleFSMManager.USE_ITEM_STATE;
+			}
+			else if(_state == STATE_CANCEL)
+			{
+				return BattleFSMManager.WAIT_INPUT_STATE;
+			}
+			else
+			{
+				return GetStateType();
+			}
+		}
+
+		public override int GetStateType()
+		{
+			return BattleFSMManager.PREPARE_ITEM_STATE;
+		}
+
+		private void ShowItemUsingBoard()
+		{
+			GameObject go = viewManager.ShowView("ItemUsingTipView");
+			_itemUsingView = go.GetComponent<ItemUsingTipView>();
+			_itemUsingView.onClose += new Callback<bool>(OnItemUsingViewClose);
+			_itemUsingView.Show (battleManager.usableItem);
+			switch (battleManager.usableItem) 
+			{
+			case BattleItem.Type.Item_Bomb:
+			case BattleItem.Type.Item_Bottle:
+			{
+				// Preselects a random active piece so a target is already marked when the tip view
+				// opens; the walk stops at the idx-th entry of the dictionary's enumeration order.
+				int idx = Utils.RandomRange (0, battleManager.view.activeElfs.Count);
+				Dictionary<int, ElfView>.Enumerator enumerator = battleManager.view.activeElfs.GetEnumerator ();
+				int step = 0;
+				while (enumerator.MoveNext ()) {
+					if (idx == step++) {
+						OnElfClicked (enumerator.Current.Value);
+						break;
+					}
+				}
+				break;
+			}
+			}
+			// Only the bottle tip view offers a colour choice, so only it gets this handler.
+			if(battleManager.usableItem == BattleItem.Type.Item_Bottle)
+			{
+				_itemUsingView.onElfSelect += new Callback<int>(OnElfColorSelect);
+			}
+		}
+
+		private void OnItemUsingViewClose(bool state)
+		{
+			// Confirm is ignored until a target exists: bomb needs a key of 0 or more, bottle a
+			// type above 0, and the view stays open.
+			if(state)
+			{
+				switch(battleManager.usableItem)
+				{
+				case BattleItem.Type.Item_Bomb:
+					if(battleManager.usableItemTargetElfType < 0)
+						return;
+					break;
+				case BattleItem.Type.Item_Bottle:
+					if(battleManager.usableItemTargetElfType <= 0)
+						return;
+					break;
+				}
+				_state = STATE_SUBMIT;
+			}
+			else
+			{
+				switch(battleManager.usableItem)
+				{
+				case BattleItem.Type.Item_Bomb:
+					battleManager.usableItem = BattleItem.Type.None;
+					battleManager.usableItemTargetElfType = -1;
+					break;
+				case BattleItem.Type.Item_Bottle:
+					battleManager.usableItem = BattleItem.Type.None;
+					battleManager.usableItemTargetElfType = -1;
+					// Cancel puts back the type the bottle preview changed, so the piece shows its
+					// colour from before aiming.
+					_selectedElf.elfType = _selectElfOrigType;
+					_selectedElf.Idle();
+					break;
+				}
+				battleManager.view.UpdateItemPanelInfo();
+				battleManager.view.UpdateDiamondDashBoard();
+				this._state = STATE_CANCEL;
+			}
+
+			// Reached only when the bottle was confirmed, because cancel has already set
+			// usableItem to None.
+			if(battleManager.usableItem == BattleItem.Type.Item_Bottle)
+			{
+				_itemUsingView.onElfSelect -= new Callback<int>(OnElfColorSelect);
+			}
+			_itemUsingView.onClose -= new Callback<bool>(OnItemUsingViewClose);
+			viewManager.CloseView(_itemUsingView.gameObject);
+			_itemUsingView = null;
+			battleManager.view.pointerAnim.Close ();
+		}
+
+		/// <summary>
+		/// Pieces that are not combinable cannot be targeted.
+		/// </summary>
+		private void OnElfClicked(ElfView elf)
+		{
+			if(elf.combinable == false)
+				return;
+
+			if(_selectedElf != null)
+			{
+				_selectedElf.SetFacadeOrder(-2);
+			}
+			elf.SetFacadeOrder(2);
+			if(battleManager.usableItem == BattleItem.Type.Item_Bottle)
+			{
+				// The first bottle pick remembers the piece's true type before any colour preview
+				// changes it.
+				if(_selectedElf == null)
+				{
+					_selectedElf = elf;
+					_selectElfOrigType = elf.elfType;
+				}
+				// Moving to another piece puts the old one back to its saved type before the new
+				// one is taken.
+				if(elf.elfKey != _selectedElf.elfKey)
+				{
+					_selectedElf.elfType = _selectElfOrigType;
+					_selectedElf.Idle();
+					_selectedElf = elf;
+					_selectElfOrigType = elf.elfType;
+				}
+				battleManager.view.pointerAnim.Show (elf.transform.localPosition, 3);
+				_itemUsingView.ShowSelectableElfColor (_selectElfOrigType);
+			}
+			else if(battleManager.usableItem == BattleItem.Type.Item_Bomb)
+			{
+				_selectedElf = elf;
+				// The bomb target is stored as the board key of the piece, not its type.
+				battleManager.usableItemTargetElfType = elf.elfKey;
+				battleManager.view.pointerAnim.Show (elf.transform.localPosition, 1);
+			}
+		}
+
+		private void ShowNextTargetElfType()
+		{
+			int x = -1, y = -1;
+			// For each current type the cycle offers two next types; the piece's own colour is
+			// skipped. For example, target 3 with the piece already type 4 gives 5.
+			switch(battleManager.usableItemTargetElfType)
+			{
+			case 3: x = 4; y = 5; break;
+			case 4: x = 5; y = 1; break;
+			case 5: x = 1; y = 2; break;
+			case 1: x = 2; y = 3; break;
+			case 2: x = 3; y = 4; break;
+			default: x = 3; y = 4; break;
+			}
+			battleManager.usableItemTargetElfType = _selectedElf.elfType == x ? y : x;
+			_selectedElf.elfType = battleManager.usableItemTargetElfType;
+			_selectedElf.Idle ();
+		}
+
+		private void OnElfColorSelect(int targetElfType)
+		{
+			battleManager.usableItemTargetElfType = targetElfType;
+			_selectedElf.elfType = battleManager.usableItemTargetElfType;
+			_selectedElf.Idle ();
+		}
+
+		public ViewManager viewManager
+		{
+			get { return ViewManager.GetInstance (); }
+		}
+	}
+}

@@ -1,0 +1,8 @@
+public enum BattleState {
+	Idile,
+	RoundStart,
+	Burst,
+	BombPrepare,
+	MagicStickPrepare,
+	RoundEnd,
+}

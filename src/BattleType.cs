@@ -1,0 +1,5 @@
+public enum BattleType {
+	Classic,
+	Step,
+	Timing,
+}

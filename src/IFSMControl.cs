@@ -1,0 +1,5 @@
+interface IFSMControl {
+	void InitFSM();
+	void UpdateFSM();
+	void UpdatePerceptions();
+}

@@ -1,0 +1,51 @@
+using UnityEngine;
+using System.Collections;
+using System.Collections.Generic;
+using BattleFSM;
+
+public class ScreenClickEffect : MonoBehaviour {
+
+	public const int PARTICLE_MAX = 5;
+
+	[SerializeField] private GameObject _burstParticlePrefab;
+	private ParticleSystem[] _burstParticlePool = new ParticleSystem[PARTICLE_MAX];
+
+	private int _clickIndex = 0;
+
+	public static bool isInBattle;
+
+	// Use this for initialization
+	void Start () {
+		isInBattle = false;
+
+		for (int i = 0; i < PARTICLE_MAX; i++) {
+			GameObject pObj = Instantiate(_burstParticlePrefab) as GameObject;
+			ParticleSystem pPs = pObj.GetComponent<ParticleSystem>();
+			_burstParticlePool[i] = pPs;
+		}
+	}
+	
+	// Update is called once per frame
+	void Update () {
+		if (BattleFSMManager.GetInstance() == null) {
+			if (Input.touchCount > 0 || Input.GetKeyDown (KeyCode.Mouse0)) {
+				Vector3 pos = Input.touchCount > 0 ? new Vector3(Input.GetTouch(0).position.x, Input.GetTouch(0).position.y, 50f) : new Vector3(Input.mousePosition.x, Input.mousePosition.y, 50f);
+				pos = Camera.main.ScreenToWorldPoint(pos);
+				StartCoroutine(PlayClickFx(pos));
+			}
+		}
+	}
+
+	private IEnumerator PlayClickFx (Vector3 pos) {
+		ParticleSystem particle = _burstParticlePool[_clickIndex%PARTICLE_MAX];
+
+		particle.transform.position = pos;
+		particle.gameObject.SetActive(true);
+		particle.Play();
+		_clickIndex++;
+		
+		yield return new WaitForSeconds(particle.duration);
+
+		particle.gameObject.SetActive(false);
+	}
+}

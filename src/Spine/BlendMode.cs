@@ -1,0 +1,5 @@
+namespace Spine {
+	public enum BlendMode {
+		normal, additive, multiply, screen
+	}
+}

@@ -1,0 +1,5 @@
+namespace Spine {
+	public interface Timeline {
+		void Apply (Skeleton skeleton, float lastTime, float time, ExposedList<Event> events, float alpha);
+	}
+}
