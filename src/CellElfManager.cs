@@ -170,8 +170,8 @@ public class CellElfManager : MonoBehaviour {
             var elf = AddCell(cellsState[i], i);
             // Column is i / 10 and sets x; row is i % 10 and sets y. For example, i = 23 gives x =
             // 2 * CELL_WIDTH and y = 3 * CELL_HEIGHT.
-            float xpos = Mathf.Floor(i / 10) * Constants.CELL_WIDTH;
-            float ypos = (i % 10) * Constants.CELL_HEIGHT;
+            float xpos = Mathf.Floor(i / 10) * Constants.CELL_ELF_WIDTH;
+            float ypos = (i % 10) * Constants.CELL_ELF_HEIGHT;
             elf.transform.localPosition = new Vector3(xpos, ypos, 0);
             elf.OnOpeningAnimComplete();
         }
@@ -372,7 +372,7 @@ public class CellElfManager : MonoBehaviour {
 
                     movingNum++;
                     var y = toPos % 10;
-                    var tweener = elf.transform.DOLocalMoveY(y * Constants.CELL_HEIGHT, oldHollowCount * 0.1f).SetEase(Ease.InExpo).SetAutoKill(false);
+                    var tweener = elf.transform.DOLocalMoveY(y * Constants.CELL_ELF_HEIGHT, oldHollowCount * 0.1f).SetEase(Ease.InExpo).SetAutoKill(false);
 
                     // cells 下落結束動畫
                     if ((i + 1) % 10 == 0 || GetActiveCellElfByPos(i + 1) == null) {
@@ -416,7 +416,7 @@ public class CellElfManager : MonoBehaviour {
         if (yPos == 1 || cellLen == 1) {
             offset = 41.354f;
         } else if (yPos > 1) {
-            offset = Constants.CELL_HEIGHT; // 超過 1 顆需要有隔格
+            offset = Constants.CELL_ELF_HEIGHT; // 超過 1 顆需要有隔格
         }
 
         // cell pom
@@ -475,8 +475,8 @@ public class CellElfManager : MonoBehaviour {
         int movingNum = 0;
         Sequence sequence = DOTween.Sequence();
 
-        int startPos = Mathf.FloorToInt(Constants.MAX_COLS * 0.5f) * 10; // 第一排不能動，所以是 [1, 2, 3, 4, 5] (col = 4) => col + 1
-        int hollowCellLen = Mathf.FloorToInt(Constants.MAX_COLS * 0.5f) + 1; // +1 是因為第一排是起始
+        int startPos = Mathf.FloorToInt(Constants.CELL_GRID_COL_TOTAL * 0.5f) * 10; // 第一排不能動，所以是 [1, 2, 3, 4, 5] (col = 4) => col + 1
+        int hollowCellLen = Mathf.FloorToInt(Constants.CELL_GRID_COL_TOTAL * 0.5f) + 1; // +1 是因為第一排是起始
 
         // 1.前半部分
         for (int i = startPos; i >= 0; i--) {
@@ -498,7 +498,7 @@ public class CellElfManager : MonoBehaviour {
 
                     movingNum++;
                     int x = Mathf.FloorToInt(toPos / 10);
-                    sequence.Insert(0, elf.transform.DOLocalMoveX(x * Constants.CELL_WIDTH, oldHollowCount * 0.1f).SetEase(Ease.InExpo).SetAutoKill(false));
+                    sequence.Insert(0, elf.transform.DOLocalMoveX(x * Constants.CELL_ELF_WIDTH, oldHollowCount * 0.1f).SetEase(Ease.InExpo).SetAutoKill(false));
                 }
             }
         }
@@ -525,7 +525,7 @@ public class CellElfManager : MonoBehaviour {
 
                     movingNum++;
                     int x = Mathf.FloorToInt(toPos / 10);
-                    sequence.Insert(0, elf.transform.DOLocalMoveX(x * Constants.CELL_WIDTH, oldHollowCount * 0.1f).SetEase(Ease.InExpo).SetAutoKill(false));
+                    sequence.Insert(0, elf.transform.DOLocalMoveX(x * Constants.CELL_ELF_WIDTH, oldHollowCount * 0.1f).SetEase(Ease.InExpo).SetAutoKill(false));
                 }
             }
         }
@@ -571,20 +571,20 @@ public class CellElfManager : MonoBehaviour {
 
                 // The slot is split using MAX_ROWS, which matches column * 10 + row only when
                 // MAX_ROWS is 10.
-                var col = Mathf.FloorToInt(i / Constants.MAX_ROWS); // 12 / 4 = 3
-                var row = i % Constants.MAX_ROWS; // 12 % 4 = 0
+                var col = Mathf.FloorToInt(i / Constants.CELL_GRID_ROW_TOTAL); // 12 / 4 = 3
+                var row = i % Constants.CELL_GRID_ROW_TOTAL; // 12 % 4 = 0
 
-                var posY = row + Constants.MAX_ROWS; // 向上偏移 1 排
-                newCellTF.localPosition = new Vector3(col * Constants.CELL_WIDTH, posY * Constants.CELL_HEIGHT, newCellTF.localPosition.z);
+                var posY = row + Constants.CELL_GRID_ROW_TOTAL; // 向上偏移 1 排
+                newCellTF.localPosition = new Vector3(col * Constants.CELL_ELF_WIDTH, posY * Constants.CELL_ELF_HEIGHT, newCellTF.localPosition.z);
 
-                sequence.Insert(0f, newCellTF.DOLocalMoveY(row * Constants.CELL_HEIGHT, 0.2f));
+                sequence.Insert(0f, newCellTF.DOLocalMoveY(row * Constants.CELL_ELF_HEIGHT, 0.2f));
                 sequence.InsertCallback(0.2f, newElf.OnOpeningAnimComplete);
 
                 // The top slot is filled first in each column, so the sequence built so far is
                 // started here and a new one begins. Only the first started sequence broadcasts
                 // completion.
-                if (row == Constants.MAX_COLS - 1) {
-                    OnFillRowGapCellsComplete(ref sequence, i, Constants.MAX_COLS - row, isCallLastComplete);
+                if (row == Constants.CELL_GRID_COL_TOTAL - 1) {
+                    OnFillRowGapCellsComplete(ref sequence, i, Constants.CELL_GRID_COL_TOTAL - row, isCallLastComplete);
                     isCallLastComplete = false;
                     sequence = DOTween.Sequence();
                 }
@@ -860,10 +860,10 @@ public class CellElfManager : MonoBehaviour {
 
             int fcol = colsOffset + centerCol;
             int frow = rowsOffset + centerRow;
-            if (fcol < 0 || fcol >= Constants.MAX_COLS) {
+            if (fcol < 0 || fcol >= Constants.CELL_GRID_COL_TOTAL) {
                 continue;
             }
-            if (frow < 0 || frow >= Constants.MAX_ROWS) {
+            if (frow < 0 || frow >= Constants.CELL_GRID_ROW_TOTAL) {
                 continue;
             }
 

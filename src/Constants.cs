@@ -28,6 +28,10 @@ public class Constants
 	/// battleOpeningScalePath.
 	/// </summary>
 	public const int CELL_GRID_ROW_TOTAL = 10;
+	// Cell 网格格子总数
+	public const int GRID_NUM = CELL_GRID_COL_TOTAL * CELL_GRID_ROW_TOTAL;
+	// 每个 Cell 的飞行得分步长，n 个飞行得分之和为 5n²
+	public const int SCORE_PER_CELL_ELF = 10;
 	// Cell 网格边缘偏移系数
 	public const int CELL_GRID_POS_DIV_NUM = 10;
 	// Cell 精灵种类

@@ -116,6 +116,9 @@ public class DailyRewardsView : MonoBehaviour {
 
 		yield return new WaitForSeconds(0.5f);
 		_helper.SetActive(true);
+		// 签到后同查看一样可以关闭
+		_btnClose.SetActive(true);
+		EventListener.Get(_btnClose).onClick += OnBtnCloseClick;
     }
 
 	void OnBtnCloseClick(GameObject go, UnityEngine.EventSystems.PointerEventData data) {

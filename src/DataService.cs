@@ -211,6 +211,20 @@ public class DataService : MonoBehaviour {
 	}
 
 	private void OnExchangeRespond (int optCode, int errCode, object responseData) {
+		if (errCode > 0) {
+			Debug.Log(string.Format("Http occur error. op:{0}, errCode:{1}", optCode, errCode));
+			return;
+		}
+
+		Hashtable ht = responseData as Hashtable;
+		// 每兑换一份得 10 钻石，支持点以服务器为准
+		diamond += int.Parse(ht["exchange"].ToString()) * 10;
+		_supportPoins = int.Parse(ht["supportPoints"].ToString());
+
+		StoreView storeView = FindObjectOfType<StoreView>();
+		if (storeView != null) {
+			storeView.UpdateData();
+		}
 	}
 	
 	public int userId{

@@ -33,14 +33,14 @@ public class DurationLimitView : MonoBehaviour
 			this._lastTime = Time.time;
 
 			switch (this.battleManager.levelInfo.mode) {
-			case Constants.GameMode.NoDurationLimit:
+			case BattleConstants.BattleMode.normal:
 				// 没有限制条件
 				break;
-			case Constants.GameMode.Step:
+			case BattleConstants.BattleMode.step:
 				// 步数
 				UpdateView (this.battleManager.levelInfo.step - this.battleManager.stepNum);
 				break;
-			case Constants.GameMode.Timing:
+			case BattleConstants.BattleMode.timing:
 				// 倒计时
 				UpdateView (Mathf.CeilToInt (this.battleManager.levelInfo.time - (Time.time - this.battleManager.startTimePoint)));
 				break;
@@ -52,12 +52,12 @@ public class DurationLimitView : MonoBehaviour
 	public void Init ()
 	{
 		switch (this.battleManager.levelInfo.mode) {
-		case Constants.GameMode.NoDurationLimit:
+		case BattleConstants.BattleMode.normal:
 			// 没有限制条件
 			this._start = false;
 			gameObject.SetActive (false);
 			break;
-		case Constants.GameMode.Step:
+		case BattleConstants.BattleMode.step:
 			// 步数
 			this.gameObject.SetActive (true);
 
@@ -66,7 +66,7 @@ public class DurationLimitView : MonoBehaviour
 
 			UpdateView (this.battleManager.levelInfo.step - this.battleManager.stepNum);
 			break;
-		case Constants.GameMode.Timing:
+		case BattleConstants.BattleMode.timing:
 			// 倒计时
 			this.gameObject.SetActive (true);
 
@@ -85,15 +85,15 @@ public class DurationLimitView : MonoBehaviour
 	void UpdateView (int limit)
 	{
 		switch (this.battleManager.levelInfo.mode) {
-		case Constants.GameMode.NoDurationLimit:
+		case BattleConstants.BattleMode.normal:
 			break;
-		case Constants.GameMode.Step:
+		case BattleConstants.BattleMode.step:
 			if (limit < 0) {
 				limit = 0;
 			}
 			this._txt.text = limit.ToString ();
 			break;
-		case Constants.GameMode.Timing:
+		case BattleConstants.BattleMode.timing:
 			if (limit < 0) {
 				limit = 0;
 			}
@@ -106,8 +106,7 @@ public class DurationLimitView : MonoBehaviour
 			// handler is added and later removed by OnRabbitAnimComplete.
 			if (limit == 5 || limit == 10) {
 				switch (BattleFSMManager.GetInstance ().fsmMachine.GetCurrentStateType ()) {
-				case BattleFSMDefine.BattleFSMStateType.GameOver:
-				case BattleFSMDefine.BattleFSMStateType.Warning:
+				case BattleConstants.FSMState.FAILURE:
 					break;
 				default:
 					this._rabbitAnim.gameObject.SetActive (true);

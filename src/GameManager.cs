@@ -1,5 +1,4 @@
 using UnityEngine;
-using SEnum;
 using System.Collections.Generic;
 using Umeng;
 

@@ -64,7 +64,7 @@ public class PauseView : MonoBehaviour
         // Show reads battleType-independent records; the panels are switched afterwards by battle
         // type.
         Show();
-        if (battleManager.battleType == BattleType.NORMAL)
+        if (battleManager.battleType == BattleConstants.BattleType.normal)
         {
             _normalItemPanel.SetActive(true);
             _recordPanel.SetActive(true);
@@ -124,7 +124,7 @@ public class PauseView : MonoBehaviour
     public void ReturnToMainView()
     {
         RemoveListeners();
-        if (battleManager.battleType == BattleType.BONUS)
+        if (battleManager.battleType == BattleConstants.BattleType.bonus)
         {
             // The null check keeps a second call from opening a duplicate confirmation.
             if (_bonusQuitView == null)
@@ -168,7 +168,7 @@ public class PauseView : MonoBehaviour
         battleManager.OnQuit();
         StartView startView = viewManager.ShowView<StartView>("StartView");
         // battleType is read after OnQuit, so this relies on OnQuit leaving it unchanged.
-        if (battleManager.battleType == BattleType.BONUS)
+        if (battleManager.battleType == BattleConstants.BattleType.bonus)
         {
             startView.ScrollEarth(1, 0);
         }

@@ -58,7 +58,7 @@ namespace BattleFSM
                 _machine.UpdateMachine();
                 // Back is ignored while already paused or while pieces are being repositioned, so
                 // the pause view cannot be opened twice or on top of a reset.
-                if(_view != null && _machine.GetCurrentStateType() != (int)BattleStateType.BSTATE_PAUSE && _machine.GetCurrentStateType() != (int)BattleStateType.BSTATE_RESET_POS && Input.GetKeyDown(KeyCode.Escape))
+                if(_view != null && _machine.GetCurrentStateType() != BattleConstants.FSMState.RESET_POS && Input.GetKeyDown(KeyCode.Escape))
                 {
                     // A second Back press while the pause view is open leaves it by returning to
                     // the main view.
@@ -122,7 +122,7 @@ namespace BattleFSM
         {
             SaveData();
             // The game-over state is exited by hand so its cleanup runs before the view closes.
-            if (_machine.GetCurrentStateType() == (int)BattleStateType.BSTATE_GAMEOVER)
+            if (_machine.GetCurrentStateType() == BattleConstants.FSMState.FAILURE)
             {
                 FSMState state = _machine.GetCurrentState();
                 state.Exit();

@@ -26,6 +26,8 @@ namespace BattleFSM
 			int money = Mathf.FloorToInt (dataService.continueBattleCount / 5) * 100;
 			if (money > 0) {
 				_bonusGainView.SetMoney (money);
+				// Kept with the prizes, so it is paid when they are taken home.
+				dataService.AddBonusItem (Constants.Item.money, money);
 			}
 			_bonusGainView.onClose += OnBonusGainViewClose;
 			Umeng.GA.FinishLevel ("BonusLevel" + dataService.continueBattleCount);
@@ -112,7 +114,7 @@ namespace BattleFSM
 				dataService.AddItem (1, dataService.GetBonusItemNum (1));
 				dataService.AddItem (3, dataService.GetBonusItemNum (3));
 				dataService.AddItem (2, dataService.GetBonusItemNum (2));
-				dataService.AddItem (4, dataService.GetBonusItemNum (4));
+				dataService.diamond += dataService.GetBonusItemNum (Constants.Item.money);
 				dataService.AddItem (5, dataService.GetBonusItemNum (5));
 				dataService.AddItem (6, dataService.GetBonusItemNum (6));
 				dataService.AddItem (7, dataService.GetBonusItemNum (7));

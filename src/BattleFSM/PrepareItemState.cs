@@ -29,16 +29,16 @@ namespace BattleFSM
 			this._state = STATE_WAIT;
 			switch(battleManager.usableItem)
 			{
-			case BattleItem.Type.Item_Bomb:
+			case Constants.Item.bomb:
 				ShowItemUsingBoard();
 				// Handler is removed in Exit; adding it again without Exit would register the
 				// click twice.
 				battleManager.onElfClicked += new Callback<ElfView>(OnElfClicked);
 				break;
-			case BattleItem.Type.Item_Reset:
+			case Constants.Item.fresher:
 				_state = STATE_SUBMIT;
 				break;
-			case BattleItem.Type.Item_Bottle:
+			case Constants.Item.bottle:
 				ShowItemUsingBoard();
 				battleManager.onElfClicked += new Callback<ElfView>(OnElfClicked);
 				break;
@@ -79,11 +79,11 @@ namespace BattleFSM
 		{
 			if(_state == STATE_SUBMIT)
 			{
-				return BattleFSMManager.USE_ITEM_STATE;
+				return BattleConstants.FSMState.USE_ITEM;
 			}
 			else if(_state == STATE_CANCEL)
 			{
-				return BattleFSMManager.WAIT_INPUT_STATE;
+				return BattleConstants.FSMState.IDLE;
 			}
 			else
 			{
@@ -93,7 +93,7 @@ namespace BattleFSM
 
 		public override int GetStateType()
 		{
-			return BattleFSMManager.PREPARE_ITEM_STATE;
+			return BattleConstants.FSMState.PREPARE_ITEM;
 		}
 
 		private void ShowItemUsingBoard()
@@ -104,8 +104,8 @@ namespace BattleFSM
 			_itemUsingView.Show (battleManager.usableItem);
 			switch (battleManager.usableItem) 
 			{
-			case BattleItem.Type.Item_Bomb:
-			case BattleItem.Type.Item_Bottle:
+			case Constants.Item.bomb:
+			case Constants.Item.bottle:
 			{
 				// Preselects a random active piece so a target is already marked when the tip view
 				// opens; the walk stops at the idx-th entry of the dictionary's enumeration order.
@@ -122,7 +122,7 @@ namespace BattleFSM
 			}
 			}
 			// Only the bottle tip view offers a colour choice, so only it gets this handler.
-			if(battleManager.usableItem == BattleItem.Type.Item_Bottle)
+			if(battleManager.usableItem == Constants.Item.bottle)
 			{
 				_itemUsingView.onElfSelect += new Callback<int>(OnElfColorSelect);
 			}
@@ -136,11 +136,11 @@ namespace BattleFSM
 			{
 				switch(battleManager.usableItem)
 				{
-				case BattleItem.Type.Item_Bomb:
+				case Constants.Item.bomb:
 					if(battleManager.usableItemTargetElfType < 0)
 						return;
 					break;
-				case BattleItem.Type.Item_Bottle:
+				case Constants.Item.bottle:
 					if(battleManager.usableItemTargetElfType <= 0)
 						return;
 					break;
@@ -151,12 +151,12 @@ namespace BattleFSM
 			{
 				switch(battleManager.usableItem)
 				{
-				case BattleItem.Type.Item_Bomb:
-					battleManager.usableItem = BattleItem.Type.None;
+				case Constants.Item.bomb:
+					battleManager.usableItem = Constants.Item.none;
 					battleManager.usableItemTargetElfType = -1;
 					break;
-				case BattleItem.Type.Item_Bottle:
-					battleManager.usableItem = BattleItem.Type.None;
+				case Constants.Item.bottle:
+					battleManager.usableItem = Constants.Item.none;
 					battleManager.usableItemTargetElfType = -1;
 					// Cancel puts back the type the bottle preview changed, so the piece shows its
 					// colour from before aiming.
@@ -171,7 +171,7 @@ namespace BattleFSM
 
 			// Reached only when the bottle was confirmed, because cancel has already set
 			// usableItem to None.
-			if(battleManager.usableItem == BattleItem.Type.Item_Bottle)
+			if(battleManager.usableItem == Constants.Item.bottle)
 			{
 				_itemUsingView.onElfSelect -= new Callback<int>(OnElfColorSelect);
 			}
@@ -194,7 +194,7 @@ namespace BattleFSM
 				_selectedElf.SetFacadeOrder(-2);
 			}
 			elf.SetFacadeOrder(2);
-			if(battleManager.usableItem == BattleItem.Type.Item_Bottle)
+			if(battleManager.usableItem == Constants.Item.bottle)
 			{
 				// The first bottle pick remembers the piece's true type before any colour preview
 				// changes it.
@@ -215,7 +215,7 @@ namespace BattleFSM
 				battleManager.view.pointerAnim.Show (elf.transform.localPosition, 3);
 				_itemUsingView.ShowSelectableElfColor (_selectElfOrigType);
 			}
-			else if(battleManager.usableItem == BattleItem.Type.Item_Bomb)
+			else if(battleManager.usableItem == Constants.Item.bomb)
 			{
 				_selectedElf = elf;
 				// The bomb target is stored as the board key of the piece, not its type.

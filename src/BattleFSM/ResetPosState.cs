@@ -64,7 +64,7 @@ namespace BattleFSM
 		{
 			if(_resetComplete)
 			{
-				return BattleFSMManager.WAIT_INPUT_STATE;
+				return BattleConstants.FSMState.IDLE;
 			}
 			else
 			{
@@ -74,7 +74,7 @@ namespace BattleFSM
 
 		public override int GetStateType()
 		{
-			return BattleFSMManager.RESET_POS_STATE;
+			return BattleConstants.FSMState.RESET_POS;
 		}
 	}
 }

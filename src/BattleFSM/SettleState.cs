@@ -25,7 +25,7 @@ namespace BattleFSM
 		{
 			base.Enter ();
 			_animComplete = false;
-			if(battleManager.levelInfo.mode == LevelOpenMode.COMMON)
+			if(battleManager.levelInfo.mode == BattleConstants.BattleMode.normal)
 			{
 				// The bonus is added before SaveData, so the saved score includes it.
 				_normalModeElfScore = GetRemainElfScore ();
@@ -39,7 +39,7 @@ namespace BattleFSM
 				PlayPassRoundAnim (()=>{
 					_avatarAnimComplete = true;
 				});
-			} else if(battleManager.battleType == BattleType.INF) {
+			} else if(battleManager.battleType == BattleConstants.BattleType.bonus) {
 				PlayGameOverAnim (()=>{
 					_avatarAnimComplete = true;
 				});
@@ -81,7 +81,7 @@ namespace BattleFSM
 		{
 			if(_animComplete && _avatarAnimComplete)
 			{
-				return battleManager.achieveGoal ? BattleFSMManager.UNLOCK_LEVEL_STATE : BattleFSMManager.GAME_OVER_STATE;
+				return battleManager.achieveGoal ? BattleConstants.FSMState.VICTORY : BattleConstants.FSMState.FAILURE;
 			}
 			else
 			{
@@ -91,7 +91,7 @@ namespace BattleFSM
 
 		public override int GetStateType()
 		{
-			return BattleFSMManager.SETTLE_STATE;
+			return BattleConstants.FSMState.SETTLE;
 		}
 
 		private void ShowMoneyPassLevelView(int money)
@@ -220,7 +220,7 @@ namespace BattleFSM
 			}
 			_vortexView = viewManager.ShowView<RoundOverView> ("RoundOverView");
 			SoundManager.GetInstance ().PlayVortexSound ();
-			if(battleManager.levelInfo.mode == LevelOpenMode.COMMON)
+			if(battleManager.levelInfo.mode == BattleConstants.BattleMode.normal)
 			{
 				// The same formula as GetRemainElfScore, shown in the view.
 				int dim = battleManager.view.activeElfs.Keys.Count;
@@ -244,7 +244,7 @@ namespace BattleFSM
 			CloseVortexView ();
 			_animComplete = true;
 			// Only a lost simple level offers paying gems to pass.
-			if(battleManager.battleType == BattleType.SIMPLE && !battleManager.achieveGoal)
+			if(battleManager.battleType == BattleConstants.BattleType.normal && !battleManager.achieveGoal)
 			{
 				int price = GetMoneyByScoreOffset (battleManager.levelInfo.score1 - battleManager.score);
 				ShowMoneyPassLevelView (price);

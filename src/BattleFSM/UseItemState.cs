@@ -23,24 +23,24 @@ namespace BattleFSM
 			this._complete = false;
 			switch(battleManager.usableItem)
 			{
-			case BattleItem.Type.Item_Bomb:
+			case Constants.Item.bomb:
 				HandleItemBomb();
 				break;
-			case BattleItem.Type.Item_Reset:
+			case Constants.Item.fresher:
 				HandleItemReset();
 				break;
-			case BattleItem.Type.Item_Bottle:
+			case Constants.Item.bottle:
 				HandleItemBottle();
 				break;
 				
 			//megic
-			case BattleItem.Type.Item_Magic_Block:
+			case Constants.Item.oneStarMagic:
 				HandleItemOneStarMagic ();
 				break;
-			case BattleItem.Type.Item_Magic_Round:
+			case Constants.Item.vortexMagic:
 				HandleItemVortexMagic ();
 				break;
-			case BattleItem.Type.Item_Magic_Cross:
+			case Constants.Item.crossMagic:
 				HandleItemCrossMagic ();
 				break;
 			}
@@ -56,7 +56,7 @@ namespace BattleFSM
 		public override void Exit ()
 		{
 			base.Exit ();
-			battleManager.usableItem = BattleItem.Type.None;
+			battleManager.usableItem = Constants.Item.none;
 			battleManager.usableItemTargetElfType = -1;
 		}
 
@@ -67,17 +67,17 @@ namespace BattleFSM
 				// Reads usableItem before Exit sets it to None, which picks where to go next.
 				switch(battleManager.usableItem)
 				{
-				case BattleItem.Type.Item_Bomb :
-				case BattleItem.Type.Item_Magic_Block :
-				case BattleItem.Type.Item_Magic_Round :
-				case BattleItem.Type.Item_Magic_Cross :
-					return BattleFSMManager.CLEAN_COMOBO_STATE;
-				case BattleItem.Type.Item_Reset :
-					return BattleFSMManager.RESET_POS_STATE;
-				case BattleItem.Type.Item_Bottle :
-					return BattleFSMManager.WAIT_INPUT_STATE;
+				case Constants.Item.bomb :
+				case Constants.Item.oneStarMagic :
+				case Constants.Item.vortexMagic :
+				case Constants.Item.crossMagic :
+					return BattleConstants.FSMState.CLEAN;
+				case Constants.Item.fresher :
+					return BattleConstants.FSMState.RESET_POS;
+				case Constants.Item.bottle :
+					return BattleConstants.FSMState.IDLE;
 				default:
-					return BattleFSMManager.WAIT_INPUT_STATE;
+					return BattleConstants.FSMState.IDLE;
 				}
 			}
 			return GetStateType();
@@ -85,15 +85,15 @@ namespace BattleFSM
 
 		public override int GetStateType()
 		{
-			return BattleFSMManager.USE_ITEM_STATE;
+			return BattleConstants.FSMState.USE_ITEM;
 		}
 
 		private void HandleItemBomb()
 		{
 			// Bombs use up stock only in simple battles; reset and bottle always do.
-			if(this.battleManager.battleType == BattleType.SIMPLE)
+			if(this.battleManager.battleType == BattleConstants.BattleType.normal)
 			{
-				DataService.GetInstance().ConsumeItem(BattleItem.Type.Item_Bomb, 1);
+				DataService.GetInstance().ConsumeItem(Constants.Item.bomb, 1);
 			}
 			List<int[]> offsets = new List<int[]> () {
 				new int[]{-1, 1}, new int[]{0, 1}, new int[]{1, 1},
@@ -103,7 +103,7 @@ namespace BattleFSM
 			AddAssignCleanElfsByPosOffsets (battleManager.usableItemTargetElfType, offsets);
 			int count = battleManager.comboElfViews.Count;
 			this.battleManager.score += (int)BattleFSMManager.GetScoreByElfNum (count);
-			if(battleManager.battleType == BattleType.INF)
+			if(battleManager.battleType == BattleConstants.BattleType.bonus)
 			{
 				PlayBonusBombEffect(BattleView.GetElfPosition (battleManager.usableItemTargetElfType));
 			}
@@ -112,7 +112,7 @@ namespace BattleFSM
 
 		private void HandleItemReset()
 		{
-			DataService.GetInstance().ConsumeItem(BattleItem.Type.Item_Reset, 1);
+			DataService.GetInstance().ConsumeItem(Constants.Item.fresher, 1);
 			this.battleManager.view.itemMagicStickAnim.gameObject.SetActive (true);
 			this.battleManager.view.itemMagicStickAnim.Reset ();
 			this.battleManager.view.itemMagicStickAnim.state.Complete += new Spine.AnimationState.CompleteDelegate(OnMagicStickComplete);
@@ -129,7 +129,7 @@ namespace BattleFSM
 
 		private void HandleItemBottle()
 		{
-			DataService.GetInstance().ConsumeItem(BattleItem.Type.Item_Bottle, 1);
+			DataService.GetInstance().ConsumeItem(Constants.Item.bottle, 1);
 			this._complete = true;
 		}
 
@@ -156,7 +156,7 @@ namespace BattleFSM
 			AddAssignCleanElfsByPosOffsets (battleManager.usableItemTargetElfType, offsets);
 			int count = battleManager.comboElfViews.Count;
 			this.battleManager.score += (int)BattleFSMManager.GetScoreByElfNum (count);
-			if(battleManager.battleType == BattleType.INF)
+			if(battleManager.battleType == BattleConstants.BattleType.bonus)
 			{
 				PlayBonusBombEffect(BattleView.GetElfPosition (battleManager.usableItemTargetElfType));
 			}
@@ -264,7 +264,6 @@ namespace BattleFSM
 			int colrow = focusKey % 10000;
 			battleManager.comboElfViews.Clear ();
 			ElfView elfView;
-			// The focused piece is on both the row and the column, so it is added twice.
 			for(int i = 0; i < 10; i++)
 			{
 				elfView = battleManager.view.GetActiveElfView (BattleView.GetElfKey (rowcol, i));
@@ -279,6 +278,8 @@ namespace BattleFSM
 
 			for(int i = 0; i < 10; i++)
 			{
+				// The focused piece was already added with its row.
+				if (i == rowcol) continue;
 				elfView = battleManager.view.GetActiveElfView (BattleView.GetElfKey (i, colrow));
 				if(elfView != null)
 				{

@@ -43,6 +43,10 @@ namespace BattleFSM
 
         SelectView _selectView;
 
+        StoreView _storeView;
+
+        BPGoldCoin300View _bpCoin300View;
+
         public VictoryState() : base()
         {
 
@@ -174,11 +178,48 @@ namespace BattleFSM
         {
             OnGameOverViewClose();
             _selectView = viewManager.ShowView<SelectView>("SelectView");
+            _selectView.onLackMoney += OnLackMoney;
             _selectView.onClose += OnSelectViewClose;
+        }
+
+        // As FailureState's restart: the 300-coin offer in the black-package build, else the store.
+        void OnLackMoney(int costMoney)
+        {
+            if (SDKManager.GetInstance().ispBridge.blackPackage)
+            {
+                _bpCoin300View = viewManager.ShowView<BPGoldCoin300View>("BPGoldCoin300View");
+                _bpCoin300View.onClose += OnBlackPackageGoldCoin300ViewClose;
+                _selectView.SetStickAnimVisible(false);
+            }
+            else
+            {
+                _storeView = viewManager.ShowView<StoreView>("StoreView");
+                _storeView.onClose += OnStoreViewClose;
+            }
+        }
+
+        void OnStoreViewClose()
+        {
+            _storeView.onClose -= OnStoreViewClose;
+            viewManager.CloseView(_storeView.gameObject);
+            _storeView = null;
+        }
+
+        void OnBlackPackageGoldCoin300ViewClose(bool yes)
+        {
+            _bpCoin300View.onClose -= OnBlackPackageGoldCoin300ViewClose;
+            viewManager.CloseView(_bpCoin300View.gameObject);
+            _bpCoin300View = null;
+            _selectView.SetStickAnimVisible(true);
+            if (yes)
+            {
+                SDKManager.GetInstance().ispBridge.Purchase(2);
+            }
         }
 
         void OnSelectViewClose(int stickType)
         {
+            _selectView.onLackMoney -= OnLackMoney;
             _selectView.onClose -= OnSelectViewClose;
             viewManager.CloseView(_selectView.gameObject);
             _selectView = null;
