@@ -141,6 +141,8 @@ public static class Player {
             case "show":
                 if (go != null) Show(go, 0);
                 else foreach (GameObject root in Engine.Roots) if (root.activeInHierarchy) Show(root, 0);
+                // The immediate-mode overlay drawn in the last frame (DebugHelper's, on F1).
+                if (go == null) foreach (string label in GUILayout.Labels) Console.WriteLine("[gui] " + label);
                 return;
             case "quit":
                 Engine.Quit(0);

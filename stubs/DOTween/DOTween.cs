@@ -28,6 +28,7 @@ namespace DG.Tweening
         internal bool autoKill = true, active = true, playing = true, started, playedOnce, complete, backwards;
         internal TweenCallback onStart, onUpdate, onComplete;
         internal Sequence parent;
+        internal const float Eps = 1e-4f;
 
         internal virtual void Startup() { }
         // Applies the move of the playhead from `from` to `to` (seconds); cb: fire start/sequence callbacks.
@@ -38,20 +39,26 @@ namespace DG.Tweening
             if (!started) { started = true; Startup(); }
             if (!playedOnce && cb) {
                 playedOnce = true;
-                if (onStart != null) onStart();
+                Call(onStart);
                 if (!active) return;
             }
             bool wasComplete = complete;
             float from = position;
-            position = to < 0 ? 0 : to > duration ? duration : to;
+            position = to < 0 ? 0 : to > duration - Eps ? duration : to;  // Eps: float sums of frame times
             complete = position >= duration;
             Apply(from, position, cb);
             if (!active) return;
-            if (onUpdate != null) onUpdate();
+            Call(onUpdate);
             if (complete && !wasComplete) {
                 playing = false;
-                if (onComplete != null) onComplete();
+                Call(onComplete);
             }
+        }
+
+        // As DOTween's safe mode: an exception in a callback is reported and the tween goes on.
+        internal static void Call(TweenCallback c) {
+            if (c == null) return;
+            try { c(); } catch (Exception e) { Engine.Error(e); }
         }
 
         internal void DoComplete(bool withCallbacks) {
@@ -174,7 +181,7 @@ namespace DG.Tweening
                 foreach (var it in items) {
                     if (!active) return;
                     if (it.cb != null) {
-                        if (!it.fired && it.at <= to) { it.fired = true; if (cb) it.cb(); }
+                        if (!it.fired && it.at <= to) { it.fired = true; if (cb) Call(it.cb); }
                         continue;
                     }
                     Tween t = it.tween;
@@ -272,7 +279,7 @@ namespace DG.Tweening
                 float step = dt;
                 if (!t.backwards && t.elapsedDelay < t.delay) {
                     t.elapsedDelay += dt;
-                    if (t.elapsedDelay < t.delay) continue;
+                    if (t.elapsedDelay < t.delay - Tween.Eps) continue;
                     step = t.elapsedDelay - t.delay;
                 }
                 t.Goto(t.backwards ? t.position - step : t.position + step, true);
