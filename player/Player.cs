@@ -64,8 +64,8 @@ public static class Player {
         Prefabs.Wire(gameManager);
     }
 
-    // Music: one Toggle per track in one ToggleGroup, each switching the AudioSource beside it.
-    // Effects: one AudioSource per sound.
+    // Music: one Toggle per track in one ToggleGroup, each enabling the AudioSource beside it, which plays on awake
+    // (so the track on plays again when the music container is switched back on). Effects: one AudioSource per sound.
     static void BuildSoundManager() {
         GameObject root = Make("SoundManager", null, typeof(SoundManager));
         GameObject music = Make("_musicContainer", root.transform, typeof(ToggleGroup));
@@ -75,10 +75,11 @@ public static class Player {
             toggle.group = group;
             if (name == "_bgMusicOff") continue;
             AudioSource source = toggle.gameObject.AddComponent<AudioSource>();
-            toggle.onValueChanged.AddListener(on => { if (on) source.Play(); else source.Stop(); });
+            source.enabled = false;
+            toggle.onValueChanged.AddListener(on => source.enabled = on);
         }
         GameObject effects = Make("_soundEffectsContainer", root.transform);
-        foreach (string name in EFFECTS) Make(name, effects.transform, typeof(AudioSource));
+        foreach (string name in EFFECTS) Make(name, effects.transform, typeof(AudioSource)).GetComponent<AudioSource>().playOnAwake = false;
         AudioClip readyGo = new AudioClip();
         readyGo.name = "readyGo";
         readyGo.length = 1.5f;
@@ -190,6 +191,8 @@ public static class Player {
             // A sprite the engine's wiring gave the Image itself is a blank one, not art.
             parts.Add(sprite != null && !string.IsNullOrEmpty(sprite.name) && sprite.name != "m_Sprite" ? "image " + sprite.name : "image");
         }
+        SpriteRenderer spriteRenderer = go.GetComponent<SpriteRenderer>();
+        if (spriteRenderer != null && spriteRenderer.sprite != null && spriteRenderer.sprite.name != "m_Sprite") parts.Add("sprite " + spriteRenderer.sprite.name);
         SkeletonAnimation anim = go.GetComponent<SkeletonAnimation>();
         if (anim != null && anim.enabled && !string.IsNullOrEmpty(anim.AnimationName)) parts.Add("anim " + anim.AnimationName);
         return parts.Count == 0 ? "" : " [" + string.Join(", ", parts) + "]";

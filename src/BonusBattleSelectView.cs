@@ -120,8 +120,8 @@ public class BonusBattleSelectView : MonoBehaviour {
         _lottoAnim.gameObject.SetActive(false);
         _resultPanel.SetActive(true);
         _content.SetActive(false);
-        _btnRandom.SetActive(false);
-        _btnStart.SetActive(false);
+        _btnRandom.SetActive(true);
+        _btnStart.SetActive(true);
         _resultPanelTween.DORestart();
         // Listeners are attached only after the draw finishes, so neither button responds while
         // the animation is running.

@@ -140,6 +140,7 @@ public class ElfView : MonoBehaviour
 		this.elfType = -1;
 
 		this.transform.localPosition = new Vector3 (9999, 0, 0);
+		this.gameObject.SetActive (false);
 	}
 
 	public void SetFacadeOrder (int order)

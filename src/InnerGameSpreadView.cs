@@ -62,6 +62,12 @@ public class InnerGameSpreadView : MonoBehaviour
 
 		HttpCommunication.GetInstance().Get(INNER_GAMES_DATA_URL, (www) =>
 		{
+			if (!string.IsNullOrEmpty(www.error))
+			{
+				PrepareImage();
+				return;
+			}
+
 			var str = www.text;
 			var parsedData = str.hashtableFromJson();
 			var gamesData = parsedData["gamelist"] as ArrayList;
@@ -104,7 +110,8 @@ public class InnerGameSpreadView : MonoBehaviour
 			}
 			else
 			{
-				StartCoroutine(LoadSpreadImg(gameId, imgName, url));
+				// Runs on HttpCommunication, since this view is closed before the download ends.
+				HttpCommunication.GetInstance().StartCoroutine(LoadSpreadImg(gameId, imgName, url));
 			}
 			
 		}

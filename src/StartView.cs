@@ -90,13 +90,13 @@ public class StartView : MonoBehaviour {
 		OnEarthSceneChange ();
 
 		// The first three reward battles of a day are free: counts 0, 1 and 2 show the free label;
-		// from 3 on each costs 50 diamonds. Example: count 1 shows "2/3".
-		var free = dataService.continueBonusBattleCount <= 2;
+		// from 3 on each costs 50 diamonds. Example: count 1 shows "2/3". A count from an earlier
+		// day counts as 0, as the reward button will reset it.
+		var count = Utils.IsSameDay (dataService.lastBonusBattleTime, Utils.currentTimestamp) ? dataService.continueBonusBattleCount : 0;
+		var free = count <= 2;
 		_freeBonusBattleTxt.SetActive (free);
 		_moneyBonusBattleTxt.SetActive (!free);
-		// The count is reset only when a reward battle is started on a new day, so this figure can
-		// be stale until then and may go negative once the count passes 3.
-		_freeBonusBattleNum.text = (3 - dataService.continueBonusBattleCount) + "/3";
+		_freeBonusBattleNum.text = (3 - count) + "/3";
 		soundManager.PlayLoginBgMusic ();
 	}
 
@@ -112,8 +112,16 @@ public class StartView : MonoBehaviour {
 			}
 			if (_storeView != null)
 				OnStoreViewClose ();
+			// A store opened from the header is the header's own; its close handler closes it.
+			StoreView headerStoreView = FindObjectOfType<StoreView> ();
+			if (headerStoreView != null)
+				headerStoreView.onClose ();
 			if (_lackMoneyView != null)
 				OnLackMoneyViewClose (false);
+			if (_bpCoin300View != null)
+				OnBlackPackageGoldCoin300ViewClose (false);
+			if (_firstBonusView != null)
+				OnFirstBonusViewClose (false);
 			if (_settingView != null)
 				OnSettingViewClose ();
 			if (_resumeLevelView != null)

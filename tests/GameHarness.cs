@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -28,6 +29,8 @@ public sealed class GameHarness : IDisposable {
 		Engine.RegisterScene("Logo", Player.BuildLogo);
 		Engine.RegisterScene("Main", Player.BuildMain);
 		Utils.currentTimestamp = Utils.GetTimestamp(DateTime.Now);
+		// The carrier type is a static of the game's bridge: a new process starts without it.
+		typeof(ISPBridge).GetField("_ispType", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, -1);
 	}
 
 	public string dataDir { get { return _dataDir; } }

@@ -102,7 +102,7 @@ namespace BattleFSM {
             ElfView downElfView;
 
             for(int groupIndex = 0; groupIndex < 10; groupIndex++) {
-                for(int elfIndex = 0; elfIndex < 9; elfIndex++) {
+                for(int elfIndex = 0; elfIndex < 10; elfIndex++) {
                     elfView = battleManager.view.GetActiveElfView(BattleView.GetElfKey(groupIndex, elfIndex));
                     if(elfView == null) {
                         continue;

@@ -159,6 +159,7 @@ namespace BattleFSM
                 // path.
                 elfView = this.battleManager.view.GetNewElf(pair.Value);
                 elfView.elfKey = pair.Key;
+                elfView.name = elfView.elfKey.ToString();
                 this.battleManager.view.activeElfs.Add(elfView.elfKey, elfView);
                 this.SetDestPos(elfView);
                 this.AddListener(elfView);
@@ -228,6 +229,7 @@ namespace BattleFSM
                     rndElfIndex = Utils.RandomRange(0, listElf.Count);
                     elf = listElf[rndElfIndex];
                     elf.elfKey = elfKey;
+                    elf.name = elfKey.ToString();
                     this.battleManager.view.activeElfs.Add(elfKey, elf);
                     this.SetInitPos(elf);
                     this.AddListener(elf);

@@ -45,6 +45,7 @@ namespace UnityEngine
                 case "purchase":
                     // Billing is absent: every purchase is answered unpaid (state 0); nothing makes it pay.
                     string moneyType = args.Length > 0 ? Convert.ToString(args[0]) : "0";
+                    Console.WriteLine("[android] purchase " + moneyType);
                     NextFrame(() => Send("ISPBridge&$&OnPurchaseComplete&$&0&$&" + moneyType));
                     break;
                 case "showMoreGame":

@@ -44,7 +44,7 @@ namespace DG.Tweening
             }
             bool wasComplete = complete;
             float from = position;
-            position = to < 0 ? 0 : to > duration - Eps ? duration : to;  // Eps: float sums of frame times
+            position = to < Eps ? 0 : to > duration - Eps ? duration : to;  // Eps: float sums of frame times
             complete = position >= duration;
             Apply(from, position, cb);
             if (!active) return;
@@ -86,8 +86,7 @@ namespace DG.Tweening
         }
         internal virtual void Killed() { }
 
-        public void Complete() { DoComplete(false); }
-        public void Complete(bool withCallbacks) { DoComplete(withCallbacks); }
+        public void Complete(bool withCallbacks = false) { DoComplete(withCallbacks); }
 
         // Back to the start (start values stay those captured at the first start) and play.
         public void Restart(bool includeDelay = true, float changeDelayTo = -1) {

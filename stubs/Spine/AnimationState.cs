@@ -17,6 +17,7 @@ namespace Spine {
 
 		private readonly AnimationStateData data;
 		private readonly List<TrackEntry> tracks = new List<TrackEntry>();
+		internal string lastName0; // the name of the last entry made current on track 0
 
 		public AnimationStateData Data { get { return data; } }
 
@@ -115,6 +116,7 @@ namespace Spine {
 			if (current != null) RaiseEnd(index, current);
 			ExpandToIndex(index); // An End handler may have cleared the tracks.
 			tracks[index] = entry;
+			if (index == 0 && entry.animation != null) lastName0 = entry.animation.name;
 			if (Start != null) Start(this, index);
 		}
 

@@ -34,7 +34,8 @@ public class SkeletonAnimation : SkeletonRenderer {
 	[SerializeField] private string _animationName;
 
 	public string AnimationName {
-		get { return _animationName; }
+		// What track 0 plays, or played last (a cleared track leaves its last pose).
+		get { return state == null || state.lastName0 == null ? _animationName : state.lastName0; }
 		set {
 			if (_animationName == value) return;
 			_animationName = value;

@@ -41,14 +41,7 @@ namespace UnityEngine
         static void Frame() {
             frameCount++;
             GUILayout.Labels.Clear();
-            List<Behaviour> starts = pendingStarts;
-            pendingStarts = new List<Behaviour>();
-            foreach (Behaviour b in starts) {
-                if (b.destroyed) continue;
-                if (!b.isActiveAndEnabled) { pendingStarts.Add(b); continue; }
-                b.started = true;
-                Send(b, Messages.Of(b).Start);
-            }
+            RunStarts();
             behaviours.RemoveAll(b => b.destroyed);
             Behaviour[] all = behaviours.ToArray();
             foreach (Behaviour b in all) if (b.started && b.isActiveAndEnabled) Send(b, Messages.Of(b).Update);
@@ -84,6 +77,18 @@ namespace UnityEngine
             gameTime += Time.deltaTime;
             realTime += FrameTime;
             Input.EndFrame();
+        }
+
+        // Pending Starts run before the frame's Updates, and so before any input the frame delivers.
+        static void RunStarts() {
+            List<Behaviour> starts = pendingStarts;
+            pendingStarts = new List<Behaviour>();
+            foreach (Behaviour b in starts) {
+                if (b.destroyed) continue;
+                if (!b.isActiveAndEnabled) { pendingStarts.Add(b); continue; }
+                b.started = true;
+                Send(b, Messages.Of(b).Start);
+            }
         }
 
         // ---- life cycle ----
@@ -274,6 +279,7 @@ namespace UnityEngine
         // Pointer down, up and click, each to the nearest object (go or a parent) with an enabled handler.
         public static void Click(GameObject go) {
             if (go == null || !go.activeInHierarchy) return;
+            RunStarts();
             var data = new PointerEventData { position = new Vector2(go.transform.position.x, go.transform.position.y) };
             Dispatch<IPointerDownHandler>(go, h => h.OnPointerDown(data));
             Dispatch<IPointerUpHandler>(go, h => h.OnPointerUp(data));
@@ -282,6 +288,7 @@ namespace UnityEngine
 
         public static void Drag(GameObject go, float dx, float dy) {
             if (go == null || !go.activeInHierarchy) return;
+            RunStarts();
             var data = new PointerEventData { position = new Vector2(go.transform.position.x, go.transform.position.y), delta = new Vector2(dx, dy) };
             Dispatch<IBeginDragHandler>(go, h => h.OnBeginDrag(data));
             Dispatch<IDragHandler>(go, h => h.OnDrag(data));

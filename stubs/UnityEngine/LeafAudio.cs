@@ -20,6 +20,13 @@ namespace UnityEngine
 
         public bool isPlaying { get; private set; }
 
+        // As in Unity: a source that plays on awake starts whenever it becomes enabled and active, and stops when it no longer is.
+        public bool playOnAwake = true;
+
+        void OnEnable() { if (playOnAwake) Play(); }
+
+        void OnDisable() { Stop(); }
+
         // A disabled source, or one on an inactive object, plays nothing (Unity only warns).
         public void Play() {
             if (!isActiveAndEnabled) return;

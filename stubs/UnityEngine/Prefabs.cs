@@ -62,7 +62,7 @@ namespace UnityEngine
                 foreach (JsonElement c in e.EnumerateArray()) {
                     Type type = ComponentType(c.GetString());
                     if (type == null) Debug.LogError("[prefab] " + name + ": no component class " + c.GetString());
-                    else go.AddComponent(type);
+                    else if (go.GetComponent(type) == null) go.AddComponent(type); // one already added by [RequireComponent]
                 }
             }
             if (json.TryGetProperty("children", out e))
@@ -219,9 +219,9 @@ namespace UnityEngine
                 }
             }
             GameObject go = FindDescendant(owner, name);
-            if (go == null && typeof(Component).IsAssignableFrom(type)) {
+            if (go == null && typeof(Component).IsAssignableFrom(type) && !typeof(Transform).IsAssignableFrom(type)) {
                 // A parent already holding that component type is used (so two types referring to
-                // each other do not nest without end).
+                // each other do not nest without end); every parent has a Transform, so not for those.
                 for (Transform t = owner.transform.parentT; t != null && go == null; t = t.parentT)
                     if (t.go.GetComponent(type) != null) go = t.go;
             }

@@ -34,6 +34,11 @@ public class GameServer
     public int Port { get; private set; }
     // The body of gw24.jsp: "2" means black package.
     public string BlackPackageAnswer { get; set; }
+    // The version code answered by the sync (op 2); the game (1.0.0, code 10000) shows
+    // VersionBlockView when it is more than 1 above its own.
+    public int Version { get; set; } = 10000;
+    // The support points each new player starts with (earned otherwise by supporting others, op 5).
+    public int StartSupportPoints { get; set; }
     // Where one line per request goes (null: nowhere).
     public TextWriter Log { get; set; }
 
@@ -148,7 +153,7 @@ public class GameServer
                 Player p = Get(Int(d, "userId", 0));
                 return Ok(new Dictionary<string, object> {
                     { "userId", p.userId }, { "userIndex", IndexOf(p) }, { "scoreRank", Ranking() },
-                    { "supportPoints", p.supportPoints }, { "version", 1 },
+                    { "supportPoints", p.supportPoints }, { "version", Version },
                     { "time", DateTimeOffset.UtcNow.ToUnixTimeSeconds() } });
             }
             case "5": {   // support: the supported player gets one more supportNum, the supporter one support point
@@ -172,13 +177,26 @@ public class GameServer
         }
     }
 
+    // Another phone's player in the ranking (as if it had joined, op 1); returns its id.
+    public int AddPlayer(string userName, int bestScore, int bestScoreLevel = 1)
+    {
+        lock (_players) {
+            Player p = Get(0);
+            p.joined = true;
+            p.userName = userName;
+            p.bestScore = bestScore;
+            p.bestScoreLevel = bestScoreLevel;
+            return p.userId;
+        }
+    }
+
     // The player with this id; 0 gets a new id, an unknown id is taken as given (e.g. after a server restart).
     Player Get(int id)
     {
         Player p;
         if (id > 0 && _players.TryGetValue(id, out p)) return p;
         if (id <= 0) { while (_players.ContainsKey(_nextId)) _nextId++; id = _nextId++; }
-        p = new Player { userId = id };
+        p = new Player { userId = id, supportPoints = StartSupportPoints };
         _players[id] = p;
         return p;
     }
@@ -316,16 +334,19 @@ public class GameServer
         b[at] = (byte)(v >> 24); b[at + 1] = (byte)(v >> 16); b[at + 2] = (byte)(v >> 8); b[at + 3] = (byte)v;
     }
 
-    // Usage: Server [PORT] [--black-package ANSWER]   (PORT default 8090, ANSWER default "1")
+    // Usage: Server [PORT] [--black-package ANSWER] [--version CODE] [--support-points N]
+    // (PORT default 8090, ANSWER default "1", CODE default 10000, N default 0)
     public static void Main(string[] args)
     {
-        int port = 8090;
+        int port = 8090, version = 10000, supportPoints = 0;
         string black = "1";
         for (int i = 0; i < args.Length; i++) {
             if (args[i] == "--black-package" && i + 1 < args.Length) black = args[++i];
+            else if (args[i] == "--version" && i + 1 < args.Length) version = int.Parse(args[++i]);
+            else if (args[i] == "--support-points" && i + 1 < args.Length) supportPoints = int.Parse(args[++i]);
             else port = int.Parse(args[i]);
         }
-        GameServer server = new GameServer(port, black) { Log = Console.Out };
+        GameServer server = new GameServer(port, black) { Version = version, StartSupportPoints = supportPoints, Log = Console.Out };
         server.Start();
         Console.WriteLine("[server] listening on http://127.0.0.1:" + server.Port + "/");
         ManualResetEvent done = new ManualResetEvent(false);
