@@ -24,4 +24,14 @@ public class LaunchTests {
 			Assert.True(game.Shows("LoginView"));
 		}
 	}
+
+	[Fact]
+	public void TapOutsideBattlePlaysTheClickEffectForItsDuration() {
+		using (GameHarness game = new GameHarness().StartMain()) {
+			game.Run("tap");
+			Assert.True(game.Shows("_burstParticlePrefab"));
+			game.Run("wait 1.1");
+			Assert.False(game.Shows("_burstParticlePrefab"));
+		}
+	}
 }
