@@ -27,8 +27,13 @@ public class BonusBattleTests {
 		Assert.True(game.Shows(Select + "/_resultPanel"));
 	}
 
+	// The state held for two checks: a board left without a pair is reshuffled right after the
+	// idle state is entered.
 	static void WaitState(GameHarness game, int state) {
-		for (int i = 0; i < 100 && battle.fsmMachine.GetCurrentStateType() != state; i++) game.Run("wait 0.1");
+		for (int i = 0, held = 0; i < 100 && held < 2; i++) {
+			game.Run("wait 0.1");
+			held = battle.fsmMachine.GetCurrentStateType() == state ? held + 1 : 0;
+		}
 		Assert.Equal(state, battle.fsmMachine.GetCurrentStateType());
 	}
 

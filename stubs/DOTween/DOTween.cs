@@ -9,16 +9,13 @@ namespace DG.Tweening
     public delegate T DOGetter<out T>();
     public delegate void DOSetter<in T>(T pNewValue);
 
-    // Same order as DOTween's Ease.
+    // The values the game names, and the default OutQuad, in DOTween's order.
     public enum Ease {
-        Unset, Linear, InSine, OutSine, InOutSine, InQuad, OutQuad, InOutQuad, InCubic, OutCubic, InOutCubic,
-        InQuart, OutQuart, InOutQuart, InQuint, OutQuint, InOutQuint, InExpo, OutExpo, InOutExpo,
-        InCirc, OutCirc, InOutCirc, InElastic, OutElastic, InOutElastic, InBack, OutBack, InOutBack,
-        InBounce, OutBounce, InOutBounce
+        Linear, InSine, InOutSine, OutQuad, InCubic, OutCubic, InExpo, InOutExpo, InCirc, InBounce, OutBounce
     }
     public enum RotateMode { Fast, FastBeyond360 }
-    public enum PathType { Linear, CatmullRom }
-    public enum PathMode { Ignore, Full3D, TopDown2D, Sidescroller2D }
+    public enum PathType { Linear }
+    public enum PathMode { Full3D }
 
     public abstract class Tween
     {
@@ -89,18 +86,16 @@ namespace DG.Tweening
         public void Complete(bool withCallbacks = false) { DoComplete(withCallbacks); }
 
         // Back to the start (start values stay those captured at the first start) and play.
-        public void Restart(bool includeDelay = true, float changeDelayTo = -1) {
+        public void Restart() {
             if (!active) return;
-            if (changeDelayTo >= 0) delay = changeDelayTo;
             backwards = false;
-            if (includeDelay) elapsedDelay = 0;
+            elapsedDelay = 0;
             if (position > 0 || !started) Goto(0, false);
             if (!active) return;
             complete = false;
             playing = true;
         }
 
-        public void Pause() { playing = false; }
         public void PlayForward() { backwards = false; DoPlay(); }
         public void PlayBackwards() { backwards = true; DoPlay(); }
         public float Duration(bool includeLoops = true) { return duration; }
@@ -217,9 +212,6 @@ namespace DG.Tweening
         public static int Complete(object targetOrId, bool withCallbacks = false) {
             return TweenManager.ForTarget(targetOrId, t => t.DoComplete(withCallbacks));
         }
-        public static int Kill(object targetOrId, bool complete = false) {
-            return TweenManager.ForTarget(targetOrId, t => t.Kill(complete));
-        }
 
         // True for live top-level tweens on that target, paused or delayed ones included.
         public static bool IsTweening(object targetOrId, bool alsoCheckIfIsPlaying = false) {
@@ -289,51 +281,27 @@ namespace DG.Tweening
         }
     }
 
-    // Robert Penner's curves, as DOTween's EaseManager evaluates them (default overshoot/period).
+    // Robert Penner's curves, as DOTween's EaseManager evaluates them.
     internal static class EaseCurve
     {
-        const float PI = MathF.PI, S = 1.70158f;
+        const float PI = MathF.PI;
 
         internal static float Eval(Ease e, float t) {
             if (t <= 0) return 0;
             if (t >= 1) return 1;
-            if (e >= Ease.InQuad && e <= Ease.InOutQuint) {
-                int k = e - Ease.InQuad, p = 2 + k / 3;
-                switch (k % 3) {
-                    case 0: return MathF.Pow(t, p);
-                    case 1: return 1 - MathF.Pow(1 - t, p);
-                    default: return t < 0.5f ? 0.5f * MathF.Pow(2 * t, p) : 1 - 0.5f * MathF.Pow(2 - 2 * t, p);
-                }
-            }
             switch (e) {
+                case Ease.OutQuad: return 1 - MathF.Pow(1 - t, 2);
+                case Ease.InCubic: return MathF.Pow(t, 3);
+                case Ease.OutCubic: return 1 - MathF.Pow(1 - t, 3);
                 case Ease.InSine: return 1 - MathF.Cos(t * PI / 2);
-                case Ease.OutSine: return MathF.Sin(t * PI / 2);
                 case Ease.InOutSine: return -0.5f * (MathF.Cos(PI * t) - 1);
                 case Ease.InExpo: return MathF.Pow(2, 10 * (t - 1));
-                case Ease.OutExpo: return 1 - MathF.Pow(2, -10 * t);
                 case Ease.InOutExpo:
                     return t < 0.5f ? 0.5f * MathF.Pow(2, 10 * (2 * t - 1)) : 0.5f * (2 - MathF.Pow(2, -10 * (2 * t - 1)));
                 case Ease.InCirc: return 1 - MathF.Sqrt(1 - t * t);
-                case Ease.OutCirc: return MathF.Sqrt(1 - (t - 1) * (t - 1));
-                case Ease.InOutCirc:
-                    return t < 0.5f ? 0.5f * (1 - MathF.Sqrt(1 - 4 * t * t)) : 0.5f * (MathF.Sqrt(1 - (2 * t - 2) * (2 * t - 2)) + 1);
-                case Ease.InElastic: { float u = t - 1; return -(MathF.Pow(2, 10 * u) * MathF.Sin((u - 0.075f) * 2 * PI / 0.3f)); }
-                case Ease.OutElastic: return MathF.Pow(2, -10 * t) * MathF.Sin((t - 0.075f) * 2 * PI / 0.3f) + 1;
-                case Ease.InOutElastic: {
-                    float u = 2 * t - 1, w = MathF.Sin((u - 0.1125f) * 2 * PI / 0.45f);
-                    return u < 0 ? -0.5f * MathF.Pow(2, 10 * u) * w : 0.5f * MathF.Pow(2, -10 * u) * w + 1;
-                }
-                case Ease.InBack: return t * t * ((S + 1) * t - S);
-                case Ease.OutBack: { float u = t - 1; return u * u * ((S + 1) * u + S) + 1; }
-                case Ease.InOutBack: {
-                    float s = S * 1.525f, u = 2 * t;
-                    if (u < 1) return 0.5f * u * u * ((s + 1) * u - s);
-                    u -= 2; return 0.5f * (u * u * ((s + 1) * u + s) + 2);
-                }
                 case Ease.InBounce: return 1 - OutBounce(1 - t);
                 case Ease.OutBounce: return OutBounce(t);
-                case Ease.InOutBounce: return t < 0.5f ? 0.5f * (1 - OutBounce(1 - 2 * t)) : 0.5f * OutBounce(2 * t - 1) + 0.5f;
-                default: return t;  // Linear, Unset
+                default: return t;  // Linear
             }
         }
 

@@ -1,6 +1,5 @@
 // Stand-in for DOTween Pro's DOTweenAnimation component (DG.Tweening), a Unity plug-in absent here.
 using UnityEngine;
-using UnityEngine.UI;
 
 namespace DG.Tweening
 {
@@ -8,13 +7,9 @@ namespace DG.Tweening
     // call that needs it. Like the real one it targets the GameObject and, once killed, calls do nothing.
     public class DOTweenAnimation : MonoBehaviour
     {
-        public string animationType = "LocalMove";  // LocalMove, Move, LocalRotate, Scale, Fade, Color
+        public string animationType = "LocalMove";  // LocalMove, Scale
         public Vector3 endValueV3;
-        public float endValueFloat;
-        public Color endValueColor = new Color(1, 1, 1, 1);
         public float duration = 1;
-        public float delay;
-        public Ease easeType = Ease.OutQuad;
         public bool autoPlay = true;
         public bool autoKill = true;
 
@@ -28,21 +23,12 @@ namespace DG.Tweening
                 _created = true;
                 Tweener tw;
                 Transform tr = transform;
-                Graphic g = GetComponent<Graphic>();
                 switch (animationType) {
-                    case "Move": tw = ShortcutExtensions.DOMove(tr, endValueV3, duration); break;
-                    case "LocalRotate": tw = tr.DOLocalRotate(endValueV3, duration); break;
                     case "Scale": tw = tr.DOScale(endValueV3, duration); break;
-                    case "Fade":
-                    case "Color":
-                        if (g == null) return null;
-                        tw = ShortcutExtensions.GraphicColor(g, animationType == "Fade" ? new Color(0, 0, 0, endValueFloat) : endValueColor,
-                            duration, animationType == "Fade");
-                        break;
                     default: tw = tr.DOLocalMove(endValueV3, duration); break;
                 }
                 tw.target = gameObject;
-                tw.SetEase(easeType).SetDelay(delay).SetAutoKill(autoKill);
+                tw.SetAutoKill(autoKill);
                 tw.playing = autoPlay;
                 _tween = tw;
             }

@@ -32,9 +32,6 @@ namespace DG.Tweening
         public static Tweener DOLocalMoveZ(this Transform t, float endValue, float duration, bool snapping = false) {
             return F(t, duration, () => t.localPosition.z, z => { var p = t.localPosition; p.z = z; t.localPosition = p; }, endValue);
         }
-        internal static Tweener DOMove(Transform t, Vector3 endValue, float duration) {
-            return V3(t, duration, () => t.position, v => t.position = v, endValue);
-        }
 
         // Fast turns each Euler axis the short way; FastBeyond360 turns by the literal difference.
         public static Tweener DOLocalRotate(this Transform t, Vector3 endValue, float duration, RotateMode mode = RotateMode.Fast) {
@@ -168,9 +165,9 @@ namespace DG.Tweening
         }
 
         // Look-ups by target (top-level tweens only, as in DOTween: nested ones belong to their sequence).
-        public static int DOKill(this Component target, bool complete = false) { return DOTween.Kill(target, complete); }
+        public static int DOKill(this Component target, bool complete = false) { return TweenManager.ForTarget(target, t => t.Kill(complete)); }
         public static int DOComplete(this Component target, bool withCallbacks = false) { return DOTween.Complete(target, withCallbacks); }
-        public static int DOPause(this Component target) { return TweenManager.ForTarget(target, t => t.Pause()); }
+        public static int DOPause(this Component target) { return TweenManager.ForTarget(target, t => t.playing = false); }
         public static int DOPlay(this Component target) { return TweenManager.ForTarget(target, t => t.DoPlay()); }
     }
 }

@@ -10,8 +10,6 @@ namespace Spine {
 
 		private float[] curves;
 
-		public int FrameCount { get { return curves.Length / BEZIER_SIZE + 1; } }
-
 		public CurveTimeline (int frameCount) {
 			curves = new float[System.Math.Max(0, frameCount - 1) * BEZIER_SIZE];
 		}

@@ -46,8 +46,6 @@ namespace UnityEngine
             Engine.loads.Add(op);
             return op;
         }
-
-        public static void LoadLevel(string levelName) { Engine.LoadScene(levelName); }
     }
 
     public class AsyncOperation : YieldInstruction
@@ -56,7 +54,6 @@ namespace UnityEngine
         internal int frame;
 
         public bool isDone { get; internal set; }
-        public float progress { get { return isDone ? 1f : 0.9f; } }
         public bool allowSceneActivation { get; set; } = true;
         public int priority { get; set; }
 
@@ -72,13 +69,9 @@ namespace UnityEngine
     {
         readonly byte[] _bytes;
 
-        public TextAsset() : this("") { }
-        public TextAsset(string text) { _bytes = System.Text.Encoding.UTF8.GetBytes(text ?? ""); }
         internal TextAsset(byte[] bytes) { _bytes = bytes; }
 
         public string text { get { return System.Text.Encoding.UTF8.GetString(_bytes).TrimStart('\uFEFF'); } }
-        public byte[] bytes { get { return (byte[])_bytes.Clone(); } }
-        public override string ToString() { return text; }
     }
 
     // Unity's Resources folder is Resources/ beside the program.
@@ -87,7 +80,6 @@ namespace UnityEngine
         internal static string Root { get { return Path.Combine(AppContext.BaseDirectory, "Resources"); } }
 
         public static T Load<T>(string path) where T : Object { return Load(path, typeof(T)) as T; }
-        public static Object Load(string path) { return Load(path, typeof(Object)); }
 
         public static Object Load(string path, Type type) {
             if (type == typeof(GameObject)) return Prefabs.Load(path);

@@ -45,7 +45,6 @@ namespace UnityEngine
             behaviours.RemoveAll(b => b.destroyed);
             Behaviour[] all = behaviours.ToArray();
             foreach (Behaviour b in all) if (b.started && b.isActiveAndEnabled) Send(b, Messages.Of(b).Update);
-            foreach (Behaviour b in all) if (b.started && b.isActiveAndEnabled) Send(b, Messages.Of(b).LateUpdate);
             foreach (Behaviour b in all) if (b.isActiveAndEnabled) Send(b, Messages.Of(b).OnGUI);
 
             foreach (AsyncOperation op in loads.ToArray()) {
@@ -95,7 +94,7 @@ namespace UnityEngine
 
         internal sealed class Messages
         {
-            public MethodInfo Awake, OnEnable, OnDisable, Start, Update, LateUpdate, OnGUI, OnDestroy, OnLevelWasLoaded;
+            public MethodInfo Awake, OnEnable, OnDisable, Start, Update, OnGUI, OnLevelWasLoaded;
             static readonly Dictionary<Type, Messages> cache = new Dictionary<Type, Messages>();
 
             public static Messages Of(Behaviour b) {
@@ -105,8 +104,7 @@ namespace UnityEngine
                 m = new Messages {
                     Awake = FindMethod(t, "Awake", Type.EmptyTypes), OnEnable = FindMethod(t, "OnEnable", Type.EmptyTypes),
                     OnDisable = FindMethod(t, "OnDisable", Type.EmptyTypes), Start = FindMethod(t, "Start", Type.EmptyTypes),
-                    Update = FindMethod(t, "Update", Type.EmptyTypes), LateUpdate = FindMethod(t, "LateUpdate", Type.EmptyTypes),
-                    OnGUI = FindMethod(t, "OnGUI", Type.EmptyTypes), OnDestroy = FindMethod(t, "OnDestroy", Type.EmptyTypes),
+                    Update = FindMethod(t, "Update", Type.EmptyTypes), OnGUI = FindMethod(t, "OnGUI", Type.EmptyTypes),
                     OnLevelWasLoaded = FindMethod(t, "OnLevelWasLoaded", new[] { typeof(int) }),
                 };
                 cache[t] = m;
@@ -190,7 +188,7 @@ namespace UnityEngine
             Component c = o as Component;
             if (go != null) {
                 if (messages && go.activeInHierarchy) Deactivate(go);
-                MarkDestroyed(go, messages);
+                MarkDestroyed(go);
                 Transform p = go.transform.parentT;
                 if (p != null) p.children.Remove(go.transform);
                 else roots.Remove(go);
@@ -199,7 +197,6 @@ namespace UnityEngine
                 Behaviour b = c as Behaviour;
                 if (b != null && messages) {
                     if (b.live) { b.live = false; Send(b, Messages.Of(b).OnDisable); }
-                    if (b.awoken) Send(b, Messages.Of(b).OnDestroy);
                 }
                 foreach (Coroutine co in coroutines) if (co.owner == c) co.done = true;
                 c.go.components.Remove(c);
@@ -209,15 +206,13 @@ namespace UnityEngine
             }
         }
 
-        static void MarkDestroyed(GameObject go, bool messages) {
+        static void MarkDestroyed(GameObject go) {
             foreach (Component c in go.components) {
-                Behaviour b = c as Behaviour;
-                if (messages && b != null && b.awoken) Send(b, Messages.Of(b).OnDestroy);
                 foreach (Coroutine co in coroutines) if (co.owner == c) co.done = true;
                 c.destroyed = true;
             }
             go.destroyed = true;
-            foreach (Transform t in go.transform.children) MarkDestroyed(t.go, messages);
+            foreach (Transform t in go.transform.children) MarkDestroyed(t.go);
         }
 
         // ---- finding ----
@@ -360,9 +355,7 @@ namespace UnityEngine
         static float _timeScale = 1f;
         public static float time { get { return (float)Engine.gameTime; } }
         public static float deltaTime { get; internal set; } = Engine.FrameTime;
-        public static float unscaledDeltaTime { get { return Engine.FrameTime; } }
         public static float realtimeSinceStartup { get { return (float)Engine.realTime; } }
-        public static int frameCount { get { return Engine.frameCount; } }
         public static float timeScale { get { return _timeScale; } set { _timeScale = Math.Max(0f, value); } }
     }
 
@@ -376,8 +369,6 @@ namespace UnityEngine
         public static Vector3 mousePosition { get; internal set; }
         public static bool GetKeyDown(KeyCode key) { return keys.Contains(key); }
         public static bool GetKey(KeyCode key) { return keys.Contains(key); }
-        public static bool GetKeyUp(KeyCode key) { return false; }
-        public static bool GetMouseButtonDown(int button) { return keys.Contains(KeyCode.Mouse0 + button); }
         public static Touch GetTouch(int index) {
             if (index >= touchCount) throw new ArgumentException("Index out of bounds.");
             return touch;

@@ -13,11 +13,7 @@ namespace UnityEngine
         string _name;
         Transform _transform;
 
-        public GameObject() : this("New Game Object") { }
         public GameObject(string name) : this(name, null, false) { }
-        public GameObject(string name, params Type[] components) : this(name) {
-            foreach (Type t in components) AddComponent(t);
-        }
 
         // A new object under parent (local values zero), or a scene root, or a template root.
         internal GameObject(string name, Transform parent, bool template) {
@@ -66,17 +62,6 @@ namespace UnityEngine
         public Component GetComponent(string type) {
             foreach (Component c in components) if ((c.GetType().Name == type || c.GetType().FullName == type) && !c.destroyed) return c;
             return null;
-        }
-
-        public T[] GetComponents<T>() {
-            var list = new List<T>();
-            foreach (Component c in components) if (c is T && !c.destroyed) list.Add((T)(object)c);
-            return list.ToArray();
-        }
-
-        public T GetComponentInChildren<T>() {
-            T[] all = GetComponentsInChildren<T>(false);
-            return all.Length > 0 ? all[0] : default(T);
         }
 
         public T[] GetComponentsInChildren<T>() { return GetComponentsInChildren<T>(false); }

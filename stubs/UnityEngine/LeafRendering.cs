@@ -21,9 +21,6 @@ namespace UnityEngine
 
     public class Sprite : Object
     {
-        public Texture2D texture { get; private set; }
-        public Rect rect { get; private set; }
-
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) {
             // As Unity: a rect outside the texture gives no sprite.
             if (texture == null || rect.x < 0 || rect.y < 0 || rect.x + rect.width > texture.width || rect.y + rect.height > texture.height) {
@@ -31,7 +28,7 @@ namespace UnityEngine
                     rect.x, rect.y, rect.width, rect.height, texture == null ? 0 : texture.width, texture == null ? 0 : texture.height));
                 return null;
             }
-            return new Sprite { texture = texture, rect = rect };
+            return new Sprite();
         }
     }
 
@@ -133,8 +130,6 @@ namespace UnityEngine
     {
         public float duration = 1f;
 
-        public bool isPlaying { get; private set; }
-
-        public void Play() { isPlaying = true; }
+        public void Play() { }
     }
 }

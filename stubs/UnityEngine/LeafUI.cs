@@ -40,7 +40,6 @@ namespace UnityEngine.UI
         readonly List<Action<bool>> _listeners = new List<Action<bool>>();
 
         public void AddListener(Action<bool> call) { _listeners.Add(call); }
-        public void RemoveListener(Action<bool> call) { _listeners.Remove(call); }
         public void Invoke(bool value) {
             foreach (var call in _listeners.ToArray()) call(value);
         }

@@ -25,7 +25,6 @@ namespace UnityEngine
         static readonly TimeSpan RequestTimeout = TimeSpan.FromSeconds(30);
         static readonly HttpClient client = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false, UseProxy = false }) { Timeout = RequestTimeout };
 
-        readonly string _url;
         readonly Task _task;
         byte[] _bytes = new byte[0];
         string _error;
@@ -35,7 +34,6 @@ namespace UnityEngine
         public WWW(string url) : this(url, null) { }
 
         public WWW(string url, WWWForm form) {
-            _url = url;
             if (url != null && url.StartsWith("file://", StringComparison.OrdinalIgnoreCase)) {
                 ReadFile(url.Substring("file://".Length));
                 return;
@@ -49,10 +47,8 @@ namespace UnityEngine
             _task = Task.Run(() => Send(target, form));
         }
 
-        public string url { get { return _url; } }
         public bool isDone { get { return _done; } }
         public string error { get { return _done ? _error : null; } }
-        public byte[] bytes { get { return _done ? _bytes : new byte[0]; } }
         public string text { get { return _done ? Encoding.UTF8.GetString(_bytes) : ""; } }
 
         public Texture2D texture {

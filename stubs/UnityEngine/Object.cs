@@ -28,8 +28,6 @@ namespace UnityEngine
 
         // Takes effect at the end of the frame.
         public static void Destroy(Object obj) { if (!IsNull(obj)) Engine.destroys.Add(obj); }
-        public static void Destroy(Object obj, float t) { Destroy(obj); }
-        public static void DestroyImmediate(Object obj) { if (!IsNull(obj)) Engine.DestroyNow(obj, false); }
 
         public static void DontDestroyOnLoad(Object target) {
             GameObject go = target as GameObject ?? (target is Component ? ((Component)target).gameObject : null);
@@ -57,12 +55,7 @@ namespace UnityEngine
             foreach (Object o in Engine.FindAll(typeof(T), false)) return (T)o;
             return null;
         }
-        public static Object FindObjectOfType(Type type) {
-            foreach (Object o in Engine.FindAll(type, false)) return o;
-            return null;
-        }
         public static Object[] FindObjectsOfType(Type type) { return Engine.ToArray(Engine.FindAll(type, false), type); }
-        public static T[] FindObjectsOfType<T>() where T : Object { return (T[])FindObjectsOfType(typeof(T)); }
     }
 
     public class Component : Object
@@ -74,12 +67,7 @@ namespace UnityEngine
         public override string name { get { return go != null ? go.name : base.name; } set { if (go != null) go.name = value; else base.name = value; } }
 
         public T GetComponent<T>() { return go.GetComponent<T>(); }
-        public Component GetComponent(Type type) { return go.GetComponent(type); }
-        public Component GetComponent(string type) { return go.GetComponent(type); }
-        public T[] GetComponents<T>() { return go.GetComponents<T>(); }
-        public T GetComponentInChildren<T>() { return go.GetComponentInChildren<T>(); }
         public T[] GetComponentsInChildren<T>() { return go.GetComponentsInChildren<T>(false); }
-        public T[] GetComponentsInChildren<T>(bool includeInactive) { return go.GetComponentsInChildren<T>(includeInactive); }
     }
 
     public class Behaviour : Component
@@ -115,10 +103,6 @@ namespace UnityEngine
 
         public void StopCoroutine(Coroutine routine) { if (routine != null) routine.done = true; }
 
-        public void StopAllCoroutines() {
-            foreach (Coroutine co in Engine.coroutines) if (co.owner == this) co.done = true;
-        }
-
         // Invokes run on game time, even while the object is inactive, until cancelled or destroyed.
         public void Invoke(string methodName, float time) { InvokeRepeating(methodName, time, -1f); }
 
@@ -131,8 +115,6 @@ namespace UnityEngine
             Engine.invokes.Add(new Engine.Invocation { owner = this, method = m, at = Engine.gameTime + time, repeat = repeatRate });
         }
 
-        public void CancelInvoke() { Engine.invokes.RemoveAll(i => i.owner == this); }
         public void CancelInvoke(string methodName) { Engine.invokes.RemoveAll(i => i.owner == this && i.method.Name == methodName); }
-        public bool IsInvoking(string methodName) { return Engine.invokes.Exists(i => i.owner == this && i.method.Name == methodName); }
     }
 }

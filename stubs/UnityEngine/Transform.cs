@@ -27,7 +27,6 @@ namespace UnityEngine
             set { m_LocalRotation = parentT == null ? value : Quaternion.Inverse(parentT.rotation) * value; }
         }
 
-        public Vector3 eulerAngles { get { return rotation.eulerAngles; } set { rotation = Quaternion.Euler(value); } }
         public Vector3 lossyScale { get { return parentT == null ? m_LocalScale : Vector3.Scale(parentT.lossyScale, m_LocalScale); } }
 
         public Vector3 TransformPoint(Vector3 p) {
@@ -79,10 +78,6 @@ namespace UnityEngine
             Engine.ActiveChanged(go, was);
         }
 
-        public int GetSiblingIndex() {
-            return parentT != null ? parentT.children.IndexOf(this) : Engine.roots.IndexOf(go);
-        }
-
         // -1 (or any index past the end) moves it to the end.
         public void SetSiblingIndex(int index) {
             if (parentT == null) {
@@ -96,7 +91,6 @@ namespace UnityEngine
         }
 
         public void SetAsLastSibling() { SetSiblingIndex(-1); }
-        public void SetAsFirstSibling() { SetSiblingIndex(0); }
 
         // Path of child names, "a/b".
         public Transform Find(string path) {
@@ -112,11 +106,6 @@ namespace UnityEngine
 
         public Transform FindChild(string path) { return Find(path); }
 
-        public bool IsChildOf(Transform p) {
-            for (Transform t = this; t != null; t = t.parentT) if (t == p) return true;
-            return false;
-        }
-
         public IEnumerator GetEnumerator() { return new List<Transform>(children).GetEnumerator(); }
     }
 
@@ -125,9 +114,5 @@ namespace UnityEngine
         [SerializeField] Vector2 m_SizeDelta = new Vector2(100, 100);
 
         public Vector2 sizeDelta { get { return m_SizeDelta; } set { m_SizeDelta = value; } }
-        public Vector2 anchoredPosition {
-            get { return new Vector2(localPosition.x, localPosition.y); }
-            set { localPosition = new Vector3(value.x, value.y, localPosition.z); }
-        }
     }
 }
