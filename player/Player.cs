@@ -107,7 +107,7 @@ public static class Player {
             GameObject go = null;
             if (command == "click" || command == "drag" || command == "type" || (command == "show" && words.Length > 1)) {
                 if (words.Length < 2) { Usage(); return; }
-                go = FindPath(words[1]);
+                go = Engine.Find(words[1]);
                 if (go == null) { Console.WriteLine("no object " + words[1]); return; }
                 if (command != "show" && !go.activeInHierarchy) { Console.WriteLine("inactive " + words[1]); return; }
             }
@@ -196,44 +196,6 @@ public static class Player {
         SkeletonAnimation anim = go.GetComponent<SkeletonAnimation>();
         if (anim != null && anim.enabled && !string.IsNullOrEmpty(anim.AnimationName)) parts.Add("anim " + anim.AnimationName);
         return parts.Count == 0 ? "" : " [" + string.Join(", ", parts) + "]";
-    }
-    #endregion
-
-    #region paths
-    /// <summary>
-    /// "A/b/c": A is a scene root, else the first object anywhere of that name (breadth-first); each
-    /// later name a child, else a descendant (breadth-first). "x" also matches "x(Clone)"; active
-    /// objects win. Null when nothing matches.
-    /// </summary>
-    public static GameObject FindPath(string path) {
-        string[] names = path.Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries);
-        if (names.Length == 0) return null;
-        GameObject go = Pick(Engine.Roots, names[0]);
-        for (int i = 1; i < names.Length && go != null; i++) go = Pick(Children(go), names[i]);
-        return go;
-    }
-
-    // Among the objects, else their descendants; an active match before an inactive one.
-    static GameObject Pick(IEnumerable<GameObject> objects, string name) {
-        List<GameObject> list = new List<GameObject>(objects);
-        return Match(list, name, false, true) ?? Match(list, name, true, true) ?? Match(list, name, false, false) ?? Match(list, name, true, false);
-    }
-
-    // The first object named so (deep: breadth-first through the descendants too).
-    static GameObject Match(List<GameObject> objects, string name, bool deep, bool activeOnly) {
-        Queue<GameObject> queue = new Queue<GameObject>(objects);
-        while (queue.Count > 0) {
-            GameObject go = queue.Dequeue();
-            if ((go.name == name || go.name == name + "(Clone)") && (go.activeInHierarchy || !activeOnly)) return go;
-            if (deep) foreach (GameObject child in Children(go)) queue.Enqueue(child);
-        }
-        return null;
-    }
-
-    static List<GameObject> Children(GameObject go) {
-        List<GameObject> list = new List<GameObject>();
-        for (int i = 0; i < go.transform.childCount; i++) list.Add(go.transform.GetChild(i).gameObject);
-        return list;
     }
     #endregion
 }

@@ -51,7 +51,7 @@ public sealed class GameHarness : IDisposable {
 
 	public string output { get { return _output.ToString(); } }
 
-	public GameObject Find(string path) { return Player.FindPath(path); }
+	public GameObject Find(string path) { return Engine.Find(path); }
 
 	public bool Shows(string path) { GameObject go = Find(path); return go != null && go.activeInHierarchy; }
 

@@ -253,22 +253,37 @@ namespace UnityEngine
 
         public static IEnumerable<GameObject> Roots { get { return roots.ToArray(); } }
 
-        // "A/b/c": the first name matches an object anywhere in the scene (a root first), the others its
-        // children; each name matches "x" or "x(Clone)". An active match wins over an inactive one.
+        // "A/b/c": A is a scene root, else the first object anywhere of that name (breadth-first); each
+        // later name a child, else a descendant (breadth-first). "x" also matches "x(Clone)"; active
+        // objects win. Null when nothing matches.
         public static GameObject Find(string path) {
-            string[] parts = path.Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries);
-            if (parts.Length == 0) return null;
-            var found = new List<GameObject>();
-            foreach (GameObject go in AllObjects(true)) if (Match(go, parts[0])) Descend(go, parts, 1, found);
-            foreach (GameObject go in found) if (go.activeInHierarchy) return go;
-            return found.Count > 0 ? found[0] : null;
+            string[] names = path.Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries);
+            if (names.Length == 0) return null;
+            GameObject go = Pick(new List<GameObject>(roots), names[0]);
+            for (int i = 1; i < names.Length && go != null; i++) go = Pick(Children(go), names[i]);
+            return go;
         }
 
-        static bool Match(GameObject go, string name) { return go.name == name || go.name == name + "(Clone)"; }
+        // Among the objects, else their descendants; an active match before an inactive one.
+        static GameObject Pick(List<GameObject> objects, string name) {
+            return Match(objects, name, false, true) ?? Match(objects, name, true, true) ?? Match(objects, name, false, false) ?? Match(objects, name, true, false);
+        }
 
-        static void Descend(GameObject go, string[] parts, int i, List<GameObject> found) {
-            if (i == parts.Length) { found.Add(go); return; }
-            foreach (Transform t in go.transform.children) if (Match(t.go, parts[i])) Descend(t.go, parts, i + 1, found);
+        // The first object named so (deep: breadth-first through the descendants too).
+        static GameObject Match(List<GameObject> objects, string name, bool deep, bool activeOnly) {
+            Queue<GameObject> queue = new Queue<GameObject>(objects);
+            while (queue.Count > 0) {
+                GameObject go = queue.Dequeue();
+                if ((go.name == name || go.name == name + "(Clone)") && (go.activeInHierarchy || !activeOnly)) return go;
+                if (deep) foreach (GameObject child in Children(go)) queue.Enqueue(child);
+            }
+            return null;
+        }
+
+        static List<GameObject> Children(GameObject go) {
+            List<GameObject> list = new List<GameObject>();
+            foreach (Transform t in go.transform.children) list.Add(t.go);
+            return list;
         }
 
         // Pointer down, up and click, each to the nearest object (go or a parent) with an enabled handler.
