@@ -199,8 +199,8 @@ public class PauseView : MonoBehaviour
     }
 
     /// <summary>
-    /// stickType 1 is free; 2 to 5 cost 100, 180, 240 and 300 diamonds. Any other value, e.g. 0,
-    /// returns to the main screen without charging.
+    /// stickType 1 is free; 2 to 5 use one owned wand (items 5 to 8), else cost 100, 180, 240 and
+    /// 300 diamonds. Any other value, e.g. 0, returns to the main screen without charging.
     /// </summary>
     void OnSelectViewClose(int stickType)
     {
@@ -212,18 +212,20 @@ public class PauseView : MonoBehaviour
             case 1:
                 break;
             case 2:
-                // Deducted with no balance check here; enough diamonds must already be ensured by
-                // SelectView, which reports shortfalls through onLackMoney.
-                dataService.diamond -= 100;
+                if (dataService.GetItemNum(5) > 0) dataService.ConsumeItem(5, 1);
+                else dataService.diamond -= 100;
                 break;
             case 3:
-                dataService.diamond -= 180;
+                if (dataService.GetItemNum(6) > 0) dataService.ConsumeItem(6, 1);
+                else dataService.diamond -= 180;
                 break;
             case 4:
-                dataService.diamond -= 240;
+                if (dataService.GetItemNum(7) > 0) dataService.ConsumeItem(7, 1);
+                else dataService.diamond -= 240;
                 break;
             case 5:
-                dataService.diamond -= 300;
+                if (dataService.GetItemNum(8) > 0) dataService.ConsumeItem(8, 1);
+                else dataService.diamond -= 300;
                 break;
             default:
                 GotoMain();

@@ -334,6 +334,13 @@ public class NormalBattleTests {
 			Assert.Equal(0, Manager.score);
 			Assert.Equal(1, State);
 		}
+		using (GameHarness game = Resume(3, 3000, STRIPES, d => { d.AddItem(5, 1); d.diamond = 15; })) {
+			game.Run("click BattleRoundStageView/btnPause", "wait 0.5", "click PauseView/btnRetry", "wait 0.5",
+				"click SelectView/_btnBanner2", "click SelectView/_btnStart", "wait 0.5");
+			Assert.Equal(1, Manager.levelInfo.level);
+			Assert.Equal(500, Manager.score);
+			Assert.Equal(new[] { 0, 15 }, new[] { Data.GetItemNum(5), Data.diamond });
+		}
 	}
 
 	[Fact]
