@@ -49,6 +49,7 @@ public class RankingView : MonoBehaviour {
 		}
 
 		EventListener.Get(_btnReturn).onClick += OnBtnReturnClick;
+		InvokeRepeating("UpdateRankingRestTimeDisplay", 0, 1);
 	}
 
 	private void UpdateRankingRestTimeDisplay () {

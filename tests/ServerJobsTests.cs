@@ -98,6 +98,15 @@ public class ServerJobsTests : IDisposable {
 			Assert.Equal(3, Count(screen, "_templateRankingRow(Clone)"));
 			Assert.Equal(1, Count(screen, "[image rankingRowBgHolder.1]"));
 			Assert.Matches("_nickname \\[\"Lily\"\\]\\s+_score \\[\"1200\"\\]\\s+_rankingIndex \\[\"2\"\\]\\s+_flagDev \\[[^\\]]*\\]\\s+_bg \\[image rankingRowBgHolder.1\\]", screen);
+			// The time left in the day counts down: hours:minutes, then minutes:seconds in the last hour.
+			data.realTimestamp = 86400 * 20000 - 9030;
+			game.Run("wait 1");
+			Assert.Equal("02:30", game.Text("RankingView/_rankingRestCountDown"));
+			game.Run("wait 60");
+			Assert.Equal("02:29", game.Text("RankingView/_rankingRestCountDown"));
+			data.realTimestamp = 86400 * 20000 - 2730;
+			game.Run("wait 1");
+			Assert.Matches("^45:[0-5][0-9]$", game.Text("RankingView/_rankingRestCountDown"));
 			game.Run("click RankingView/_btnReturn", "wait 0.1");
 			Assert.Null(Engine.Find("RankingView"));
 			Assert.True(game.Shows("StartView"));
