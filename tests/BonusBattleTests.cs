@@ -350,6 +350,24 @@ public class BonusBattleTests {
 		}
 	}
 
+	// A lone piece clicked (nothing happens) leaves no key behind for the next item piece: that
+	// clears its cells and no new item piece is made.
+	[Fact]
+	public void ALonePieceBeforeAnItemPieceMakesNoItemPiece() {
+		using (GameHarness game = new GameHarness().StartMain()) {
+			EnterBonus(game);
+			StartBattle(game);
+			Arrange(5, new Dictionary<int, int> { { Key(4, 4), 10 }, { Key(9, 9), 1 } });   // one pair: no reshuffle
+			Click(game, Key(0, 0));
+			WaitState(game, 2);
+			Click(game, Key(4, 4));
+			Assert.Equal(9, battle.comboElfViews.Count);
+			WaitState(game, 2);
+			Assert.DoesNotContain(battle.view.activeElfs.Values, e => e.isItem);
+			Assert.Equal(100, battle.view.activeElfs.Count);
+		}
+	}
+
 	// Intercepts the prize draw (Utils.RandomRange(0, 10000)) with given values; other draws stay random.
 	sealed class PrizeDraw : System.Random {
 		public readonly Queue<int> draws = new Queue<int>();

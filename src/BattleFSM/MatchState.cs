@@ -46,7 +46,8 @@ namespace BattleFSM
             } // end of if
 
             // 记录可合成的道具
-            if (this.battleManager.battleType == 2 &&
+            if (this._checkComboNum > 1 &&
+                this.battleManager.battleType == 2 &&
                 this._focusElfView.combinable)
             {
                 this.battleManager.futureItemElfKey = this._focusElfView.elfKey;
