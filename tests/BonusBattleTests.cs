@@ -149,6 +149,15 @@ public class BonusBattleTests {
 			Assert.True(battle.score > 125);
 			Assert.Equal(1, battle.stepNum);   // an item piece takes no step
 			Assert.Equal(100, battle.view.activeElfs.Count);
+
+			// The bottle finds no piece to aim at on a board of item pieces: a colour does nothing, cancel goes back.
+			Arrange(5, battle.view.activeElfs.Keys.ToDictionary(k => k, k => 10));
+			data.AddItem(3, 1);
+			game.Run("click BonusBattleStageView/btnItemBottle", "wait 0.5");
+			Assert.True(game.Shows("ItemUsingTipView"));
+			game.Run("click ItemUsingTipView/_btnRedElf", "click ItemUsingTipView/_btnCancel", "wait 0.5");
+			Assert.Null(Engine.Find("ItemUsingTipView"));
+			Assert.Equal(2, battle.fsmMachine.GetCurrentStateType());
 		}
 	}
 

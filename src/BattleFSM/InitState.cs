@@ -261,20 +261,20 @@ namespace BattleFSM
                 // Each step starts where the previous one ends, so the offsets must stay
                 // consistent with the durations.
                 this._seq.Insert(0 + baseDelay, elf.transform.DOLocalMoveY(Constants.battleOpeningPosPath[0, elfRow], 0.01f).SetEase(Ease.Linear));
-                this._seq.Insert(0.01f + baseDelay, elf.transform.DOLocalMoveY(Constants.battleOpeningPosPath[1, elfRow], 0.3f)).SetEase(Ease.Linear);
-                this._seq.Insert(0.31f + baseDelay, elf.transform.DOLocalMoveY(Constants.battleOpeningPosPath[2, elfRow], 0.1f)).SetEase(Ease.Linear);
-                this._seq.Insert(0.41f + baseDelay, elf.transform.DOLocalMoveY(Constants.battleOpeningPosPath[3, elfRow], 0.2f)).SetEase(Ease.Linear);
-                this._seq.Insert(0.61f + baseDelay, elf.transform.DOLocalMoveY(Constants.battleOpeningPosPath[4, elfRow], 0.2f)).SetEase(Ease.Linear);
-                this._seq.Insert(0.81f + baseDelay, elf.transform.DOLocalMoveY(Constants.battleOpeningPosPath[5, elfRow], 0.2f)).SetEase(Ease.Linear);
+                this._seq.Insert(0.01f + baseDelay, elf.transform.DOLocalMoveY(Constants.battleOpeningPosPath[1, elfRow], 0.3f).SetEase(Ease.Linear));
+                this._seq.Insert(0.31f + baseDelay, elf.transform.DOLocalMoveY(Constants.battleOpeningPosPath[2, elfRow], 0.1f).SetEase(Ease.Linear));
+                this._seq.Insert(0.41f + baseDelay, elf.transform.DOLocalMoveY(Constants.battleOpeningPosPath[3, elfRow], 0.2f).SetEase(Ease.Linear));
+                this._seq.Insert(0.61f + baseDelay, elf.transform.DOLocalMoveY(Constants.battleOpeningPosPath[4, elfRow], 0.2f).SetEase(Ease.Linear));
+                this._seq.Insert(0.81f + baseDelay, elf.transform.DOLocalMoveY(Constants.battleOpeningPosPath[5, elfRow], 0.2f).SetEase(Ease.Linear));
                 this._seq.Insert(1.01f + baseDelay, elf.transform.DOLocalMoveY(Constants.battleOpeningPosPath[6, elfRow], 0.1f).SetEase(Ease.Linear));
 
-                this._seq.Insert(0 + baseDelay, elf.transform.DOScaleY(Constants.battleOpeningScalePath[0, elfRow], 0.01f)).SetEase(Ease.Linear);
-                this._seq.Insert(0.01f + baseDelay, elf.transform.DOScaleY(Constants.battleOpeningScalePath[1, elfRow], 0.3f)).SetEase(Ease.Linear);
-                this._seq.Insert(0.31f + baseDelay, elf.transform.DOScaleY(Constants.battleOpeningScalePath[2, elfRow], 0.1f)).SetEase(Ease.Linear);
-                this._seq.Insert(0.41f + baseDelay, elf.transform.DOScaleY(Constants.battleOpeningScalePath[3, elfRow], 0.2f)).SetEase(Ease.Linear);
-                this._seq.Insert(0.61f + baseDelay, elf.transform.DOScaleY(Constants.battleOpeningScalePath[4, elfRow], 0.2f)).SetEase(Ease.Linear);
-                this._seq.Insert(0.81f + baseDelay, elf.transform.DOScaleY(Constants.battleOpeningScalePath[5, elfRow], 0.2f)).SetEase(Ease.Linear);
-                this._seq.Insert(1.01f + baseDelay, elf.transform.DOScaleY(Constants.battleOpeningScalePath[6, elfRow], 0.1f)).SetEase(Ease.Linear);
+                this._seq.Insert(0 + baseDelay, elf.transform.DOScaleY(Constants.battleOpeningScalePath[0, elfRow], 0.01f).SetEase(Ease.Linear));
+                this._seq.Insert(0.01f + baseDelay, elf.transform.DOScaleY(Constants.battleOpeningScalePath[1, elfRow], 0.3f).SetEase(Ease.Linear));
+                this._seq.Insert(0.31f + baseDelay, elf.transform.DOScaleY(Constants.battleOpeningScalePath[2, elfRow], 0.1f).SetEase(Ease.Linear));
+                this._seq.Insert(0.41f + baseDelay, elf.transform.DOScaleY(Constants.battleOpeningScalePath[3, elfRow], 0.2f).SetEase(Ease.Linear));
+                this._seq.Insert(0.61f + baseDelay, elf.transform.DOScaleY(Constants.battleOpeningScalePath[4, elfRow], 0.2f).SetEase(Ease.Linear));
+                this._seq.Insert(0.81f + baseDelay, elf.transform.DOScaleY(Constants.battleOpeningScalePath[5, elfRow], 0.2f).SetEase(Ease.Linear));
+                this._seq.Insert(1.01f + baseDelay, elf.transform.DOScaleY(Constants.battleOpeningScalePath[6, elfRow], 0.1f).SetEase(Ease.Linear));
             } // end of foreach
 
             this._seq.Play();
@@ -366,9 +366,8 @@ namespace BattleFSM
 
             this.battleManager.view.bossWarningAnim.gameObject.SetActive(true);
             this.battleManager.view.bossWarningAnim.Reset();
-            // This handler is added each time the method runs and is never removed. Repeated boss
-            // battles on the same view therefore stack handlers, and each one fires the callback
-            // again.
+            // Reset gives the animation a new state, so the handler of an earlier warning is dropped
+            // and this one fires the callback once.
             this.battleManager.view.bossWarningAnim.state.Complete += (state, trackIndex, loopCount) =>
             {
                 callback();

@@ -159,9 +159,12 @@ namespace BattleFSM
 					battleManager.usableItem = Constants.Item.none;
 					battleManager.usableItemTargetElfType = -1;
 					// Cancel puts back the type the bottle preview changed, so the piece shows its
-					// colour from before aiming.
-					_selectedElf.elfType = _selectElfOrigType;
-					_selectedElf.Idle();
+					// colour from before aiming; with no piece picked there is nothing to put back.
+					if(_selectedElf != null)
+					{
+						_selectedElf.elfType = _selectElfOrigType;
+						_selectedElf.Idle();
+					}
 					break;
 				}
 				battleManager.view.UpdateItemPanelInfo();
@@ -245,6 +248,10 @@ namespace BattleFSM
 
 		private void OnElfColorSelect(int targetElfType)
 		{
+			// A colour needs a picked piece; the preselect may have found none.
+			if(_selectedElf == null)
+				return;
+
 			battleManager.usableItemTargetElfType = targetElfType;
 			_selectedElf.elfType = battleManager.usableItemTargetElfType;
 			_selectedElf.Idle ();
