@@ -38,8 +38,8 @@ public class BonusBattleSelectView : MonoBehaviour {
         _lottoAnim.state.SetAnimation(0, "CHOUJIANG2", false);
         string secondAnimName = modeType == 3 ? "CHOUJIANG3" : "CHOUJIANG4";
         _lottoAnim.state.AddAnimation(0, secondAnimName, false, 0);
-        // This handler removes itself when it fires, and the Complete event fires for each
-        // finished animation, so the result panel shows after the first queued animation ends.
+        // The Complete event fires for each finished animation; the handler waits for the mode
+        // reveal queued after the draw, then removes itself and shows the result panel.
         _lottoAnim.state.Complete += OnRandomComplete;
         _txtMonsterHp.text = monsterHp.ToString();
         _flagMode1.SetActive(modeType == 2);
@@ -113,6 +113,8 @@ public class BonusBattleSelectView : MonoBehaviour {
 
     private void OnRandomComplete(Spine.AnimationState state, int trackIndex, int loopCount)
     {
+        if (state.GetCurrent(trackIndex).next != null)
+            return;
         // GetRandCost now includes the increment made in RandomBattle, so the label shows the
         // price of the next reroll.
         _retryCost.text = GetRandCost().ToString();

@@ -124,11 +124,10 @@ public class CellElf : MonoBehaviour
     public void PlayOpeningAnim()
     {
         Tweener subTween = null;
-        // Unlike Move, this expects pos packed as column*10000+y.
-        int column = Mathf.FloorToInt(_pos / 10000f);
-        int destY = _pos % 10000;
+        int column = Mathf.FloorToInt(_pos / 10f);
+        int destY = _pos % 10;
         float duration = 7f;
-        transform.localPosition = new Vector3(column * 10, (100 + destY) * 10, transform.localPosition.z);
+        transform.localPosition = new Vector3(column * 63f, (100 + destY) * 10, transform.localPosition.z);
         Sequence seq = DOTween.Sequence();
         
         Tweener tween = transform.DOLocalMoveY(destY * 62f, duration).SetEase(Ease.InCubic);

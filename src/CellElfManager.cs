@@ -384,7 +384,7 @@ public class CellElfManager : MonoBehaviour {
                 }
             }
 
-            cellsMovedOffset[i % 10] = oldHollowCount;
+            cellsMovedOffset[i / 10] = oldHollowCount;
         }
 
         sequence.OnComplete(delegate () {

@@ -101,6 +101,8 @@ public class DailyRewardsView : MonoBehaviour {
 	#region Private Methods
 	IEnumerator PlayStampAnim(int index) {
 		Transform imgStampTF = _gridTF.FindChild(string.Format("{0}/Stamp", index));
+		// Show has stamped every day up to today; today's waits for this animation to land.
+		imgStampTF.GetComponent<Image>().enabled = false;
 		// Five columns, 114 apart. Day 7 is column 1, row 1, giving offset (114, -114) and
 		// position (-110, 116).
 		float offsetX = 114 * ( (index - 1) % 5 );

@@ -27,10 +27,11 @@ public class DurationLimitView : MonoBehaviour
 
 	void Update ()
 	{
-		// The label refreshes at most once per second of scaled game time, and only after
-		// StartCountdown has been called.
+		// The label refreshes once per second of scaled game time, and only after StartCountdown
+		// has been called; it keeps to whole seconds from the last refresh, so frame overshoot
+		// does not add up and skip a value.
 		if (this._start && Time.time - this._lastTime >= 1f) {
-			this._lastTime = Time.time;
+			this._lastTime += Mathf.Floor (Time.time - this._lastTime);
 
 			switch (this.battleManager.levelInfo.mode) {
 			case BattleConstants.BattleMode.normal:
@@ -73,9 +74,9 @@ public class DurationLimitView : MonoBehaviour
 			this._iconStep.SetActive (false);
 			this._iconTiming.SetActive (true);
 
-			// Before the countdown starts, the value is rounded down from the seconds already
-			// elapsed.
-			UpdateView (Mathf.FloorToInt (this.battleManager.levelInfo.time - this.battleManager.initPastSec));
+			// Before the countdown starts, the value is rounded up from the seconds already
+			// elapsed, as the countdown itself does.
+			UpdateView (Mathf.CeilToInt (this.battleManager.levelInfo.time - this.battleManager.initPastSec));
 			break;
 		}
 		// The countdown never starts in Init; StartCountdown has to be called separately.

@@ -20,7 +20,7 @@ public abstract class FSMState
 	/// <summary>
 	/// Init state
 	/// </summary>
-	public void Init()
+	public virtual void Init()
     {
     }
     

@@ -35,6 +35,9 @@ public class InnerGameSpreadView : MonoBehaviour
 
 	private Dictionary<int, string> _imgs = new Dictionary<int, string>();
 
+	// Banner downloads still running; the image is picked once they have all ended.
+	private int _loadingImgs;
+
 	public DataService dataService { get { return DataService.GetInstance(); }}
 	
 	public string LOCAL_IMGS_DOC
@@ -62,14 +65,14 @@ public class InnerGameSpreadView : MonoBehaviour
 
 		HttpCommunication.GetInstance().Get(INNER_GAMES_DATA_URL, (www) =>
 		{
-			if (!string.IsNullOrEmpty(www.error))
+			// A failed request or an answer that is not JSON leaves no list.
+			var parsedData = string.IsNullOrEmpty(www.error) ? www.text.hashtableFromJson() : null;
+			if (parsedData == null)
 			{
 				PrepareImage();
 				return;
 			}
 
-			var str = www.text;
-			var parsedData = str.hashtableFromJson();
 			var gamesData = parsedData["gamelist"] as ArrayList;
 
 			for (int i = 0, cnt = gamesData.Count; i < cnt; i++)
@@ -89,7 +92,8 @@ public class InnerGameSpreadView : MonoBehaviour
 				CheckLocalImg(data.id, data.img);
 			}
 
-			PrepareImage();
+			if (_loadingImgs == 0)
+				PrepareImage();
 		});
 	}
 
@@ -110,8 +114,8 @@ public class InnerGameSpreadView : MonoBehaviour
 			}
 			else
 			{
-				// Runs on HttpCommunication, since this view is closed before the download ends.
-				HttpCommunication.GetInstance().StartCoroutine(LoadSpreadImg(gameId, imgName, url));
+				_loadingImgs++;
+				StartCoroutine(LoadSpreadImg(gameId, imgName, url));
 			}
 			
 		}
@@ -123,19 +127,27 @@ public class InnerGameSpreadView : MonoBehaviour
 		
 		yield return www;
 
-		if (!System.IO.Directory.Exists(LOCAL_IMGS_DOC))
+		_loadingImgs--;
+		// A failed download is not cached, so it is tried again on the next start.
+		if (string.IsNullOrEmpty(www.error))
 		{
-			System.IO.Directory.CreateDirectory(LOCAL_IMGS_DOC);
+			if (!System.IO.Directory.Exists(LOCAL_IMGS_DOC))
+			{
+				System.IO.Directory.CreateDirectory(LOCAL_IMGS_DOC);
+			}
+
+			var imagePathInSandbox = LOCAL_IMGS_DOC + "/" + imgName;
+			var wwwPath = LOCAL_IMGS_DOC_FOR_WWW + "/" + imgName;
+	
+			// Whatever the source format, the downloaded texture is saved as PNG. The id is added
+			// only after the write.
+			System.IO.File.WriteAllBytes(imagePathInSandbox , www.texture.EncodeToPNG());
+
+			_imgs.Add(gameId, wwwPath);
 		}
 
-		var imagePathInSandbox = LOCAL_IMGS_DOC + "/" + imgName;
-		var wwwPath = LOCAL_IMGS_DOC_FOR_WWW + "/" + imgName;
-	
-		// Whatever the source format, the downloaded texture is saved as PNG. The id is added only
-		// after the write.
-		System.IO.File.WriteAllBytes(imagePathInSandbox , www.texture.EncodeToPNG());
-
-		_imgs.Add(gameId, wwwPath);
+		if (_loadingImgs == 0)
+			PrepareImage();
 	}
 
 	public void Show()

@@ -93,7 +93,8 @@ public class MonsterAvatar : MonoBehaviour
     public void ActHappy(Callback callback)
     {
         Act(MONSTER_HAPPY, true);
-        _animation.state.Complete += delegate (Spine.AnimationState state, int trackIndex, int loopCount) { callback(); };
+        // The happy loop goes on; the callback runs once, at the end of its first loop.
+        _animation.state.Complete += delegate (Spine.AnimationState state, int trackIndex, int loopCount) { if (loopCount == 1) callback(); };
     }
 
     public void ActHappy()

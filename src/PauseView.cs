@@ -153,8 +153,7 @@ public class PauseView : MonoBehaviour
         }
         else
         {
-            // Declining the quit closes the pause view's caller even though this view stays open
-            // and its listeners are already removed.
+            // Declining the quit resumes the battle: the owner's close handler closes this view.
             onClose();
         }
     }

@@ -28,7 +28,8 @@ public class ScreenClickEffect : MonoBehaviour {
 	// Update is called once per frame
 	void Update () {
 		if (BattleFSMManager.GetInstance() == null) {
-			if (Input.touchCount > 0 || Input.GetKeyDown (KeyCode.Mouse0)) {
+			// A held finger bursts once, when it touches down.
+			if ((Input.touchCount > 0 && Input.GetTouch(0).phase == TouchPhase.Began) || Input.GetKeyDown (KeyCode.Mouse0)) {
 				Vector3 pos = Input.touchCount > 0 ? new Vector3(Input.GetTouch(0).position.x, Input.GetTouch(0).position.y, 50f) : new Vector3(Input.mousePosition.x, Input.mousePosition.y, 50f);
 				pos = Camera.main.ScreenToWorldPoint(pos);
 				StartCoroutine(PlayClickFx(pos));
@@ -37,6 +38,7 @@ public class ScreenClickEffect : MonoBehaviour {
 	}
 
 	private IEnumerator PlayClickFx (Vector3 pos) {
+		int clickIndex = _clickIndex;
 		ParticleSystem particle = _burstParticlePool[_clickIndex%PARTICLE_MAX];
 
 		particle.transform.position = pos;
@@ -46,6 +48,8 @@ public class ScreenClickEffect : MonoBehaviour {
 		
 		yield return new WaitForSeconds(particle.duration);
 
-		particle.gameObject.SetActive(false);
+		// A click PARTICLE_MAX later has taken this particle over; its own burst hides it.
+		if (_clickIndex <= clickIndex + PARTICLE_MAX)
+			particle.gameObject.SetActive(false);
 	}
 }

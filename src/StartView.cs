@@ -237,9 +237,10 @@ public class StartView : MonoBehaviour {
 
 	private void OnEarthSceneChange() {
 		_earthAnim.Reset ();
-		// Rotation near 0 degrees is the normal-battle face; any other angle, in practice 180, is
-		// the reward face.
-		if (Mathf.Abs(_earthTF.localRotation.eulerAngles.z) < 5f)
+		// Rotation near 0 degrees (or just under 360) is the normal-battle face; any other angle, in
+		// practice 180, is the reward face.
+		float earthAngle = _earthTF.localRotation.eulerAngles.z;
+		if (earthAngle < 5f || earthAngle > 355f)
 		{
 			_earthAnim.state.SetAnimation (0, "denglu_ditu1", false);
 			_earthAnim.state.AddAnimation (0, "denglu_ditu2", true, 0f);
@@ -715,8 +716,7 @@ public class StartView : MonoBehaviour {
 		var transform = _bonus1View.contentTween.transform;
 		_bonus1View.contentTween.DOKill ();
 		transform.localScale = Vector3.zero;
-		// The delay is always 0.5 seconds; the delay argument is not used.
-		transform.DOScale(Vector3.one, 0.5f).SetEase(Ease.InOutExpo).SetDelay(0.5f).OnComplete(() => {
+		transform.DOScale(Vector3.one, 0.5f).SetEase(Ease.InOutExpo).SetDelay(delay).OnComplete(() => {
 			_bonus1View.SetBtnPurchaseVisible (true);
 		});
 	}

@@ -61,18 +61,18 @@ public class Utils
     }
 
     /// <summary>
-    /// The epoch is treated as UTC and shifted to local time, so subtracting it from a local
-    /// DateTime gives Unix seconds.
+    /// The Unix epoch in UTC; a DateTime is taken to UTC before it is subtracted, so daylight
+    /// saving and offset changes since 1970 do not shift the Unix seconds.
     /// </summary>
-    public static readonly DateTime datetime1970 = new System.DateTime(1970, 1, 1).ToLocalTime();
+    public static readonly DateTime datetime1970 = new System.DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
 
     public static int GetTimestamp(DateTime dt)
     {
-        return (int)(dt - datetime1970).TotalSeconds;
+        return (int)(dt.ToUniversalTime() - datetime1970).TotalSeconds;
     }
 
     public static DateTime Timestamp2DateTime(int timestamp){
-        DateTime dt = datetime1970.AddSeconds (timestamp);
+        DateTime dt = datetime1970.AddSeconds (timestamp).ToLocalTime();
 
         return dt;
     }

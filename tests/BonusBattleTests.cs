@@ -206,6 +206,11 @@ public class BonusBattleTests {
 			StartBattle(game);
 			Lose(game);
 			Assert.True(game.Shows("BonusFailureView/_txtFree"));
+			// The monster's gloat loops on, and what follows it runs once.
+			int gloats = 0;
+			battle.view.monsterAvatar.ActHappy(() => gloats++);
+			game.Run("wait 3.5");
+			Assert.Equal(1, gloats);
 			game.Run("click BonusFailureView/_btnRetry");
 			Assert.False(game.Shows("BonusFailureView"));
 			WaitDraw(game);

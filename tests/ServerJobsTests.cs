@@ -177,6 +177,10 @@ public class ServerJobsTests : IDisposable {
 				"click SelectView/_btnBanner5", "click SelectView/_btnStart", "wait 0.1");
 			Assert.True(game.Shows("BPGoldCoin300View"));
 			Assert.Null(Engine.Find("StoreView"));
+			game.Run("key Escape", "wait 0.1");
+			Assert.Null(Engine.Find("BPGoldCoin300View"));
+			Assert.Null(Engine.Find("SelectView"));
+			Assert.True(game.Shows("StartView"));
 		}
 	}
 
@@ -196,17 +200,31 @@ public class ServerJobsTests : IDisposable {
 		}
 	}
 
+	// Logs the server's requests; with failImages its line for an image throws, so the server
+	// answers that request with an error.
+	sealed class RequestLog : StringWriter {
+		public bool failImages;
+		public override void WriteLine(string line) {
+			lock (this) base.WriteLine(line);
+			if (failImages && line.EndsWith(".png")) throw new IOException("no image");
+		}
+	}
+
 	[Fact]
-	public void CrossPromotionCachesTheImagesThenShowsOnTheNextStartAndOpensMoreGames() {
+	public void CrossPromotionShowsTheDownloadedImagesThenTheCachedOnesAndOpensMoreGames() {
+		RequestLog log = new RequestLog();
+		server.Log = log;
 		using (GameHarness game = Game()) {
 			PlayerPrefs.SetInt("lastGainDailyRewardsTimestamp", Utils.currentTimestamp);
 			game.StartMain();
 			Assert.Contains("allGameList.json", game.output);
 			Assert.True(File.Exists(Path.Combine(game.dataDir, "innerGamesSpeardImgs", "1.png")));
 			Assert.True(File.Exists(Path.Combine(game.dataDir, "innerGamesSpeardImgs", "2.png")));
-			Assert.Null(Engine.Find("InnerGameSpreadView"));
+			Assert.True(game.Shows("InnerGameSpreadView/_content"));
+			game.Run("click InnerGameSpreadView/_btnClose", "wait 0.1");
 
 			game.StartMain();
+			Assert.Equal(2, Count(log.ToString(), ".png"));
 			Assert.True(game.Shows("InnerGameSpreadView/_content"));
 			Assert.NotNull(game.Find("InnerGameSpreadView/_spreadGameImg").GetComponent<Image>().overrideSprite);
 			Assert.Contains("[url] http://www.ralvolia.com", game.Run("click InnerGameSpreadView/_btnMoreGame"));
@@ -223,6 +241,25 @@ public class ServerJobsTests : IDisposable {
 			game.StartMain();
 			Assert.Null(Engine.Find("InnerGameSpreadView"));
 			Assert.True(game.Shows("LoginView"));
+		}
+		// Every request answered with the server's image: a list that is not JSON.
+		using (GameHarness game = new GameHarness(new Dictionary<string, string> { { "GAME_SERVER", "http://127.0.0.1:" + server.Port + "/blank.png?" } })) {
+			PlayerPrefs.SetInt("lastGainDailyRewardsTimestamp", Utils.currentTimestamp);
+			game.StartMain();
+			Assert.Null(Engine.Find("InnerGameSpreadView"));
+			Assert.True(game.Shows("LoginView"));
+		}
+		// Images that fail are not cached: the next start downloads and shows them.
+		RequestLog log = new RequestLog { failImages = true };
+		server.Log = log;
+		using (GameHarness game = Game()) {
+			PlayerPrefs.SetInt("lastGainDailyRewardsTimestamp", Utils.currentTimestamp);
+			game.StartMain();
+			Assert.Null(Engine.Find("InnerGameSpreadView"));
+			Assert.False(File.Exists(Path.Combine(game.dataDir, "innerGamesSpeardImgs", "1.png")));
+			log.failImages = false;
+			game.StartMain();
+			Assert.True(game.Shows("InnerGameSpreadView/_content"));
 		}
 	}
 

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine's Debug, Mathf, Color, Rect, Touch, KeyCode, HideFlags, the serialization attributes, Rigidbody, Joint, Collider, IMGUI (GUI, GUILayout) and Profiler (Unity engine, absent here).
+// Stand-in for UnityEngine's Debug, Mathf, Color, Rect, Touch, TouchPhase, KeyCode, HideFlags, the serialization attributes, Rigidbody, Joint, Collider, IMGUI (GUI, GUILayout) and Profiler (Unity engine, absent here).
 using System;
 using System.Collections.Generic;
 
@@ -46,6 +46,12 @@ namespace UnityEngine
     public struct Touch
     {
         public Vector2 position { get; set; }
+        public TouchPhase phase { get; set; }
+    }
+
+    public enum TouchPhase
+    {
+        Began = 0,
     }
 
     // Unity's values for the keys the game and the host use.
