@@ -19,7 +19,7 @@ public class ScrollBgController : MonoBehaviour
     /// Moves left one _stepOffset per call. On every third step it snaps back to the start first,
     /// so the background loops over three segments of width 640.
     /// </summary>
-    public void ScorllStep(Callback callback)
+    public void ScrollStep(Callback callback)
     {
         float endValue = transform.localPosition.x - _stepOffset;
         if ((_currStep % 3) == 2)

@@ -28,7 +28,7 @@ namespace BattleFSM
         public ElfView clickedElf;
         public Dictionary<int, int> initElfStates;
         public int usableItem;
-        public int usableItemTargetElfType;
+        public int usableItemTarget;
 
         public bool playedYahooSound;
         public bool achieveGoalAnimValid;
@@ -95,7 +95,7 @@ namespace BattleFSM
             this.stickType = stickType;
             this.battleType = battleType;
             usableItem = 0;
-            usableItemTargetElfType = -1;
+            usableItemTarget = -1;
 
             // The view is fetched and linked only once, so later battles reuse the same view.
             if (_view == null)
@@ -104,8 +104,8 @@ namespace BattleFSM
                 _view.SetBattleManager(this);
             }
 
-            // Battle type 2 builds the bonus machine; every other value builds the normal one.
-            if (battleType == 2)
+            // The bonus type builds the bonus machine; every other value builds the normal one.
+            if (battleType == BattleConstants.BattleType.bonus)
             {
                 _machine = CreateBonusBattleMachine();
             }
@@ -268,9 +268,9 @@ namespace BattleFSM
         public void SaveData()
         {
 
-            // Only battle type 1 is saved; bonus rounds (type 2) and other types leave the stored
-            // battle and records untouched.
-            if (battleType != 1) { return; }
+            // Only normal battles are saved; bonus rounds and other types leave the stored battle
+            // and records untouched.
+            if (battleType != BattleConstants.BattleType.normal) { return; }
             dataService.savingGameLevel = levelInfo.level;
             dataService.savingEnterLevelScore = enterLevelScore;
             dataService.savingCurrScore = _score;
@@ -330,8 +330,9 @@ namespace BattleFSM
 
         public void PlayRoundBgMusic()
         {
-            // Only mode 1 plays the common battle music; every other mode uses the boss music.
-            if (levelInfo.mode != 1)
+            // Only the normal mode plays the common battle music; every other mode uses the boss
+            // music.
+            if (levelInfo.mode != BattleConstants.BattleMode.normal)
             {
                 SoundManager.GetInstance().PlayBossBattleBgMusic();
             }

@@ -41,7 +41,7 @@ namespace BattleFSM
 
 		public override int GetStateType ()
 		{
-			return 11;
+			return BattleConstants.FSMState.FAILURE;
 		}
 
 		private void OnFailureClose (bool quit)
@@ -58,14 +58,14 @@ namespace BattleFSM
 				}
 				// The fourth retry of a day costs 50 diamonds; with fewer than 50 the store opens
 				// and the failure view stays up.
-				if (dataService.continueBonusBattleCount > 2 && dataService.diamond < 50) {
+				if (dataService.continueBonusBattleCount > 2 && dataService.diamond < BattleConstants.BONUS_BATTLE_DOOR_MONEY) {
 					ShowStoreView ();
 					return;
 				}
 				dataService.ClearBonusBattleState ();
 				if (dataService.continueBonusBattleCount > 2) {
 					// Charged only after the earlier check, so diamond cannot go below zero here.
-					dataService.diamond -= 50;
+					dataService.diamond -= BattleConstants.BONUS_BATTLE_DOOR_MONEY;
 				}
 				dataService.bonusContinousRandCount = 0;
 				dataService.continueBonusBattleCount++;

@@ -44,15 +44,15 @@ namespace BattleFSM
 
 		public override int CheckTransitions ()
 		{
-			// Leaves for state type 1 once the player has started.
+			// Leaves for the init state once the player has started.
 			if (_selectComplete)
-				return 1;
+				return BattleConstants.FSMState.INIT;
 			return GetStateType ();
 		}
 
 		public override int GetStateType ()
 		{
-			return 12;
+			return BattleConstants.FSMState.BONUS_INIT;
 		}
 
 		private void ShowBonusSelectView ()
@@ -86,12 +86,12 @@ namespace BattleFSM
 			CloseBonusSelectView ();
 			battleManager.levelInfo.mode = _mode;
 			battleManager.levelInfo.score1 = _hp;
-			// Mode 2 is limited to 30 steps and mode 3 to 60 of time; other modes keep their
-			// existing limits.
-			if (_mode == 2)
-				battleManager.levelInfo.step = 30;
-			if (_mode == 3) {
-				battleManager.levelInfo.time = 60;
+			// The step mode is limited to 30 steps and the timing mode to 60 of time; other modes
+			// keep their existing limits.
+			if (_mode == BattleConstants.BattleMode.step)
+				battleManager.levelInfo.step = BattleConstants.BonusBattle.stepLimit;
+			if (_mode == BattleConstants.BattleMode.timing) {
+				battleManager.levelInfo.time = BattleConstants.BonusBattle.timeLimit;
 			}
 			_selectComplete = true;
 		}

@@ -50,7 +50,7 @@ namespace BattleFSM
 
 		public override int GetStateType ()
 		{
-			return 10;
+			return BattleConstants.FSMState.VICTORY;
 		}
 
 		/// <summary>

@@ -32,7 +32,7 @@ namespace BattleFSM
 			// Stays in this state until _seq completes and OnCombineComplete sets the next state.
 			_goalState = GetStateType ();
 			int cleanNum = battleManager.comboElfViews.Count;
-			int count = BattleFSMManager.GetScoreByElfNum (cleanNum);
+			int score = BattleFSMManager.GetScoreByElfNum (cleanNum);
 			CombineElfs ();
 			if (battleManager.futureItemElfKey > -1) {
 				// The power-up is added after the matched pieces are disposed so it can take a
@@ -44,7 +44,7 @@ namespace BattleFSM
 
 			}
 			AdjustElfsPosition ();
-			battleManager.view.ShowCleanElfTip (cleanNum, count);
+			battleManager.view.ShowCleanElfTip (cleanNum, score);
 			PlayAvatarAnims (cleanNum);
 			if (cleanNum >= 5) {
 				PlayFlyingTxtAnim (cleanNum);
@@ -77,7 +77,7 @@ namespace BattleFSM
 
 		public override int GetStateType ()
 		{
-			return 4;
+			return BattleConstants.FSMState.CLEAN;
 		}
 
 		private void CombineElfs ()
@@ -89,7 +89,7 @@ namespace BattleFSM
 				elf.Disappear ();
 				// Keys hold column * 10000 + row, so this strips the row and keeps the column
 				// base, e.g. 30007 gives 30000.
-				int elfBottomPosition = elf.elfKey - elf.elfKey % 10000;
+				int elfBottomPosition = elf.elfKey - elf.elfKey % BattleConstants.ELF_XY_DIV_NUM;
 				// Each column is queued once, however many of its pieces were cleared.
 				if (!_disposedElfBottomPositions.Contains (elfBottomPosition)) {
 					_disposedElfBottomPositions.Enqueue (elfBottomPosition);
@@ -108,7 +108,7 @@ namespace BattleFSM
 		private void AdjustElfsPosition ()
 		{
 			AdjustVerticalPosition ();
-			if (battleManager.levelInfo.mode == 1) {
+			if (battleManager.levelInfo.mode == BattleConstants.BattleMode.normal) {
 				AdjustHorizontalPosition ();
 			}
 			// Set after both passes so the callback waits for every inserted tween.
@@ -149,7 +149,7 @@ namespace BattleFSM
 					emptyCount++;
 				} else if (emptyCount > 0) {
 					Tweener tweener = elf.transform.DOLocalMoveY (elf.transform.localPosition.y - BattleConstants.ELF_POSITION_OFFSET.y * emptyCount,
-						                  emptyCount * 0.07f).SetEase (Ease.InExpo).SetAutoKill (false);
+						                  emptyCount * BattleConstants.ELF_FALL_SPEED).SetEase (Ease.InExpo).SetAutoKill (false);
 					_seq.Insert (fallStartTime, tweener);
 					goalKey = elf.elfKey - emptyCount;
 					battleManager.view.ChangeActiveElfKey (elf, goalKey);
@@ -170,28 +170,27 @@ namespace BattleFSM
 		{
 			float horizonSquash = 0;
 			// Row of the lowest falling piece; row 0 has nothing below it to squash.
-			int sortType = fallingElfs [0].elfKey % 10000;
-			if (sortType == 1 || fallingElfs.Count == 1) {
+			int bottomRow = fallingElfs [0].elfKey % BattleConstants.ELF_XY_DIV_NUM;
+			if (bottomRow == 1 || fallingElfs.Count == 1) {
 				horizonSquash = 0.667f * BattleConstants.ELF_POSITION_OFFSET.y;
-			} else if (sortType > 1) {
+			} else if (bottomRow > 1) {
 				horizonSquash = 1f * BattleConstants.ELF_POSITION_OFFSET.y;
 			}
 			float moveOffset = horizonSquash;
 			for (int i = 0, maxI = fallingElfs.Count; i < maxI; i++) {
 				Transform tf = fallingElfs [i].animTF;
-				Tweener tween1 = tf.DOPunchPosition (new Vector3 (0, -1f * moveOffset, 0), 0.14f, 10, 1, false);
-				seq.Insert (timePos, tween1);
+				seq.Insert (timePos, tf.DOPunchPosition (new Vector3 (0, -1f * moveOffset, 0), 0.14f, 10, 1, false));
 				// Higher pieces in the stack stretch less, e.g. with 3 falling the scales are 15,
 				// 10, 5.
 				float scaleOffset = 0.05f * (maxI - i) * 100;
 				seq.Insert (timePos, tf.DOPunchScale (new Vector3 (0, scaleOffset, 0), 0.14f, 10, 1));
 				moveOffset += scaleOffset;
 			}
-			if (sortType > 0) {
+			if (bottomRow > 0) {
 				ElfView bottomElfView = bottomElfs [0];
 				if (bottomElfView != null) {
 					Transform tf = bottomElfView.transform;
-					if (sortType > 1 && fallingElfs.Count > 1) {
+					if (bottomRow > 1 && fallingElfs.Count > 1) {
 						seq.Insert (timePos, tf.DOPunchPosition (new Vector3 (0, -0.333f * BattleConstants.ELF_POSITION_OFFSET.y, 0), 0.14f, 10, 1, false));
 						ElfView bottomBottomElfView = bottomElfs [1];
 						if (bottomBottomElfView != null) {
@@ -209,7 +208,7 @@ namespace BattleFSM
 			ElfView elf;
 			// Sideways shifts start after all falls already in _seq.
 			float fallStartTime = _seq.Duration (true);
-			int baseColumn = Mathf.FloorToInt (5f);
+			int baseColumn = 5;
 			int verticalIndex = 0;
 			int emptyCount = 0;
 			int k = baseColumn;
@@ -228,12 +227,12 @@ namespace BattleFSM
 					continue;
 				}
 				if (emptyCount > 0) {
-					_seq.Insert (fallStartTime, elf.transform.DOLocalMoveX (elf.transform.localPosition.x + BattleConstants.ELF_POSITION_OFFSET.x * emptyCount, emptyCount * 0.07f, false));
-					battleManager.view.ChangeActiveElfKey (elf, elf.elfKey + emptyCount * 10000);
+					_seq.Insert (fallStartTime, elf.transform.DOLocalMoveX (elf.transform.localPosition.x + BattleConstants.ELF_POSITION_OFFSET.x * emptyCount, emptyCount * BattleConstants.ELF_FALL_SPEED, false));
+					battleManager.view.ChangeActiveElfKey (elf, elf.elfKey + emptyCount * BattleConstants.ELF_XY_DIV_NUM);
 				}
 				verticalIndex++;
 			}
-			baseColumn = Mathf.FloorToInt (5f) + 1;
+			baseColumn = 6;
 			verticalIndex = 0;
 			emptyCount = 0;
 			k = baseColumn;
@@ -249,8 +248,8 @@ namespace BattleFSM
 					continue;
 				}
 				if (emptyCount > 0) {
-					_seq.Insert (fallStartTime, elf.transform.DOLocalMoveX (elf.transform.localPosition.x - BattleConstants.ELF_POSITION_OFFSET.x * emptyCount, emptyCount * 0.07f, false));
-					battleManager.view.ChangeActiveElfKey (elf, elf.elfKey - emptyCount * 10000);
+					_seq.Insert (fallStartTime, elf.transform.DOLocalMoveX (elf.transform.localPosition.x - BattleConstants.ELF_POSITION_OFFSET.x * emptyCount, emptyCount * BattleConstants.ELF_FALL_SPEED, false));
+					battleManager.view.ChangeActiveElfKey (elf, elf.elfKey - emptyCount * BattleConstants.ELF_XY_DIV_NUM);
 				}
 				verticalIndex++;
 			}
@@ -259,11 +258,11 @@ namespace BattleFSM
 		//某行或者某列球球播放完苏碎，消除动画后
 		private void OnCombineComplete ()
 		{
-			// Mode 1 goes to state 2, other modes to state 5.
-			if (battleManager.levelInfo.mode == 1) {
-				_goalState = 2;
+			// The normal mode goes back to idle, other modes fill the board first.
+			if (battleManager.levelInfo.mode == BattleConstants.BattleMode.normal) {
+				_goalState = BattleConstants.FSMState.IDLE;
 			} else {
-				_goalState = 5;
+				_goalState = BattleConstants.FSMState.FILL;
 			}
 		}
 			
@@ -302,11 +301,9 @@ namespace BattleFSM
 		{
 			// The girl attacks, then the monster is hit, grows angry and its hp shows score minus
 			// score2.
-			Callback<Callback> UnderAttackFunction = magicGirlAvatar.ActSlightAttack;
-			Callback<Callback> UnderUnBelievableAttackFunction = monsterAvatar.ActUnderSlightAttack;
-			UnderAttackFunction (() => {
+			magicGirlAvatar.ActSlightAttack (() => {
 				magicGirlAvatar.ActHappy ();
-				UnderUnBelievableAttackFunction (() => {
+				monsterAvatar.ActUnderSlightAttack (() => {
 					monsterAvatar.ActAngry (() => {
 						if (!battleManager.achieveGoal) {
 							monsterAvatar.ActIdile ();
@@ -347,7 +344,7 @@ namespace BattleFSM
 				SoundManager.GetInstance ().PlayBurstCellsSound ();
 			});
 			// Later pieces in the combo give larger flying scores: 5, 15, 25 and so on.
-			battleManager.view.PlayFlyingScoreAnim (10 * idx + 5, elf.transform.localPosition, delayTime, ref _effectSeq);
+			battleManager.view.PlayFlyingScoreAnim (Constants.SCORE_PER_CELL_ELF * idx + 5, elf.transform.localPosition, delayTime, ref _effectSeq);
 		}			
 
 		//移动小球的特效
@@ -413,13 +410,13 @@ namespace BattleFSM
 			int itemType = -1;
 			// Fewer than 5 cleared pieces spawn no power-up and leave _itemElf null.
 			if (cleanCount >= 12) {
-				itemType = 7;
+				itemType = BattleConstants.ElfType.MAGIC_ONE_STAR;
 			} else if (cleanCount >= 10) {
-				itemType = 12;
+				itemType = BattleConstants.ElfType.MAGIC_VORTEX;
 			} else if (cleanCount >= 8) {
-				itemType = 11;
+				itemType = BattleConstants.ElfType.MAGIC_CROSS;
 			} else if (cleanCount >= 5) {
-				itemType = 10;
+				itemType = BattleConstants.ElfType.MAGIC_BOMB;
 			}
 			if (itemType > -1) {
 				_itemElf = battleManager.view.GetNewElf (itemType);

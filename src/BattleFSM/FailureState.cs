@@ -15,7 +15,7 @@ namespace BattleFSM {
 
         public override void Enter() {
             base.Enter();
-            if(battleManager.battleType == 1) {
+            if(battleManager.battleType == BattleConstants.BattleType.normal) {
                 dataService.ClearBattleState();
             }
             ShowRetryCurrentLevelView();
@@ -47,7 +47,7 @@ namespace BattleFSM {
         }
 
         public override int GetStateType() {
-            return 11;
+            return BattleConstants.FSMState.FAILURE;
         }
 
         private int GetMoneyByRetryCount(int retryCount) {
@@ -161,18 +161,18 @@ namespace BattleFSM {
             _selectView = null;
             switch(stickType) {
                 //stick 1 or free stick
-                case 1: {
+                case BattleConstants.StickType.common: {
                     //free
                     break;
                 }
                 //stick 2
-                case 2: {
-                    if(dataService.GetItemNum(5) > 0) {
-                        dataService.ConsumeItem(5, 1);
+                case BattleConstants.StickType.stars: {
+                    if(dataService.GetItemNum(Constants.Item.starsStick) > 0) {
+                        dataService.ConsumeItem(Constants.Item.starsStick, 1);
                     }
                     else {
-                        if(dataService.diamond >= 100) {
-                            dataService.diamond -= 100;
+                        if(dataService.diamond >= BattleConstants.StickPrice.stars) {
+                            dataService.diamond -= BattleConstants.StickPrice.stars;
                         }
                         else {
                             //insufficient
@@ -182,13 +182,13 @@ namespace BattleFSM {
                     break;
                 }
                 //stick 3
-                case 3: {
-                    if(dataService.GetItemNum(6) > 0) {
-                        dataService.ConsumeItem(6, 1);
+                case BattleConstants.StickType.love: {
+                    if(dataService.GetItemNum(Constants.Item.loveStick) > 0) {
+                        dataService.ConsumeItem(Constants.Item.loveStick, 1);
                     }
                     else {
-                        if(dataService.diamond >= 180) {
-                            dataService.diamond -= 180;
+                        if(dataService.diamond >= BattleConstants.StickPrice.love) {
+                            dataService.diamond -= BattleConstants.StickPrice.love;
                         }
                         else {
                             //insufficient
@@ -198,13 +198,13 @@ namespace BattleFSM {
                     break;
                 }
                 //stick 4
-                case 4: {
-                    if(dataService.GetItemNum(7) > 0) {
-                        dataService.ConsumeItem(7, 1);
+                case BattleConstants.StickType.angel: {
+                    if(dataService.GetItemNum(Constants.Item.angelStick) > 0) {
+                        dataService.ConsumeItem(Constants.Item.angelStick, 1);
                     }
                     else {
-                        if(dataService.diamond >= 240) {
-                            dataService.diamond -= 240;
+                        if(dataService.diamond >= BattleConstants.StickPrice.angel) {
+                            dataService.diamond -= BattleConstants.StickPrice.angel;
                         }
                         else {
                             //insufficient
@@ -214,13 +214,13 @@ namespace BattleFSM {
                     break;
                 }
                 //stick black package
-                case 5: {
-                    if(dataService.GetItemNum(8) > 0) {
-                        dataService.ConsumeItem(8, 1);
+                case BattleConstants.StickType.king: {
+                    if(dataService.GetItemNum(Constants.Item.kingStick) > 0) {
+                        dataService.ConsumeItem(Constants.Item.kingStick, 1);
                     }
                     else {
-                        if(dataService.diamond >= 300) {
-                            dataService.diamond -= 300;
+                        if(dataService.diamond >= BattleConstants.StickPrice.king) {
+                            dataService.diamond -= BattleConstants.StickPrice.king;
                         }
                         else {
                             //insufficient

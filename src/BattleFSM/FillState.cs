@@ -25,13 +25,13 @@ namespace BattleFSM {
 
         public override int CheckTransitions() {
             if(_enterComplete) {
-                return 2;
+                return BattleConstants.FSMState.IDLE;
             }
             return GetStateType();
         }
 
         public override int GetStateType() {
-            return 5;
+            return BattleConstants.FSMState.FILL;
         }
 
         private void FillEmptyCell() {
@@ -54,7 +54,7 @@ namespace BattleFSM {
                     else {
                         emptyCount++;
                         elfView = battleManager.view.RandomElf(groupIndex, 10 + elfIndex);
-                        _seq.Insert((emptyCount - 1) * 0.07f, elfView.transform.DOLocalMoveY(BattleView.GetElfPosition(groupIndex, elfIndex).y, (elfIndex + emptyCount) * 0.5f * 0.07f));
+                        _seq.Insert((emptyCount - 1) * BattleConstants.ELF_FALL_SPEED, elfView.transform.DOLocalMoveY(BattleView.GetElfPosition(groupIndex, elfIndex).y, (elfIndex + emptyCount) * 0.5f * BattleConstants.ELF_FALL_SPEED));
                         battleManager.view.ChangeActiveElfKey(elfView, BattleView.GetElfKey(groupIndex, elfIndex));
                     }
                 }

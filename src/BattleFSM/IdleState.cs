@@ -47,21 +47,21 @@ namespace BattleFSM {
 
         public override int CheckTransitions() {
             switch(battleManager.levelInfo.mode) {
-                case 1: {
+                case BattleConstants.BattleMode.normal: {
                     if(!_hasComboElfs) {
-                        return 8;
+                        return BattleConstants.FSMState.SETTLE;
                     }
                     break;
                 }
-                case 2: {
+                case BattleConstants.BattleMode.step: {
                     if(battleManager.stepNum >= battleManager.levelInfo.step) {
-                        return 8;
+                        return BattleConstants.FSMState.SETTLE;
                     }
                     break;
                 }
-                case 3: {
+                case BattleConstants.BattleMode.timing: {
                     if(battleManager.startTimePoint + battleManager.levelInfo.time < Time.time) {
-                        return 8;
+                        return BattleConstants.FSMState.SETTLE;
                     }
                     break;
                 }
@@ -71,29 +71,29 @@ namespace BattleFSM {
                 }
             }
 
-            if(battleManager.battleType == 2) {
+            if(battleManager.battleType == BattleConstants.BattleType.bonus) {
                 if(battleManager.achieveGoal) {
-                    return 8;    
+                    return BattleConstants.FSMState.SETTLE;    
                 }
             }
 
             if(!_hasComboElfs) {
-                return 9;
+                return BattleConstants.FSMState.RESET_POS;
             }
-            if(battleManager.usableItem != 0) {
+            if(battleManager.usableItem != Constants.Item.none) {
                 if(battleManager.clickedElf != null) {
-                    return 7;
+                    return BattleConstants.FSMState.USE_ITEM;
                 }
-                return 6;
+                return BattleConstants.FSMState.PREPARE_ITEM;
             }
             if(battleManager.clickedElf != null) {
-                return 3;
+                return BattleConstants.FSMState.MATCH;
             }
             return GetStateType();
         }
 
         public override int GetStateType() {
-            return 2;
+            return BattleConstants.FSMState.IDLE;
         }
 
         public bool CheckComboElfs() {
@@ -153,41 +153,41 @@ namespace BattleFSM {
                 RemoveBtnsListening();
                 battleManager.clickedElf = elf;
                 switch(battleManager.clickedElf.elfType) {
-                    case 10: {
-                        battleManager.usableItem = 1;
+                    case BattleConstants.ElfType.MAGIC_BOMB: {
+                        battleManager.usableItem = Constants.Item.bomb;
                         break;
                     }
-                    case 7: {
-                        battleManager.usableItem = 9;
+                    case BattleConstants.ElfType.MAGIC_ONE_STAR: {
+                        battleManager.usableItem = Constants.Item.oneStarMagic;
                         break;
                     }
-                    case 12: {
-                        battleManager.usableItem = 10;
+                    case BattleConstants.ElfType.MAGIC_VORTEX: {
+                        battleManager.usableItem = Constants.Item.vortexMagic;
                         break;
                     }
-                    case 11: {
-                        battleManager.usableItem = 12;
+                    case BattleConstants.ElfType.MAGIC_CROSS: {
+                        battleManager.usableItem = Constants.Item.crossMagic;
                         break;
                     }
                 }
-                battleManager.usableItemTargetElfType = elf.elfKey;
+                battleManager.usableItemTarget = elf.elfKey;
             }
         }
 
         private void OnBtnItemBombClick(GameObject btn, PointerEventData data) {
             RemoveBtnsListening();
-            if(dataService.GetItemNum(1) > 0 || dataService.diamond >= Constants.itemPrice[1]) {
-                battleManager.usableItem = 1;
-                if(dataService.GetItemNum(1) <= 0) {
-                    dataService.AddItem(1, 1);
-                    dataService.diamond -= Constants.itemPrice[1];
+            if(dataService.GetItemNum(Constants.Item.bomb) > 0 || dataService.diamond >= Constants.itemPrice[Constants.Item.bomb]) {
+                battleManager.usableItem = Constants.Item.bomb;
+                if(dataService.GetItemNum(Constants.Item.bomb) <= 0) {
+                    dataService.AddItem(Constants.Item.bomb, 1);
+                    dataService.diamond -= Constants.itemPrice[Constants.Item.bomb];
                     battleManager.view.UpdateDiamondDashBoard();
-                    Umeng.GA.Buy(1.ToString(), 1, Constants.itemPrice[1]);
+                    Umeng.GA.Buy(Constants.Item.bomb.ToString(), 1, Constants.itemPrice[Constants.Item.bomb]);
                 }
             }
             else {
                 //insufficient
-                battleManager.usableItem = 0;
+                battleManager.usableItem = Constants.Item.none;
                 ShowStoreView();
                 AddBtnsListening();
             }
@@ -196,18 +196,18 @@ namespace BattleFSM {
 
         private void OnBtnItemMagicStickClick(GameObject btn, PointerEventData data) {
             RemoveBtnsListening();
-            if(dataService.GetItemNum(2) > 0 || dataService.diamond >= Constants.itemPrice[2]) {
-                battleManager.usableItem = 2;
-                if(dataService.GetItemNum(2) <= 0) {
-                    dataService.AddItem(2, 1);
-                    dataService.diamond -= Constants.itemPrice[2];
+            if(dataService.GetItemNum(Constants.Item.fresher) > 0 || dataService.diamond >= Constants.itemPrice[Constants.Item.fresher]) {
+                battleManager.usableItem = Constants.Item.fresher;
+                if(dataService.GetItemNum(Constants.Item.fresher) <= 0) {
+                    dataService.AddItem(Constants.Item.fresher, 1);
+                    dataService.diamond -= Constants.itemPrice[Constants.Item.fresher];
                     battleManager.view.UpdateDiamondDashBoard();
-                    Umeng.GA.Buy(2.ToString(), 1, Constants.itemPrice[2]);
+                    Umeng.GA.Buy(Constants.Item.fresher.ToString(), 1, Constants.itemPrice[Constants.Item.fresher]);
                 }
             }
             else {
                 //insufficient
-                battleManager.usableItem = 0;
+                battleManager.usableItem = Constants.Item.none;
                 ShowStoreView();
                 AddBtnsListening();
             }
@@ -216,18 +216,18 @@ namespace BattleFSM {
 
         private void OnBtnItemMagicBottleClick(GameObject btn, PointerEventData data) {
             RemoveBtnsListening();
-            if(dataService.GetItemNum(3) > 0 || dataService.diamond >= Constants.itemPrice[3]) {
-                battleManager.usableItem = 3;
-                if(dataService.GetItemNum(3) <= 0) {
-                    dataService.AddItem(3, 1);
-                    dataService.diamond -= Constants.itemPrice[3];
+            if(dataService.GetItemNum(Constants.Item.bottle) > 0 || dataService.diamond >= Constants.itemPrice[Constants.Item.bottle]) {
+                battleManager.usableItem = Constants.Item.bottle;
+                if(dataService.GetItemNum(Constants.Item.bottle) <= 0) {
+                    dataService.AddItem(Constants.Item.bottle, 1);
+                    dataService.diamond -= Constants.itemPrice[Constants.Item.bottle];
                     battleManager.view.UpdateDiamondDashBoard();
-                    Umeng.GA.Buy(3.ToString(), 1, Constants.itemPrice[3]);
+                    Umeng.GA.Buy(Constants.Item.bottle.ToString(), 1, Constants.itemPrice[Constants.Item.bottle]);
                 }
             }
             else {
                 //insufficient
-                battleManager.usableItem = 0;
+                battleManager.usableItem = Constants.Item.none;
                 ShowStoreView();
                 AddBtnsListening();
             }

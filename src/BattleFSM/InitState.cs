@@ -8,7 +8,7 @@ namespace BattleFSM
     /// <summary>
     /// Opening state of the battle state machine: it deals or restores the board, runs the hero,
     /// monster and optional boss-warning entrances, may show one intro or bonus popup, then plays
-    /// ready-go. It reports itself as state 1 and hands over to state 2.
+    /// ready-go. It reports itself as the init state and hands over to idle.
     /// </summary>
     public class InitState : BaseState
     {
@@ -37,24 +37,24 @@ namespace BattleFSM
             this.battleManager.playedYahooSound = false;
 
             // A score of zero means a fresh start or a retry, so the score is seeded from the
-            // equipped stick type. Types outside 2 to 5 keep zero, and the retry counter resets
-            // only here.
+            // equipped stick type. The common stick and unknown types keep zero, and the retry
+            // counter resets only here.
             if (this.battleManager.score == 0)
             {
                 // 重试时初始化初始得分
                 switch (this.battleManager.stickType)
                 {
-                    case 2:
-                        this.battleManager.score = 500;
+                    case BattleConstants.StickType.stars:
+                        this.battleManager.score = BattleConstants.StickAddition.stars;
                         break;
-                    case 3:
-                        this.battleManager.score = 1000;
+                    case BattleConstants.StickType.love:
+                        this.battleManager.score = BattleConstants.StickAddition.love;
                         break;
-                    case 4:
-                        this.battleManager.score = 1500;
+                    case BattleConstants.StickType.angel:
+                        this.battleManager.score = BattleConstants.StickAddition.angel;
                         break;
-                    case 5:
-                        this.battleManager.score = 2500;
+                    case BattleConstants.StickType.king:
+                        this.battleManager.score = BattleConstants.StickAddition.king;
                         break;
                 } // end of switch
 
@@ -110,7 +110,7 @@ namespace BattleFSM
                 this._readyGoComplete &&
                 Time.time - this._enterTimePos > 6f)
             {
-                return 2;
+                return BattleConstants.FSMState.IDLE;
             }
 
             return this.GetStateType();
@@ -118,7 +118,7 @@ namespace BattleFSM
 
         public override int GetStateType()
         {
-            return 1;
+            return BattleConstants.FSMState.INIT;
         } // end of function GetStateType
 
         #region private functions
@@ -176,24 +176,24 @@ namespace BattleFSM
         } // end of function RestoreElfs
 
         /// <summary>
-        /// Fills the 10x10 board with exactly 100 elves. Every combinable type gets at least 12 and
-        /// at most 28.
+        /// Fills the 10x10 board with exactly 100 elves. Every combinable type gets at least
+        /// INIT_ELF_NUM_MIN (12) and at most INIT_ELF_NUM_MAX (28).
         /// </summary>
         private void PrepareElfs()
         {
             int[] combinableArr = ElfView.combinableElfTypes.ToArray();
             int[] elfCountArr = new int[combinableArr.Length];
             List<ElfView> listElf = new List<ElfView>();
-            int totalElfNum = 100;
+            int totalElfNum = Constants.GRID_NUM;
             // For example, with 5 combinable types, 100 - 5*12 = 40 elves are still to share out.
             // If more than 8 types exist this starts negative, the while loop is skipped, and the
             // board would need more than 100 elves.
-            int leftElfNum = totalElfNum - combinableArr.Length * 12;
+            int leftElfNum = totalElfNum - combinableArr.Length * BattleConstants.INIT_ELF_NUM_MIN;
             int elfNum, addNum;
             int j = 0;
             for (int i = 0, arrLen = combinableArr.Length; i < arrLen; i++)
             {
-                elfCountArr[i] = 12;
+                elfCountArr[i] = BattleConstants.INIT_ELF_NUM_MIN;
             }
 
             // The loop goes round the types repeatedly, and each type takes a random 0 to min(room
@@ -201,7 +201,7 @@ namespace BattleFSM
             // least 100 or the loop never ends.
             while (leftElfNum > 0)
             {
-                elfNum = 28 - elfCountArr[j];
+                elfNum = BattleConstants.INIT_ELF_NUM_MAX - elfCountArr[j];
                 addNum = Utils.RandomRange(0, System.Math.Min(elfNum, leftElfNum) + 1);
                 leftElfNum -= addNum;
                 elfCountArr[j] += addNum;
@@ -287,8 +287,8 @@ namespace BattleFSM
         private void SetInitPos(ElfView elf)
         {
             var t = elf.transform;
-            int col = Mathf.FloorToInt(elf.elfKey / 10000f);
-            int row = elf.elfKey % 10000;
+            int col = Mathf.FloorToInt(elf.elfKey / (float)BattleConstants.ELF_XY_DIV_NUM);
+            int row = elf.elfKey % BattleConstants.ELF_XY_DIV_NUM;
             t.localPosition = new Vector3(
                 col * BattleConstants.ELF_POSITION_OFFSET.x,
                 (100 + row) * BattleConstants.ELF_POSITION_OFFSET.y,
@@ -298,8 +298,8 @@ namespace BattleFSM
         private void SetDestPos(ElfView elf)
         {
             var t = elf.transform;
-            int col = Mathf.FloorToInt(elf.elfKey / 10000f);
-            int row = elf.elfKey % 10000;
+            int col = Mathf.FloorToInt(elf.elfKey / (float)BattleConstants.ELF_XY_DIV_NUM);
+            int row = elf.elfKey % BattleConstants.ELF_XY_DIV_NUM;
             t.localPosition = BattleView.GetElfPosition(col, row);
         } // end of function SetDestPos
 
@@ -333,34 +333,34 @@ namespace BattleFSM
             this.battleManager.view.magicgirlAvatar.transform.
                 DOLocalMoveX(-189f, 0.5f).SetDelay(1f).OnComplete(() =>
                 {
-                    this.battleManager.view.bgScroller.ScorllStep(new Callback(() =>
+                    this.battleManager.view.bgScroller.ScrollStep(() =>
                     {
                         // Only battle type 1 in mode 2 or 3 plays the boss warning before the
                         // monster. Every other case goes straight to the monster entrance.
-                        if (this.battleManager.battleType == 1)
+                        if (this.battleManager.battleType == BattleConstants.BattleType.normal)
                         {
-                            if (this.battleManager.levelInfo.mode == 2 || this.battleManager.levelInfo.mode == 3) // 限时或限步Boss战
+                            if (this.battleManager.levelInfo.mode == BattleConstants.BattleMode.step || this.battleManager.levelInfo.mode == BattleConstants.BattleMode.timing) // 限时或限步Boss战
                             {
-                                this.PlayBossWarnningAnim(this.battleManager.levelInfo.mode == 3, new Callback(() =>
+                                this.PlayBossWarningAnim(this.battleManager.levelInfo.mode == BattleConstants.BattleMode.timing, () =>
                                 {
                                     SoundManager.GetInstance().PlayBossBattleBgMusic();
-                                    this.PlayMonsterAppearAnim(new Callback(this.OnMonsterAppearAnimComplete));
-                                }));
+                                    this.PlayMonsterAppearAnim(this.OnMonsterAppearAnimComplete);
+                                });
                             }
                             else
                             {
-                                this.PlayMonsterAppearAnim(new Callback(this.OnMonsterAppearAnimComplete));
+                                this.PlayMonsterAppearAnim(this.OnMonsterAppearAnimComplete);
                             } // end of else
                         }
                         else
                         {
-                            this.PlayMonsterAppearAnim(new Callback(this.OnMonsterAppearAnimComplete));
+                            this.PlayMonsterAppearAnim(this.OnMonsterAppearAnimComplete);
                         } // end of else
-                    }));
+                    });
                 });
         } // end of function PlayAvatarsAnim
 
-        private void PlayBossWarnningAnim(bool isTimingBattle, Callback callback)
+        private void PlayBossWarningAnim(bool isTimingBattle, Callback callback)
         {
             SoundManager.GetInstance().PlayWarningSound();
 
@@ -373,24 +373,24 @@ namespace BattleFSM
                 callback();
                 this.battleManager.view.bossWarningAnim.gameObject.SetActive(false);
             };
-        } // end of function PlayBossWarnningAnim
+        } // end of function PlayBossWarningAnim
 
         private void PlayMonsterAppearAnim(Callback callback)
         {
             this.battleManager.view.monsterAvatar.transform.localPosition = new Vector3(152f, this.battleManager.view.monsterAvatar.transform.localPosition.y, this.battleManager.view.monsterAvatar.transform.localPosition.z);
-            if (this.battleManager.battleType == 2)
+            if (this.battleManager.battleType == BattleConstants.BattleType.bonus)
             {
                 this.battleManager.view.monsterAvatar.monsterType = -1;
             }
             else
             {
                 // Every fifth level uses monster type 5. Other levels cycle 1 to 15, so for
-                // example level 17 gives (16 % 15) + 1 = 2. Battle type 2 uses -1 instead.
+                // example level 17 gives (16 % 15) + 1 = 2. The bonus battle uses -1 instead.
                 this.battleManager.view.monsterAvatar.monsterType = this.battleManager.levelInfo.level % 5 == 0 ? 5 : (this.battleManager.levelInfo.level - 1) % 15 + 1;
             }
 
             this.battleManager.view.monsterAvatar.ActAppear(
-                new Callback(() =>
+                () =>
                 {
                     // Levels beyond the name and position tables fall back to an empty name and a
                     // zero offset.
@@ -404,7 +404,7 @@ namespace BattleFSM
                     this.battleManager.view.monsterAvatar.ActIdile();
                     callback();
 
-                })
+                }
             );
         } // end of function PlayMonsterAppearAnim
 
@@ -413,7 +413,7 @@ namespace BattleFSM
             // Exactly one popup or ready-go path runs, checked in this order. Every popup path
             // ends by calling ShowReadyGoView when the popup closes, and the opening cannot finish
             // until then.
-            if (DataService.GetInstance().isNewPlayer && this.battleManager.battleType == 1)
+            if (DataService.GetInstance().isNewPlayer && this.battleManager.battleType == BattleConstants.BattleType.normal)
             {
                 this.ShowNewPlayerIntroView();
             }
@@ -513,13 +513,13 @@ namespace BattleFSM
             // miss it.
             this.battleManager.view.readyGOView.onAnimComplete += OnReadyGoAnimComplete;
 
-            if (this.battleManager.levelInfo.mode != 1)
+            if (this.battleManager.levelInfo.mode != BattleConstants.BattleMode.normal)
             {
-                this.soundManager.PlayReadyGoSound(new Callback(this.soundManager.PlayBossBattleBgMusic));
+                this.soundManager.PlayReadyGoSound(this.soundManager.PlayBossBattleBgMusic);
             }
             else
             {
-                this.soundManager.PlayReadyGoSound(new Callback(SoundManager.GetInstance().PlayCommonBattleBgMusic));
+                this.soundManager.PlayReadyGoSound(SoundManager.GetInstance().PlayCommonBattleBgMusic);
             } // end of else
         } // end of function ShowReadyGoView
 

@@ -6,7 +6,8 @@ namespace BattleFSM
 {
     /// <summary>
     /// Runs after an elf is tapped. It collects the connected group of elves of the tapped type,
-    /// scores it, and reports state 4 when the group has two or more elves, otherwise state 2.
+    /// scores it, and reports the clean state when the group has two or more elves, otherwise
+    /// idle.
     /// </summary>
     public class MatchState : BaseState
     {
@@ -47,7 +48,7 @@ namespace BattleFSM
 
             // 记录可合成的道具
             if (this._checkComboNum > 1 &&
-                this.battleManager.battleType == 2 &&
+                this.battleManager.battleType == BattleConstants.BattleType.bonus &&
                 this._focusElfView.combinable)
             {
                 this.battleManager.futureItemElfKey = this._focusElfView.elfKey;
@@ -72,18 +73,18 @@ namespace BattleFSM
         {
             if (this._checkComboNum > 1)
             {
-                return 4;
+                return BattleConstants.FSMState.CLEAN;
             }
             else if (this._checkComboNum > -1)
             {
-                return 2;
+                return BattleConstants.FSMState.IDLE;
             }
             return this.GetStateType();
         } // end of function CheckTransitions
 
         public override int GetStateType()
         {
-            return 3;
+            return BattleConstants.FSMState.MATCH;
         } // end of function GetStateType
 
         #region private functions
@@ -164,7 +165,7 @@ namespace BattleFSM
             // is accepted only when its neighbour one step back toward the focus is already in the
             // group and has the same type.
             elf = this.battleManager.view.GetActiveElfView(
-                this._focusElfView.elfKey + offsetX * 10000 +
+                this._focusElfView.elfKey + offsetX * BattleConstants.ELF_XY_DIV_NUM +
                 offsetY);
             if (elf == null)
             {
@@ -174,7 +175,7 @@ namespace BattleFSM
             {
                 ElfView compareElf = this.battleManager.view.GetActiveElfView(
                     this._focusElfView.elfKey +
-                    (offsetX + (offsetX > 0 ? -1 : 1)) * 10000 +
+                    (offsetX + (offsetX > 0 ? -1 : 1)) * BattleConstants.ELF_XY_DIV_NUM +
                     offsetY);
 
                 if (compareElf != null &&
@@ -190,7 +191,7 @@ namespace BattleFSM
             {
                 ElfView compareElf = this.battleManager.view.GetActiveElfView(
                     this._focusElfView.elfKey +
-                    offsetX * 10000 +
+                    offsetX * BattleConstants.ELF_XY_DIV_NUM +
                     offsetY + (offsetY > 0 ? -1 : 1));
                 if (compareElf != null &&
                     compareElf.elfType == elf.elfType &&
@@ -221,7 +222,7 @@ namespace BattleFSM
                 if (curElf == null) continue;
 
                 // L
-                ElfView LElf = this.GetLeftELf(curElf.elfKey);
+                ElfView LElf = this.GetLeftElf(curElf.elfKey);
                 if (this.MatchNeighborElf(curElf, LElf))
                 {
                     queueElves.Enqueue(LElf);
@@ -229,7 +230,7 @@ namespace BattleFSM
                 }
 
                 // R
-                ElfView RElf = this.GetRightELf(curElf.elfKey);
+                ElfView RElf = this.GetRightElf(curElf.elfKey);
                 if (this.MatchNeighborElf(curElf, RElf))
                 {
                     queueElves.Enqueue(RElf);
@@ -237,7 +238,7 @@ namespace BattleFSM
                 }
 
                 // U
-                ElfView UElf = this.GetUpperELf(curElf.elfKey);
+                ElfView UElf = this.GetUpperElf(curElf.elfKey);
                 if (this.MatchNeighborElf(curElf, UElf))
                 {
                     queueElves.Enqueue(UElf);
@@ -245,7 +246,7 @@ namespace BattleFSM
                 }
 
                 // D
-                ElfView DElf = this.GetDownELf(curElf.elfKey);
+                ElfView DElf = this.GetDownElf(curElf.elfKey);
                 if (this.MatchNeighborElf(curElf, DElf))
                 {
                     queueElves.Enqueue(DElf);
@@ -264,32 +265,32 @@ namespace BattleFSM
             return true;
         } // end of function MatchNeighborElf
 
-        private ElfView GetLeftELf(int focusKey)
+        private ElfView GetLeftElf(int focusKey)
         {
-            return this.battleManager.view.GetActiveElfView(focusKey - 10000);
-        } // end of function GetLeftELf
+            return this.battleManager.view.GetActiveElfView(focusKey - BattleConstants.ELF_XY_DIV_NUM);
+        } // end of function GetLeftElf
 
-        private ElfView GetRightELf(int focusKey)
+        private ElfView GetRightElf(int focusKey)
         {
-            return this.battleManager.view.GetActiveElfView(focusKey + 10000);
-        } // end of function GetRightELf
+            return this.battleManager.view.GetActiveElfView(focusKey + BattleConstants.ELF_XY_DIV_NUM);
+        } // end of function GetRightElf
 
-        private ElfView GetUpperELf(int focusKey)
+        private ElfView GetUpperElf(int focusKey)
         {
             return this.battleManager.view.GetActiveElfView(focusKey + 1);
-        } // end of function GetUpperELf
+        } // end of function GetUpperElf
 
-        private ElfView GetDownELf(int focusKey)
+        private ElfView GetDownElf(int focusKey)
         {
             return this.battleManager.view.GetActiveElfView(focusKey - 1);
-        } // end of function GetDownELf
+        } // end of function GetDownElf
 
         // 触发其他小精灵注视动画
         private void PlayLookingAnim(int targetElfKey, float revertDelay)
         {
             // For example, key 30007 gives row 7 and a column part of 30000. The column is passed
             // still multiplied by 10000.
-            int targetElfRow = targetElfKey % 10000;
+            int targetElfRow = targetElfKey % BattleConstants.ELF_XY_DIV_NUM;
             int targetElfCol = targetElfKey - targetElfRow;
             foreach (var pair in this.battleManager.view.activeElfs)
             {

@@ -6,7 +6,7 @@ using System.Collections.Generic;
 namespace BattleFSM
 {
 	/// <summary>
-	/// State that lets the player aim a picked item before it is used; Item_Reset needs no target
+	/// State that lets the player aim a picked item before it is used; the fresher needs no target
 	/// and goes straight to submit.
 	/// </summary>
 	public class PrepareItemState : BaseState
@@ -33,14 +33,14 @@ namespace BattleFSM
 				ShowItemUsingBoard();
 				// Handler is removed in Exit; adding it again without Exit would register the
 				// click twice.
-				battleManager.onElfClicked += new Callback<ElfView>(OnElfClicked);
+				battleManager.onElfClicked += OnElfClicked;
 				break;
 			case Constants.Item.fresher:
 				_state = STATE_SUBMIT;
 				break;
 			case Constants.Item.bottle:
 				ShowItemUsingBoard();
-				battleManager.onElfClicked += new Callback<ElfView>(OnElfClicked);
+				battleManager.onElfClicked += OnElfClicked;
 				break;
 			}
 		}
@@ -60,7 +60,7 @@ namespace BattleFSM
 		public override void Exit ()
 		{
 			base.Exit ();
-			battleManager.onElfClicked -= new Callback<ElfView>(OnElfClicked);
+			battleManager.onElfClicked -= OnElfClicked;
 			if(_selectedElf != null)
 			{
 				// Puts the highlighted piece back to its normal draw order; OnElfClicked raises it
@@ -100,7 +100,7 @@ namespace BattleFSM
 		{
 			GameObject go = viewManager.ShowView("ItemUsingTipView");
 			_itemUsingView = go.GetComponent<ItemUsingTipView>();
-			_itemUsingView.onClose += new Callback<bool>(OnItemUsingViewClose);
+			_itemUsingView.onClose += OnItemUsingViewClose;
 			_itemUsingView.Show (battleManager.usableItem);
 			switch (battleManager.usableItem) 
 			{
@@ -124,7 +124,7 @@ namespace BattleFSM
 			// Only the bottle tip view offers a colour choice, so only it gets this handler.
 			if(battleManager.usableItem == Constants.Item.bottle)
 			{
-				_itemUsingView.onElfSelect += new Callback<int>(OnElfColorSelect);
+				_itemUsingView.onElfSelect += OnElfColorSelect;
 			}
 		}
 
@@ -137,11 +137,11 @@ namespace BattleFSM
 				switch(battleManager.usableItem)
 				{
 				case Constants.Item.bomb:
-					if(battleManager.usableItemTargetElfType < 0)
+					if(battleManager.usableItemTarget < 0)
 						return;
 					break;
 				case Constants.Item.bottle:
-					if(battleManager.usableItemTargetElfType <= 0)
+					if(battleManager.usableItemTarget <= 0)
 						return;
 					break;
 				}
@@ -153,11 +153,11 @@ namespace BattleFSM
 				{
 				case Constants.Item.bomb:
 					battleManager.usableItem = Constants.Item.none;
-					battleManager.usableItemTargetElfType = -1;
+					battleManager.usableItemTarget = -1;
 					break;
 				case Constants.Item.bottle:
 					battleManager.usableItem = Constants.Item.none;
-					battleManager.usableItemTargetElfType = -1;
+					battleManager.usableItemTarget = -1;
 					// Cancel puts back the type the bottle preview changed, so the piece shows its
 					// colour from before aiming; with no piece picked there is nothing to put back.
 					if(_selectedElf != null)
@@ -173,12 +173,12 @@ namespace BattleFSM
 			}
 
 			// Reached only when the bottle was confirmed, because cancel has already set
-			// usableItem to None.
+			// usableItem to none.
 			if(battleManager.usableItem == Constants.Item.bottle)
 			{
-				_itemUsingView.onElfSelect -= new Callback<int>(OnElfColorSelect);
+				_itemUsingView.onElfSelect -= OnElfColorSelect;
 			}
-			_itemUsingView.onClose -= new Callback<bool>(OnItemUsingViewClose);
+			_itemUsingView.onClose -= OnItemUsingViewClose;
 			viewManager.CloseView(_itemUsingView.gameObject);
 			_itemUsingView = null;
 			battleManager.view.pointerAnim.Close ();
@@ -222,7 +222,7 @@ namespace BattleFSM
 			{
 				_selectedElf = elf;
 				// The bomb target is stored as the board key of the piece, not its type.
-				battleManager.usableItemTargetElfType = elf.elfKey;
+				battleManager.usableItemTarget = elf.elfKey;
 				battleManager.view.pointerAnim.Show (elf.transform.localPosition, 1);
 			}
 		}
@@ -232,17 +232,17 @@ namespace BattleFSM
 			int x = -1, y = -1;
 			// For each current type the cycle offers two next types; the piece's own colour is
 			// skipped. For example, target 3 with the piece already type 4 gives 5.
-			switch(battleManager.usableItemTargetElfType)
+			switch(battleManager.usableItemTarget)
 			{
-			case 3: x = 4; y = 5; break;
-			case 4: x = 5; y = 1; break;
-			case 5: x = 1; y = 2; break;
-			case 1: x = 2; y = 3; break;
-			case 2: x = 3; y = 4; break;
-			default: x = 3; y = 4; break;
+			case BattleConstants.ElfType.BLUE: x = BattleConstants.ElfType.GREEN; y = BattleConstants.ElfType.PURPLE; break;
+			case BattleConstants.ElfType.GREEN: x = BattleConstants.ElfType.PURPLE; y = BattleConstants.ElfType.RED; break;
+			case BattleConstants.ElfType.PURPLE: x = BattleConstants.ElfType.RED; y = BattleConstants.ElfType.YELLOW; break;
+			case BattleConstants.ElfType.RED: x = BattleConstants.ElfType.YELLOW; y = BattleConstants.ElfType.BLUE; break;
+			case BattleConstants.ElfType.YELLOW: x = BattleConstants.ElfType.BLUE; y = BattleConstants.ElfType.GREEN; break;
+			default: x = BattleConstants.ElfType.BLUE; y = BattleConstants.ElfType.GREEN; break;
 			}
-			battleManager.usableItemTargetElfType = _selectedElf.elfType == x ? y : x;
-			_selectedElf.elfType = battleManager.usableItemTargetElfType;
+			battleManager.usableItemTarget = _selectedElf.elfType == x ? y : x;
+			_selectedElf.elfType = battleManager.usableItemTarget;
 			_selectedElf.Idle ();
 		}
 
@@ -252,8 +252,8 @@ namespace BattleFSM
 			if(_selectedElf == null)
 				return;
 
-			battleManager.usableItemTargetElfType = targetElfType;
-			_selectedElf.elfType = battleManager.usableItemTargetElfType;
+			battleManager.usableItemTarget = targetElfType;
+			_selectedElf.elfType = battleManager.usableItemTarget;
 			_selectedElf.Idle ();
 		}
 

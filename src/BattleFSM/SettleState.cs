@@ -98,12 +98,12 @@ namespace BattleFSM
 		{
 			_moneyPassView = viewManager.ShowView<MoneyPassLevelView>("MoneyPassLevelView");
 			_moneyPassView.SetMoney (money);
-			_moneyPassView.onClose += new Callback<bool>(OnMoneyPassLevelViewClose);
+			_moneyPassView.onClose += OnMoneyPassLevelViewClose;
 		}
 
 		private void OnMoneyPassLevelViewClose(bool pass)
 		{
-			_moneyPassView.onClose -= new Callback<bool>(OnMoneyPassLevelViewClose);
+			_moneyPassView.onClose -= OnMoneyPassLevelViewClose;
 			viewManager.CloseView (_moneyPassView.gameObject);
 			_moneyPassView = null;
 			if(pass)
@@ -115,7 +115,7 @@ namespace BattleFSM
 					// With too few gems the store opens, and closing it shows the pass offer
 					// again.
 					_storeView = viewManager.ShowView<StoreView>("StoreView");
-					_storeView.onClose += new Callback(OnStoreViewClose);
+					_storeView.onClose += OnStoreViewClose;
 					_storeView.transform.SetAsLastSibling ();
 				}
 				else
@@ -143,13 +143,13 @@ namespace BattleFSM
 
 		private void OnLackMoneyConfirmationClose(bool willPurchase)
 		{
-			_lackMoneyView.onClose -= new Callback<bool>(OnLackMoneyConfirmationClose);
+			_lackMoneyView.onClose -= OnLackMoneyConfirmationClose;
 			viewManager.CloseView (_lackMoneyView.gameObject);
 			_lackMoneyView = null;
 			if(willPurchase)
 			{
 				_storeView = viewManager.ShowView<StoreView>("StoreView");
-				_storeView.onClose += new Callback(OnStoreViewClose);
+				_storeView.onClose += OnStoreViewClose;
 				_storeView.transform.SetAsLastSibling ();
 			}
 			else
@@ -161,7 +161,7 @@ namespace BattleFSM
 
 		private void OnStoreViewClose()
 		{
-			_storeView.onClose -= new Callback(OnStoreViewClose);
+			_storeView.onClose -= OnStoreViewClose;
 			viewManager.CloseView (_storeView.gameObject);
 			_storeView = null;
 			int price = GetMoneyByScoreOffset (battleManager.levelInfo.score1 - battleManager.score);

@@ -33,7 +33,7 @@ namespace BattleFSM
 				HandleItemBottle();
 				break;
 				
-			//megic
+			//magic
 			case Constants.Item.oneStarMagic:
 				HandleItemOneStarMagic ();
 				break;
@@ -57,14 +57,14 @@ namespace BattleFSM
 		{
 			base.Exit ();
 			battleManager.usableItem = Constants.Item.none;
-			battleManager.usableItemTargetElfType = -1;
+			battleManager.usableItemTarget = -1;
 		}
 
 		public override int CheckTransitions ()
 		{
 			if(this._complete)
 			{
-				// Reads usableItem before Exit sets it to None, which picks where to go next.
+				// Reads usableItem before Exit sets it to none, which picks where to go next.
 				switch(battleManager.usableItem)
 				{
 				case Constants.Item.bomb :
@@ -100,12 +100,12 @@ namespace BattleFSM
 				new int[]{-1, 0}, new int[]{0, 0}, new int[]{1, 0},
 				new int[]{-1, -1}, new int[]{0, -1}, new int[]{1, -1}
 			};
-			AddAssignCleanElfsByPosOffsets (battleManager.usableItemTargetElfType, offsets);
+			AddAssignCleanElfsByPosOffsets (battleManager.usableItemTarget, offsets);
 			int count = battleManager.comboElfViews.Count;
-			this.battleManager.score += (int)BattleFSMManager.GetScoreByElfNum (count);
+			this.battleManager.score += BattleFSMManager.GetScoreByElfNum (count);
 			if(battleManager.battleType == BattleConstants.BattleType.bonus)
 			{
-				PlayBonusBombEffect(BattleView.GetElfPosition (battleManager.usableItemTargetElfType));
+				PlayBonusBombEffect(BattleView.GetElfPosition (battleManager.usableItemTarget));
 			}
 			this._complete = true;
 		}
@@ -115,7 +115,7 @@ namespace BattleFSM
 			DataService.GetInstance().ConsumeItem(Constants.Item.fresher, 1);
 			this.battleManager.view.itemMagicStickAnim.gameObject.SetActive (true);
 			this.battleManager.view.itemMagicStickAnim.Reset ();
-			this.battleManager.view.itemMagicStickAnim.state.Complete += new Spine.AnimationState.CompleteDelegate(OnMagicStickComplete);
+			this.battleManager.view.itemMagicStickAnim.state.Complete += OnMagicStickComplete;
 			// Completion does not wait for the magic stick animation, which hides itself in its
 			// own handler.
 			this._complete = true;
@@ -123,7 +123,7 @@ namespace BattleFSM
 
 		private void OnMagicStickComplete(Spine.AnimationState state, int trackIndex, int loopCount)
 		{
-			this.battleManager.view.itemMagicStickAnim.state.Complete -= new Spine.AnimationState.CompleteDelegate(OnMagicStickComplete);
+			this.battleManager.view.itemMagicStickAnim.state.Complete -= OnMagicStickComplete;
 			this.battleManager.view.itemMagicStickAnim.gameObject.SetActive (false);
 		}
 
@@ -136,10 +136,10 @@ namespace BattleFSM
 
 		private void HandleItemOneStarMagic()
 		{
-			AddAssignOneStarCleanElfs (battleManager.usableItemTargetElfType, 
+			AddAssignOneStarCleanElfs (battleManager.usableItemTarget, 
 				Utils.RandomEnum<int> ( new int[] {1, 3, 2, 4, 5}));
 			int count = battleManager.comboElfViews.Count;
-			this.battleManager.score += (int)BattleFSMManager.GetScoreByElfNum (count);
+			this.battleManager.score += BattleFSMManager.GetScoreByElfNum (count);
 			PlayBonusOneStarEffect();
 			this._complete = true;
 		}
@@ -153,45 +153,45 @@ namespace BattleFSM
 				new int[]{-2, -1}, new int[]{-1, -1}, new int[]{0, -1}, new int[]{1, -1}, new int[]{2, -1},
 				new int[]{-2, -2}, new int[]{-1, -2}, new int[]{0, -2}, new int[]{1, -2}, new int[]{2, -2}
 			};
-			AddAssignCleanElfsByPosOffsets (battleManager.usableItemTargetElfType, offsets);
+			AddAssignCleanElfsByPosOffsets (battleManager.usableItemTarget, offsets);
 			int count = battleManager.comboElfViews.Count;
-			this.battleManager.score += (int)BattleFSMManager.GetScoreByElfNum (count);
+			this.battleManager.score += BattleFSMManager.GetScoreByElfNum (count);
 			if(battleManager.battleType == BattleConstants.BattleType.bonus)
 			{
-				PlayBonusBombEffect(BattleView.GetElfPosition (battleManager.usableItemTargetElfType));
+				PlayBonusBombEffect(BattleView.GetElfPosition (battleManager.usableItemTarget));
 			}
 			this._complete = true;
 		}
 
 		private void HandleItemUltimateMagic()
 		{
-			AddAssignUltimateCleanElfs (battleManager.usableItemTargetElfType);
+			AddAssignUltimateCleanElfs (battleManager.usableItemTarget);
 			int count = battleManager.comboElfViews.Count;
-			this.battleManager.score += (int)BattleFSMManager.GetScoreByElfNum (count);
+			this.battleManager.score += BattleFSMManager.GetScoreByElfNum (count);
 			this._complete = true;
 		}
 
 		public void HandleItemCrossMagic()
 		{
-			AddAssignCrossCleanElfs (battleManager.usableItemTargetElfType);
+			AddAssignCrossCleanElfs (battleManager.usableItemTarget);
 			int count = battleManager.comboElfViews.Count;
-			this.battleManager.score += (int)BattleFSMManager.GetScoreByElfNum (count);
+			this.battleManager.score += BattleFSMManager.GetScoreByElfNum (count);
 
-			PlayBonusCrossEffect(BattleView.GetElfPosition (battleManager.usableItemTargetElfType));
+			PlayBonusCrossEffect(BattleView.GetElfPosition (battleManager.usableItemTarget));
 			this._complete = true;
 		}
 
 		private void AddAssignCleanElfsByPosOffsets(int focusKey, List<int[]> offsets)
 		{
-			// The board key packs row and column as row*10000+col. For example, key 30005 is row
-			// 3, column 5.
-			int rowcol = Mathf.FloorToInt (focusKey / 10000);
-			int colrow = focusKey % 10000;
+			// The board key packs column and row as col*10000+row. For example, key 30005 is column
+			// 3, row 5.
+			int col = Mathf.FloorToInt (focusKey / BattleConstants.ELF_XY_DIV_NUM);
+			int row = focusKey % BattleConstants.ELF_XY_DIV_NUM;
 			battleManager.comboElfViews.Clear ();
 			ElfView elfView;
 			for(int i = 0, length = offsets.Count; i < length; i++)
 			{
-				elfView = battleManager.view.GetActiveElfView (BattleView.GetElfKey (rowcol + offsets[i][0], colrow + offsets[i][1]));
+				elfView = battleManager.view.GetActiveElfView (BattleView.GetElfKey (col + offsets[i][0], row + offsets[i][1]));
 				if(elfView != null)
 				{
 					// The focused piece is always included even if it is not combinable.
@@ -221,8 +221,8 @@ namespace BattleFSM
 
 		private void AddAssignUltimateCleanElfs(int focusKey)
 		{
-			int rowcol = Mathf.FloorToInt (focusKey / 10000);
-			int colrow = focusKey % 10000;
+			int col = Mathf.FloorToInt (focusKey / BattleConstants.ELF_XY_DIV_NUM);
+			int row = focusKey % BattleConstants.ELF_XY_DIV_NUM;
 			battleManager.comboElfViews.Clear ();
 			ElfView elfView;
 			// A 3-wide band through a 10-cell board in each direction. Cells where the bands cross
@@ -231,7 +231,7 @@ namespace BattleFSM
 			{
 				for(int j = -1; j < 2; j++)
 				{
-					elfView = battleManager.view.GetActiveElfView (BattleView.GetElfKey (rowcol + j, i));
+					elfView = battleManager.view.GetActiveElfView (BattleView.GetElfKey (col + j, i));
 					if(elfView != null)
 					{
 						if(elfView.combinable || elfView.elfKey == focusKey)
@@ -246,7 +246,7 @@ namespace BattleFSM
 			{
 				for(int j = -1; j < 2; j++)
 				{
-					elfView = battleManager.view.GetActiveElfView (BattleView.GetElfKey ( i, colrow + j));
+					elfView = battleManager.view.GetActiveElfView (BattleView.GetElfKey ( i, row + j));
 					if(elfView != null)
 					{
 						if(elfView.combinable || elfView.elfKey == focusKey)
@@ -260,13 +260,13 @@ namespace BattleFSM
 
 		private void AddAssignCrossCleanElfs(int focusKey)
 		{
-			int rowcol = Mathf.FloorToInt (focusKey / 10000);
-			int colrow = focusKey % 10000;
+			int col = Mathf.FloorToInt (focusKey / BattleConstants.ELF_XY_DIV_NUM);
+			int row = focusKey % BattleConstants.ELF_XY_DIV_NUM;
 			battleManager.comboElfViews.Clear ();
 			ElfView elfView;
 			for(int i = 0; i < 10; i++)
 			{
-				elfView = battleManager.view.GetActiveElfView (BattleView.GetElfKey (rowcol, i));
+				elfView = battleManager.view.GetActiveElfView (BattleView.GetElfKey (col, i));
 				if(elfView != null)
 				{
 					if(elfView.combinable || elfView.elfKey == focusKey)
@@ -278,9 +278,9 @@ namespace BattleFSM
 
 			for(int i = 0; i < 10; i++)
 			{
-				// The focused piece was already added with its row.
-				if (i == rowcol) continue;
-				elfView = battleManager.view.GetActiveElfView (BattleView.GetElfKey (i, colrow));
+				// The focused piece was already added with its column.
+				if (i == col) continue;
+				elfView = battleManager.view.GetActiveElfView (BattleView.GetElfKey (i, row));
 				if(elfView != null)
 				{
 					if(elfView.combinable || elfView.elfKey == focusKey)

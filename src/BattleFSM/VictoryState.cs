@@ -100,7 +100,7 @@ namespace BattleFSM
         {
             // Id of this state; CheckTransitions returns it, so this state never hands off to
             // another by itself.
-            return 10;
+            return BattleConstants.FSMState.VICTORY;
         }
 
         void OnAllLevelsPassViewClose()
@@ -164,8 +164,8 @@ namespace BattleFSM
         {
             OnGameOverViewClose();
 
-            // Only battle type 1 has a saved battle state to clear when returning home.
-            if (battleManager.battleType == 1)
+            // Only a normal battle has a saved battle state to clear when returning home.
+            if (battleManager.battleType == BattleConstants.BattleType.normal)
             {
                 dataService.ClearBattleState();
             }
@@ -224,38 +224,39 @@ namespace BattleFSM
             viewManager.CloseView(_selectView.gameObject);
             _selectView = null;
 
-            // Stick 1 is free; sticks 2 to 5 use items 5 to 8 first, else diamonds. If neither
-            // suffices, or the type is unknown, nothing restarts and the select view stays closed.
+            // The common stick is free; the others use their stick items first, else diamonds. If
+            // neither suffices, or the type is unknown, nothing restarts and the select view stays
+            // closed.
             switch(stickType)
             {
-                case 1:
+                case BattleConstants.StickType.common:
                     break;
-                case 2:
-                    if (dataService.GetItemNum(5) > 0)
-                        dataService.ConsumeItem(5, 1);
-                    else if (dataService.diamond >= 100)
-                        dataService.diamond -= 100;
+                case BattleConstants.StickType.stars:
+                    if (dataService.GetItemNum(Constants.Item.starsStick) > 0)
+                        dataService.ConsumeItem(Constants.Item.starsStick, 1);
+                    else if (dataService.diamond >= BattleConstants.StickPrice.stars)
+                        dataService.diamond -= BattleConstants.StickPrice.stars;
                     else return;
                     break;
-                case 3:
-                    if (dataService.GetItemNum(6) > 0)
-                        dataService.ConsumeItem(6, 1);
-                    else if (dataService.diamond >= 180)
-                        dataService.diamond -= 180;
+                case BattleConstants.StickType.love:
+                    if (dataService.GetItemNum(Constants.Item.loveStick) > 0)
+                        dataService.ConsumeItem(Constants.Item.loveStick, 1);
+                    else if (dataService.diamond >= BattleConstants.StickPrice.love)
+                        dataService.diamond -= BattleConstants.StickPrice.love;
                     else return;
                     break;
-                case 4:
-                    if (dataService.GetItemNum(7) > 0)
-                        dataService.ConsumeItem(7, 1);
-                    else if (dataService.diamond >= 240)
-                        dataService.diamond -= 240;
+                case BattleConstants.StickType.angel:
+                    if (dataService.GetItemNum(Constants.Item.angelStick) > 0)
+                        dataService.ConsumeItem(Constants.Item.angelStick, 1);
+                    else if (dataService.diamond >= BattleConstants.StickPrice.angel)
+                        dataService.diamond -= BattleConstants.StickPrice.angel;
                     else return;
                     break;
-                case 5:
-                    if (dataService.GetItemNum(8) > 0)
-                        dataService.ConsumeItem(8, 1);
-                    else if (dataService.diamond >= 300)
-                        dataService.diamond -= 300;
+                case BattleConstants.StickType.king:
+                    if (dataService.GetItemNum(Constants.Item.kingStick) > 0)
+                        dataService.ConsumeItem(Constants.Item.kingStick, 1);
+                    else if (dataService.diamond >= BattleConstants.StickPrice.king)
+                        dataService.diamond -= BattleConstants.StickPrice.king;
                     else return;
                     break;
                 default:
