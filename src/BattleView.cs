@@ -143,11 +143,10 @@ public class BattleView : MonoBehaviour
             return;
         }
         _battleManager.OnPause ();
-        var go = viewManager.ShowView ("PauseView");
-        _pauseView = go.GetComponent<PauseView> ();
+        _pauseView = viewManager.ShowView<PauseView> ("PauseView");
         _pauseView.onClose += OnPauseViewClose;
-        // battleType 2 is treated as the bonus battle, which has no retry button.
-        if (_battleManager.battleType == 2) { // Hide retry button for bonus battle
+        // The bonus battle has no retry button.
+        if (_battleManager.battleType == BattleConstants.BattleType.bonus) { // Hide retry button for bonus battle
             _pauseView.btnRetry.SetActive (false);
         }
     }
@@ -206,21 +205,21 @@ public class BattleView : MonoBehaviour
 
     public void UpdateItemPanelInfo()
     {
-        _txtBombPrice.text = Constants.itemPrice[1].ToString();
-        _txtMagicStickPrice.text = Constants.itemPrice[2].ToString();
-        _txtMagicBottlePrice.text = Constants.itemPrice[3].ToString();
+        _txtBombPrice.text = Constants.itemPrice[Constants.Item.bomb].ToString();
+        _txtMagicStickPrice.text = Constants.itemPrice[Constants.Item.fresher].ToString();
+        _txtMagicBottlePrice.text = Constants.itemPrice[Constants.Item.bottle].ToString();
 
-        int itemNum = dataService.GetItemNum(1);
+        int itemNum = dataService.GetItemNum(Constants.Item.bomb);
         _txtBombNum.text = itemNum.ToString();
         // When stock is above 0, the count badge is shown and the price hidden. At 0 or below, the
         // price is shown so the item can be bought.
         _txtBombNum.transform.parent.gameObject.SetActive(itemNum > 0);
         _txtBombPrice.transform.parent.gameObject.SetActive(itemNum <= 0);
-        itemNum = dataService.GetItemNum(2);
+        itemNum = dataService.GetItemNum(Constants.Item.fresher);
         _txtMagicStickNum.text = itemNum.ToString();
         _txtMagicStickNum.transform.parent.gameObject.SetActive(itemNum > 0);
         _txtMagicStickPrice.transform.parent.gameObject.SetActive(itemNum <= 0);
-        itemNum = dataService.GetItemNum(3);
+        itemNum = dataService.GetItemNum(Constants.Item.bottle);
         _txtMagicBottleNum.text = itemNum.ToString();
         _txtMagicBottleNum.transform.parent.gameObject.SetActive(itemNum > 0);
         _txtMagicBottlePrice.transform.parent.gameObject.SetActive(itemNum <= 0);
@@ -268,7 +267,7 @@ public class BattleView : MonoBehaviour
         // created, even when sleeping elfs sit further back in the queue.
         if (_sleepElfPool.Count == 0 || !_sleepElfPool.Peek().isSleep)
         {
-            var go = Instantiate(_elfViewPrefab) as GameObject;
+            var go = Instantiate(_elfViewPrefab);
             elf = go.GetComponent<ElfView>();
             elf.transform.SetParent(_elfContainerTF);
             elf.transform.localScale = Vector3.one;
@@ -334,7 +333,7 @@ public class BattleView : MonoBehaviour
     /// while yIndex stays in 0..9999; a larger y would collide with the next column.
     /// </summary>
     public static int GetElfKey(int xIndex, int yIndex) {
-        return xIndex * 10000 + yIndex;
+        return xIndex * BattleConstants.ELF_XY_DIV_NUM + yIndex;
     }
 
     public static Vector3 GetElfPosition(int xIndex, int yIndex) {
@@ -346,8 +345,8 @@ public class BattleView : MonoBehaviour
     /// keys would not round-trip.
     /// </summary>
     public static Vector3 GetElfPosition(int elfKey) {
-        int yIndex = elfKey % 10000;
-        int xIndex = (elfKey - yIndex) / 10000;
+        int yIndex = elfKey % BattleConstants.ELF_XY_DIV_NUM;
+        int xIndex = (elfKey - yIndex) / BattleConstants.ELF_XY_DIV_NUM;
         return new Vector3 (xIndex * BattleConstants.ELF_POSITION_OFFSET.x, yIndex * BattleConstants.ELF_POSITION_OFFSET.y, BattleConstants.ELF_POSITION_OFFSET.z);
     }
 
@@ -379,7 +378,7 @@ public class BattleView : MonoBehaviour
     public void PlayCleanElfAnim(int type, Vector3 localFrom) {
         if (sleepBurstAnimsPool.Count == 0)
         {
-            var go = Instantiate(cleanElfAnimPrefab) as GameObject;
+            var go = Instantiate(cleanElfAnimPrefab);
             var goTransform = go.transform;
             goTransform.SetParent(elfContainerTF);
             goTransform.localScale = Vector3.one;
@@ -475,7 +474,7 @@ public class BattleView : MonoBehaviour
 
     private Text GetIdileFlyingScore() {
         if (_txtFlyingScorePool.Count == 0) {
-            var go = Instantiate (_txtFlyingScoreTemplate) as GameObject;
+            var go = Instantiate (_txtFlyingScoreTemplate);
             var goTransform = go.transform;
             goTransform.SetParent (_flyingScoreContainerTF); 
             goTransform.localScale = Vector3.one;
@@ -592,7 +591,7 @@ public class BattleView : MonoBehaviour
         if (_bonusItemEffectPool.Count == 0) {
             // Fresh effects are pooled inactive and then dequeued immediately. The caller is
             // responsible for activating them.
-            effect = Instantiate (_bonusItemEffectTemp) as SkeletonAnimation;
+            effect = Instantiate (_bonusItemEffectTemp);
             effect.transform.parent = elfContainerTF;
             effect.gameObject.SetActive (false);
             _bonusItemEffectPool.Enqueue (effect);

@@ -90,17 +90,17 @@ public class CellElf : MonoBehaviour
     private IEnumerator Move(int startPosX, int startPosY, int destPosX, int destPosY, float delay, Ease ease, Callback callback)
     {
         DOTween.Complete(transform);
-        transform.localPosition = new Vector3(startPosX * 63f, startPosY * 62f, transform.localPosition.z);
+        transform.localPosition = new Vector3(startPosX * Constants.CELL_ELF_WIDTH, startPosY * Constants.CELL_ELF_HEIGHT, transform.localPosition.z);
 
         Tweener xTween = null;
         Tweener yTween = null;
         if (destPosX != startPosX)
         {
-            xTween = transform.DOLocalMoveX(destPosX * 63f, Mathf.Abs(destPosX - startPosX) * 0.1f).SetDelay(delay).SetEase(ease);
+            xTween = transform.DOLocalMoveX(destPosX * Constants.CELL_ELF_WIDTH, Mathf.Abs(destPosX - startPosX) * 0.1f).SetDelay(delay).SetEase(ease);
         }
         if (destPosY != startPosY)
         {
-            yTween = transform.DOLocalMoveY(destPosY * 62f, Mathf.Abs(destPosY - startPosY) * 0.1f).SetDelay(delay).SetEase(ease);
+            yTween = transform.DOLocalMoveY(destPosY * Constants.CELL_ELF_HEIGHT, Mathf.Abs(destPosY - startPosY) * 0.1f).SetDelay(delay).SetEase(ease);
         }
         // _pos is updated as soon as the move starts, before the tweens finish, so a later Move
         // starts from the destination.
@@ -127,19 +127,19 @@ public class CellElf : MonoBehaviour
         int column = Mathf.FloorToInt(_pos / 10f);
         int destY = _pos % 10;
         float duration = 7f;
-        transform.localPosition = new Vector3(column * 63f, (100 + destY) * 10, transform.localPosition.z);
+        transform.localPosition = new Vector3(column * Constants.CELL_ELF_WIDTH, (100 + destY) * 10, transform.localPosition.z);
         Sequence seq = DOTween.Sequence();
         
-        Tweener tween = transform.DOLocalMoveY(destY * 62f, duration).SetEase(Ease.InCubic);
+        Tweener tween = transform.DOLocalMoveY(destY * Constants.CELL_ELF_HEIGHT, duration).SetEase(Ease.InCubic);
         seq.Append(tween);
         // Each pair of steps squashes the cell and then bounces it up. The overshoot shrinks each
         // time (0.7/1.4, 0.2/1.3, 0.1/1.2, 0.05/1.1) and scaleY follows the same pattern.
-        tween = transform.DOLocalMoveY(destY * 62f - destY * 0.7f * 62f, 0.1f).SetEase(Ease.OutCubic).OnStart( ()=> 
+        tween = transform.DOLocalMoveY(destY * Constants.CELL_ELF_HEIGHT - destY * 0.7f * Constants.CELL_ELF_HEIGHT, 0.1f).SetEase(Ease.OutCubic).OnStart( ()=> 
         {
             subTween = transform.DOScaleY((destY + 1) / 10f, 0.1f).SetEase(Ease.OutCubic);
         });
         seq.Append(tween);
-        tween = transform.DOLocalMoveY(destY * 1.4f * 62f, 0.14f).SetEase(Ease.OutCubic).OnStart(()=> 
+        tween = transform.DOLocalMoveY(destY * 1.4f * Constants.CELL_ELF_HEIGHT, 0.14f).SetEase(Ease.OutCubic).OnStart(()=> 
         {
             // subTween is always set by the OnStart of the step before this one, so the first
             // squash step must stay ahead of any step that calls Complete on it.
@@ -147,61 +147,61 @@ public class CellElf : MonoBehaviour
             subTween = transform.DOScaleY(1.5f, 0.14f).SetEase(Ease.OutCubic);
         });
         seq.Append(tween);
-        tween = transform.DOLocalMoveY(destY * 62f, 0.5f).SetEase(Ease.InCubic).OnStart(() => 
+        tween = transform.DOLocalMoveY(destY * Constants.CELL_ELF_HEIGHT, 0.5f).SetEase(Ease.InCubic).OnStart(() => 
         {
             subTween.Complete();
             subTween = transform.DOScaleY(1f, 0.5f).SetEase(Ease.OutCubic);
         });
         seq.Append(tween);
-        tween = transform.DOLocalMoveY(destY * 62f - destY * 0.2f * 62f, 0.1f).SetEase(Ease.InCubic).OnStart(() => 
+        tween = transform.DOLocalMoveY(destY * Constants.CELL_ELF_HEIGHT - destY * 0.2f * Constants.CELL_ELF_HEIGHT, 0.1f).SetEase(Ease.InCubic).OnStart(() => 
         {
             subTween.Complete();
             subTween = transform.DOScaleY((destY + 1) / 10f, 0.1f).SetEase(Ease.OutCubic);
         });
         seq.Append(tween);
-        tween = transform.DOLocalMoveY(destY * 1.3f * 62f, 0.13f).SetEase(Ease.OutCubic).OnStart(() =>
+        tween = transform.DOLocalMoveY(destY * 1.3f * Constants.CELL_ELF_HEIGHT, 0.13f).SetEase(Ease.OutCubic).OnStart(() =>
         {
             subTween.Complete();
             subTween = transform.DOScaleY(1.5f, 0.14f).SetEase(Ease.OutCubic);
         });
         seq.Append(tween);
-        tween = transform.DOLocalMoveY(destY * 62f, 0.2f).SetEase(Ease.InCubic).OnStart(() =>
+        tween = transform.DOLocalMoveY(destY * Constants.CELL_ELF_HEIGHT, 0.2f).SetEase(Ease.InCubic).OnStart(() =>
         {
             subTween.Complete();
             subTween = transform.DOScaleY(1f, 0.5f).SetEase(Ease.OutCubic);
         });
         seq.Append(tween);
-        tween = transform.DOLocalMoveY(destY * 62f - destY * 0.1f * 62f, 0.1f).SetEase(Ease.InCubic).OnStart(() =>
+        tween = transform.DOLocalMoveY(destY * Constants.CELL_ELF_HEIGHT - destY * 0.1f * Constants.CELL_ELF_HEIGHT, 0.1f).SetEase(Ease.InCubic).OnStart(() =>
         {
             subTween.Complete();
             subTween = transform.DOScaleY((destY + 1) / 10f, 0.1f).SetEase(Ease.OutCubic);
         });
         seq.Append(tween);
-        tween = transform.DOLocalMoveY(destY * 1.2f * 62f, 0.120000005f).SetEase(Ease.OutCubic).OnStart(() =>
+        tween = transform.DOLocalMoveY(destY * 1.2f * Constants.CELL_ELF_HEIGHT, 0.120000005f).SetEase(Ease.OutCubic).OnStart(() =>
         {
             subTween.Complete();
             subTween = transform.DOScaleY(1.2f, 0.120000005f).SetEase(Ease.OutCubic);
         });
         seq.Append(tween);
-        tween = transform.DOLocalMoveY(destY * 62f, 0.1f).SetEase(Ease.InCubic).OnStart(() =>
+        tween = transform.DOLocalMoveY(destY * Constants.CELL_ELF_HEIGHT, 0.1f).SetEase(Ease.InCubic).OnStart(() =>
         {
             subTween.Complete();
             subTween = transform.DOScaleY(1f, 0.5f).SetEase(Ease.OutCubic);
         });
         seq.Append(tween);
-        tween = transform.DOLocalMoveY(destY * 62f - destY * 0.05f * 62f, 0.05f).SetEase(Ease.InCubic).OnStart(() =>
+        tween = transform.DOLocalMoveY(destY * Constants.CELL_ELF_HEIGHT - destY * 0.05f * Constants.CELL_ELF_HEIGHT, 0.05f).SetEase(Ease.InCubic).OnStart(() =>
         {
             subTween.Complete();
             subTween = transform.DOScaleY((destY + 1) / 10f, 0.1f).SetEase(Ease.OutCubic);
         });
         seq.Append(tween);
-        tween = transform.DOLocalMoveY(destY * 1.1f * 62f, 0.11000001f).SetEase(Ease.OutCubic).OnStart(() =>
+        tween = transform.DOLocalMoveY(destY * 1.1f * Constants.CELL_ELF_HEIGHT, 0.11000001f).SetEase(Ease.OutCubic).OnStart(() =>
         {
             subTween.Complete();
             subTween = transform.DOScaleY(1.1f, 0.11000001f).SetEase(Ease.OutCubic);
         });
         seq.Append(tween);
-        tween = transform.DOLocalMoveY(destY * 62f, 0.05f).SetEase(Ease.InCubic).OnStart(() =>
+        tween = transform.DOLocalMoveY(destY * Constants.CELL_ELF_HEIGHT, 0.05f).SetEase(Ease.InCubic).OnStart(() =>
         {
             subTween.Complete();
             subTween = transform.DOScaleY(1f, 0.5f).SetEase(Ease.OutCubic);
@@ -221,7 +221,7 @@ public class CellElf : MonoBehaviour
     {
         int column = Mathf.FloorToInt(_pos / 10f);
         int row = (_pos % 10);
-        transform.localPosition = new Vector3(column * 63f, (10 + row) * 62f, transform.localPosition.z);
+        transform.localPosition = new Vector3(column * Constants.CELL_ELF_WIDTH, (10 + row) * Constants.CELL_ELF_HEIGHT, transform.localPosition.z);
     }
 
     public void OnOpeningAnimComplete()

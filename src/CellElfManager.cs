@@ -85,7 +85,7 @@ public class CellElfManager : MonoBehaviour {
                                           // 先亂數排序類型，再進行亂數
                                           // 直接亂數類型將可能產生單一類型超出格子數量
         List<int> enableTypes = new List<int>(); // 可以選擇的類型
-        for (int i = 1, imax = 5; i <= imax; i++) { // 正式類型不包含第 1 排
+        for (int i = 1, imax = Constants.CELL_ELF_TYPE_TOTAL; i <= imax; i++) { // 正式類型不包含第 1 排
             enableTypes.Add(i);
         }
 
@@ -96,13 +96,13 @@ public class CellElfManager : MonoBehaviour {
         }
 
         // 產生亂數類型
-        for (int i = 0, imax = 100; i < imax; i++) {
+        for (int i = 0, imax = Constants.GRID_NUM; i < imax; i++) {
             // The first 60 tiles cycle through types 1 to 5, giving 12 of each. The last 40 are
             // random. A type is dropped once 28 of its random picks are used, so no type can go
             // over 12 + 28 = 40.
             int type;
             if (i < 60) {
-                type = i % 5 + 1;
+                type = i % Constants.CELL_ELF_TYPE_TOTAL + 1;
             } else {
                 type = Utils.RandomEnum<int>(enableTypes.ToArray());
                 cellSumByType[type]++;
@@ -127,31 +127,31 @@ public class CellElfManager : MonoBehaviour {
         for (int i = 0, imax = _activeCells.Length; i < imax; i++) {
             CellElf elf = _activeCells[i];
 
-            // This is really the row index (i % 10), used to index the row entry of the path
+            // The row index (i % 10), used to index the row entry of the path
             // tables. It is 0 at the start of each column, so all ten tiles of a column share one
             // random delay of 0 to 0.3 s.
-            int x = i % 10;
-            if (x == 0) {
+            int row = i % 10;
+            if (row == 0) {
                 randTime = Utils.RandomRange(0.0f, 0.3f);
             }
 
             // These steps run back to back: 0.01 + 0.3 + 0.1 + 0.2 + 0.2 + 0.2 + 0.1 = 1.11 s. If
             // a duration changes, the start offsets after it must shift too.
-            sequence.Insert(0.00f + randTime, elf.transform.DOLocalMoveY(Constants.battleOpeningPosPath[0, x], 0.01f).SetEase(Ease.Linear).OnStart(elf.OnOpeningAnimStart));
-            sequence.Insert(0.01f + randTime, elf.transform.DOLocalMoveY(Constants.battleOpeningPosPath[1, x], 0.3f)).SetEase(Ease.Linear);
-            sequence.Insert(0.31f + randTime, elf.transform.DOLocalMoveY(Constants.battleOpeningPosPath[2, x], 0.1f)).SetEase(Ease.Linear);
-            sequence.Insert(0.41f + randTime, elf.transform.DOLocalMoveY(Constants.battleOpeningPosPath[3, x], 0.2f)).SetEase(Ease.Linear);
-            sequence.Insert(0.61f + randTime, elf.transform.DOLocalMoveY(Constants.battleOpeningPosPath[4, x], 0.2f)).SetEase(Ease.Linear);
-            sequence.Insert(0.81f + randTime, elf.transform.DOLocalMoveY(Constants.battleOpeningPosPath[5, x], 0.2f)).SetEase(Ease.Linear);
-            sequence.Insert(1.01f + randTime, elf.transform.DOLocalMoveY(Constants.battleOpeningPosPath[6, x], 0.1f).SetEase(Ease.Linear).OnComplete(elf.OnOpeningAnimComplete));
+            sequence.Insert(0.00f + randTime, elf.transform.DOLocalMoveY(Constants.battleOpeningPosPath[0, row], 0.01f).SetEase(Ease.Linear).OnStart(elf.OnOpeningAnimStart));
+            sequence.Insert(0.01f + randTime, elf.transform.DOLocalMoveY(Constants.battleOpeningPosPath[1, row], 0.3f)).SetEase(Ease.Linear);
+            sequence.Insert(0.31f + randTime, elf.transform.DOLocalMoveY(Constants.battleOpeningPosPath[2, row], 0.1f)).SetEase(Ease.Linear);
+            sequence.Insert(0.41f + randTime, elf.transform.DOLocalMoveY(Constants.battleOpeningPosPath[3, row], 0.2f)).SetEase(Ease.Linear);
+            sequence.Insert(0.61f + randTime, elf.transform.DOLocalMoveY(Constants.battleOpeningPosPath[4, row], 0.2f)).SetEase(Ease.Linear);
+            sequence.Insert(0.81f + randTime, elf.transform.DOLocalMoveY(Constants.battleOpeningPosPath[5, row], 0.2f)).SetEase(Ease.Linear);
+            sequence.Insert(1.01f + randTime, elf.transform.DOLocalMoveY(Constants.battleOpeningPosPath[6, row], 0.1f).SetEase(Ease.Linear).OnComplete(elf.OnOpeningAnimComplete));
 
-            sequence.Insert(0.00f + randTime, elf.transform.DOScaleY(Constants.battleOpeningScalePath[0, x], 0.01f)).SetEase(Ease.Linear);
-            sequence.Insert(0.01f + randTime, elf.transform.DOScaleY(Constants.battleOpeningScalePath[1, x], 0.3f)).SetEase(Ease.Linear);
-            sequence.Insert(0.31f + randTime, elf.transform.DOScaleY(Constants.battleOpeningScalePath[2, x], 0.1f)).SetEase(Ease.Linear);
-            sequence.Insert(0.41f + randTime, elf.transform.DOScaleY(Constants.battleOpeningScalePath[3, x], 0.2f)).SetEase(Ease.Linear);
-            sequence.Insert(0.61f + randTime, elf.transform.DOScaleY(Constants.battleOpeningScalePath[4, x], 0.2f)).SetEase(Ease.Linear);
-            sequence.Insert(0.81f + randTime, elf.transform.DOScaleY(Constants.battleOpeningScalePath[5, x], 0.2f)).SetEase(Ease.Linear);
-            sequence.Insert(1.01f + randTime, elf.transform.DOScaleY(Constants.battleOpeningScalePath[6, x], 0.1f)).SetEase(Ease.Linear);
+            sequence.Insert(0.00f + randTime, elf.transform.DOScaleY(Constants.battleOpeningScalePath[0, row], 0.01f)).SetEase(Ease.Linear);
+            sequence.Insert(0.01f + randTime, elf.transform.DOScaleY(Constants.battleOpeningScalePath[1, row], 0.3f)).SetEase(Ease.Linear);
+            sequence.Insert(0.31f + randTime, elf.transform.DOScaleY(Constants.battleOpeningScalePath[2, row], 0.1f)).SetEase(Ease.Linear);
+            sequence.Insert(0.41f + randTime, elf.transform.DOScaleY(Constants.battleOpeningScalePath[3, row], 0.2f)).SetEase(Ease.Linear);
+            sequence.Insert(0.61f + randTime, elf.transform.DOScaleY(Constants.battleOpeningScalePath[4, row], 0.2f)).SetEase(Ease.Linear);
+            sequence.Insert(0.81f + randTime, elf.transform.DOScaleY(Constants.battleOpeningScalePath[5, row], 0.2f)).SetEase(Ease.Linear);
+            sequence.Insert(1.01f + randTime, elf.transform.DOScaleY(Constants.battleOpeningScalePath[6, row], 0.1f)).SetEase(Ease.Linear);
         }
 
         sequence.Play();
@@ -210,12 +210,12 @@ public class CellElfManager : MonoBehaviour {
             // Once about 20% of the group has played its dispose animation, listeners are told the
             // burst is done. For example, 7 tiles gives floor(1.4) = 1, so the second tile carries
             // the callback. With 2 to 4 tiles it is the first one.
-            int len50 = Mathf.FloorToInt(matchLen * 0.2f); // 20% * matchLen
+            int callbackIndex = Mathf.FloorToInt(matchLen * 0.2f); // 20% * matchLen
             for (int i = 0, imax = matchLen; i < imax; i++) {
                 elf = GetActiveCellElfByPos(matchCells[i]);
 
                 cd = null;
-                if (i == len50) {
+                if (i == callbackIndex) {
                     cd = delegate () {
                         Messenger.Broadcast<int[]>(Constants.EVT_BURST_ANIM_COMPLETE, matchCells.ToArray());
                     };
@@ -311,13 +311,13 @@ public class CellElfManager : MonoBehaviour {
 
     // revertDelay: 當倒數該時間，格子將會回復原位
     private void PlayLookingAnim(int pos, float revertDelay) {
-        int x = pos % 10;
-        int y = pos - x;
+        int y = pos % 10;
+        int x = pos - y;
 
         for (int i = 0, imax = _activeCells.Length; i < imax; i++) {
             CellElf elf = _activeCells[i];
             if (elf != null) {
-                elf.PlayLookingAnim(y, x, revertDelay);
+                elf.PlayLookingAnim(x, y, revertDelay);
             }
         }
     }
@@ -452,10 +452,10 @@ public class CellElfManager : MonoBehaviour {
                     // 第一顆下去
                     seq.Insert(timePos, firstBaseTF.DOPunchPosition(new Vector3(0, -20.646f, 0), 0.2f, 10, 1));
                     // 第二顆變大 (第二顆=最底格)
-                    var secondBaseEle = GetActiveCellElfByPos(startPos - 2);
-                    if (secondBaseEle != null) {
-                        var parentTF = secondBaseEle.transform;
-                        seq.Insert(timePos, parentTF.DOPunchScale(new Vector3(0, -0.333f, 0), 0.2f, 10, 1));
+                    var secondBaseCell = GetActiveCellElfByPos(startPos - 2);
+                    if (secondBaseCell != null) {
+                        var secondBaseTF = secondBaseCell.transform;
+                        seq.Insert(timePos, secondBaseTF.DOPunchScale(new Vector3(0, -0.333f, 0), 0.2f, 10, 1));
                     } else {
                         Debug.LogError("secondBaseCell is null: " + (startPos - 2));
                     }
@@ -622,11 +622,11 @@ public class CellElfManager : MonoBehaviour {
 
         matchCells.Add(sortKey, pos);
 
-        int localPosition = pos % 10;
-        if (localPosition < 9) {
+        int row = pos % 10;
+        if (row < 9) {
             CheckLinkedCellElf(type, pos + 1, ref matchCells);
         }
-        if (localPosition > 0) {
+        if (row > 0) {
             CheckLinkedCellElf(type, pos - 1, ref matchCells);
         }
         CheckLinkedCellElf(type, pos - 10, ref matchCells);
@@ -825,10 +825,10 @@ public class CellElfManager : MonoBehaviour {
             var cellType = usingTypes[range];
             usingTypes.RemoveAt(range);
 
-            // Each tile gets a random delay argument of 0 to 100 for its change animation.
-            float time = Utils.RandomRange(0.0f, 100.0f);
+            // Each tile gets a random scale argument of 0 to 100 for its change animation.
+            float scale = Utils.RandomRange(0.0f, 100.0f);
 
-            sequence.Insert(0, elf.PlayChangeFacadeAnim(cellType, time, 0));
+            sequence.Insert(0, elf.PlayChangeFacadeAnim(cellType, scale, 0));
         }
 
         return sequence;
@@ -855,8 +855,8 @@ public class CellElfManager : MonoBehaviour {
         int centerCol = Mathf.FloorToInt(targetCellElf.pos / 10);
         int centerRow = (targetCellElf.pos % 10);
         for (int i = 0, imax = tars.Length; i < imax; i++) {
-            int colsOffset = Mathf.FloorToInt(tars[i][0]);
-            int rowsOffset = Mathf.FloorToInt(tars[i][1]);
+            int colsOffset = tars[i][0];
+            int rowsOffset = tars[i][1];
 
             int fcol = colsOffset + centerCol;
             int frow = rowsOffset + centerRow;
@@ -887,13 +887,13 @@ public class CellElfManager : MonoBehaviour {
 
         // At 30% of the burst the completion event fires. A full block of 9 tiles gives floor(2.7)
         // = 2, so the third tile carries it.
-        int len50 = Mathf.FloorToInt(matchCells.Count * 0.3f); // 30% * matchLen
+        int callbackIndex = Mathf.FloorToInt(matchCells.Count * 0.3f); // 30% * matchLen
         for (int i = 0, imax = matchCells.Count; i < imax; i++) {
             elf = GetActiveCellElfByPos(matchCells[i]);
             Debug.Log(matchCells[i]);
 
             cd = null;
-            if (i == len50) {
+            if (i == callbackIndex) {
                 cd = delegate () {
                     Messenger.Broadcast<int[]>(Constants.EVT_BURST_ANIM_COMPLETE, matchCells.ToArray());
                 };

@@ -54,6 +54,6 @@ public class CellVO
 
     public static int GetCellKey(int xIndex, int yIndex)
     {
-        return xIndex * 10000 + yIndex;
+        return xIndex * BattleConstants.ELF_XY_DIV_NUM + yIndex;
     }
 }

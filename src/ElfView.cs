@@ -55,7 +55,7 @@ public class ElfView : MonoBehaviour
 	{
 		this.gameObject.SetActive (true);
 
-		if (BattleFSMManager.GetInstance ().battleType == 2) {
+		if (BattleFSMManager.GetInstance ().battleType == BattleConstants.BattleType.bonus) {
 			this._facade.gameObject.SetActive (true);
 			this._elfAnim.enabled = false;
 		}
@@ -69,7 +69,7 @@ public class ElfView : MonoBehaviour
 		if (this._elfType > 0 && this.hasAnim) {
 			this._elfAnim.gameObject.SetActive (true);
 			this._elfAnim.skeleton.SetSlotsToSetupPose ();
-			this._elfAnim.state.SetAnimation (0, this.idleAinmName, true);
+			this._elfAnim.state.SetAnimation (0, this.idleAnimName, true);
 		}
 	}
 
@@ -97,47 +97,47 @@ public class ElfView : MonoBehaviour
 			return;
 		}
 
-		// elfKey is split into selfX = key % 10000 and selfY = key minus selfX, so a key of 30005
-		// gives selfX 5 and selfY 30000.
-		int selfX = this.elfKey % 10000;
-		int selfY = this.elfKey - selfX;
+		// elfKey is split into selfY = key % 10000 (the row) and selfX = key minus selfY, so a key of
+		// 30005 gives selfY 5 and selfX 30000.
+		int selfY = this.elfKey % BattleConstants.ELF_XY_DIV_NUM;
+		int selfX = this.elfKey - selfY;
 
-		int lookDirtionType = 0;
-		// selfY is compared with targetX and selfX with targetY, giving eight directions numbered
+		int lookDirectionType = 0;
+		// selfX is compared with targetX and selfY with targetY, giving eight directions numbered
 		// 1 to 8; if both values are equal, nothing plays.
-		if (selfY == targetX && selfX < targetY) {
-			lookDirtionType = 1;
-		} else if (selfY < targetX && selfX < targetY) {
-			lookDirtionType = 2;
-		} else if (selfY < targetX && selfX == targetY) {
-			lookDirtionType = 3;
-		} else if (selfY < targetX && selfX > targetY) {
-			lookDirtionType = 4;
-		} else if (selfY == targetX && selfX > targetY) {
-			lookDirtionType = 5;
-		} else if (selfY > targetX && selfX > targetY) {
-			lookDirtionType = 6;
-		} else if (selfY > targetX && selfX == targetY) {
-			lookDirtionType = 7;
-		} else if (selfY > targetX && selfX < targetY) {
-			lookDirtionType = 8;
+		if (selfX == targetX && selfY < targetY) {
+			lookDirectionType = 1;
+		} else if (selfX < targetX && selfY < targetY) {
+			lookDirectionType = 2;
+		} else if (selfX < targetX && selfY == targetY) {
+			lookDirectionType = 3;
+		} else if (selfX < targetX && selfY > targetY) {
+			lookDirectionType = 4;
+		} else if (selfX == targetX && selfY > targetY) {
+			lookDirectionType = 5;
+		} else if (selfX > targetX && selfY > targetY) {
+			lookDirectionType = 6;
+		} else if (selfX > targetX && selfY == targetY) {
+			lookDirectionType = 7;
+		} else if (selfX > targetX && selfY < targetY) {
+			lookDirectionType = 8;
 		} else {
 			// 方向未知
 			return;
 		}
 
 		this._elfAnim.state.ClearTrack (0);
-		this._elfAnim.state.SetAnimation (0, this.getLookAnimName (lookDirtionType), false);
+		this._elfAnim.state.SetAnimation (0, this.getLookAnimName (lookDirectionType), false);
 		// The look-back clip is queued twice, after delays of 0.1s and 0.2s.
-		this._elfAnim.state.AddAnimation (0, this.getLookBackAnimName (lookDirtionType), false, 0.1f);
-		this._elfAnim.state.AddAnimation (0, this.getLookBackAnimName (lookDirtionType), false, 0.2f);
+		this._elfAnim.state.AddAnimation (0, this.getLookBackAnimName (lookDirectionType), false, 0.1f);
+		this._elfAnim.state.AddAnimation (0, this.getLookBackAnimName (lookDirectionType), false, 0.2f);
 	}
 
 	public void Dispose ()
 	{
 		// Setting the type to -1 marks the elf as sleeping, and moving it to x 9999 takes it off
 		// screen.
-		this.elfType = -1;
+		this.elfType = BattleConstants.ElfType.SLEEP;
 
 		this.transform.localPosition = new Vector3 (9999, 0, 0);
 		this.gameObject.SetActive (false);
@@ -161,7 +161,7 @@ public class ElfView : MonoBehaviour
 
 			// Battle type 2 uses a static sprite and turns off the skeleton; only type 1 plays
 			// animations, as hasAnim shows.
-			if (BattleFSMManager.GetInstance().battleType == 2) {
+			if (BattleFSMManager.GetInstance().battleType == BattleConstants.BattleType.bonus) {
 				if (this._elfType > 0) {
 					this._facade.sprite = BattleFSMManager.GetInstance ().view.bonusCellHolder [this._elfType];
 				}
@@ -174,7 +174,7 @@ public class ElfView : MonoBehaviour
 	public bool hasAnim
 	{
 		get{
-			return BattleFSMManager.GetInstance().battleType == 1;
+			return BattleFSMManager.GetInstance().battleType == BattleConstants.BattleType.normal;
 		}
 	}
 
@@ -189,7 +189,7 @@ public class ElfView : MonoBehaviour
 
 	public bool isSleep {
 		get {
-			return this._elfType == -1;
+			return this._elfType == BattleConstants.ElfType.SLEEP;
 		}
 	}
 
@@ -206,7 +206,7 @@ public class ElfView : MonoBehaviour
 	}
 
 	// get cached name
-	string idleAinmName {
+	string idleAnimName {
 		get {
 			string animName;
 			// All names share one static cache. Keys are the type times 1, 10, 100, 1000 or 10000,
