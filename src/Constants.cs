@@ -209,9 +209,9 @@ public class Constants
 	/// days.
 	/// </summary>
 	public static readonly Dictionary<int, int> itemPrice = new Dictionary<int, int>() {
-		{ 1, 160 },
-		{ 2, 120 },
-		{ 3, 80 },
+		{ Item.bomb, 160 },
+		{ Item.fresher, 120 },
+		{ Item.bottle, 80 },
 	};
 
 	// 每日签到奖励：奖励类型、数量

@@ -20,7 +20,7 @@ public class DataService : MonoBehaviour {
 	}
 
 	public void Init () {
-		InvokeRepeating("UpdateRankingData", 0, 60);
+		InvokeRepeating("UpdateRankingData", 0, Constants.RANKING_DATA_SYNC_INTERVAL);
 	}
 	
 	public void LoadNormalBattleLevelInfo (int level, Callback<LevelVO> callback) {
@@ -85,13 +85,13 @@ public class DataService : MonoBehaviour {
 		ht["userName"] = userName;
 		ht["bestScore"] = bestScore;
 		ht["bestScoreLevel"] = bestScoreLevel;
-		ht["dev"] = 2;
+		ht["dev"] = Constants.DEV_TYPE;
 		ht["vsn"] = Utils.versionCode;
 		ht["sgt"] = Utils.md5("<SIGN_SALT>" + Utils.versionCode.ToString() + userId.ToString() + bestScore.ToString());
 
 		Debug.LogWarning("bestScore:"+bestScore);
 		
-		Http.GetInstance().Send(1, MiniJsonExtensions.toJson(ht), OnJoinRankingRespond);
+		Http.GetInstance().Send(Constants.HTTP_OP_RANKING_ADD, MiniJsonExtensions.toJson(ht), OnJoinRankingRespond);
 	}
 	
 	private void OnJoinRankingRespond (int optCode, int errCode, object responseData) {
@@ -109,7 +109,7 @@ public class DataService : MonoBehaviour {
 		Hashtable ht = new Hashtable();
 		ht["userId"] = userId;
 		
-		Http.GetInstance().Send(2, MiniJsonExtensions.toJson(ht), OnSyncRankingDataRespond);
+		Http.GetInstance().Send(Constants.HTTP_OP_RANKING_SYNC, MiniJsonExtensions.toJson(ht), OnSyncRankingDataRespond);
 	}
 	
 	private void OnSyncRankingDataRespond (int optCode, int errCode, object responseData) {
@@ -155,9 +155,9 @@ public class DataService : MonoBehaviour {
 		Hashtable ht = new Hashtable();
 		ht["userId"] = userId;
 		ht["beSupportedUserId"] = beSupportedUserId;
-		ht["dev"] = 2;
+		ht["dev"] = Constants.DEV_TYPE;
 		
-		Http.GetInstance().Send(5, MiniJsonExtensions.toJson(ht), OnSupportRespond);
+		Http.GetInstance().Send(Constants.HTTP_OP_RANKING_SUPPORT, MiniJsonExtensions.toJson(ht), OnSupportRespond);
 	}
 	
 	private void OnSupportRespond (int optCode, int errCode, object responseData) {
@@ -205,9 +205,9 @@ public class DataService : MonoBehaviour {
 		ht["userId"] = userId;
 		ht["exchange"] = exchangeCount;
 		
-		Http.GetInstance().Send(6, MiniJsonExtensions.toJson(ht), OnExchangeRespond);
+		Http.GetInstance().Send(Constants.HTTP_OP_SUPPORT_EXCHANGE, MiniJsonExtensions.toJson(ht), OnExchangeRespond);
 		
-		Umeng.GA.Buy(4.ToString(), exchangeCount * 10, exchangeCount * 30);
+		Umeng.GA.Buy(Constants.Item.money.ToString(), exchangeCount * Constants.EXCHANGE_DIAMOND_PER_UNIT, exchangeCount * Constants.EXCHANGE_SUPPORTPOINTS_PER_UNIT);
 	}
 
 	private void OnExchangeRespond (int optCode, int errCode, object responseData) {
@@ -218,7 +218,7 @@ public class DataService : MonoBehaviour {
 
 		Hashtable ht = responseData as Hashtable;
 		// 每兑换一份得 10 钻石，支持点以服务器为准
-		diamond += int.Parse(ht["exchange"].ToString()) * 10;
+		diamond += int.Parse(ht["exchange"].ToString()) * Constants.EXCHANGE_DIAMOND_PER_UNIT;
 		_supportPoins = int.Parse(ht["supportPoints"].ToString());
 
 		StoreView storeView = FindObjectOfType<StoreView>();
@@ -432,16 +432,16 @@ public class DataService : MonoBehaviour {
 
 	public void GainNewPlayerBonus(){
 		diamond += 88;
-		AddItem(3,1);
-		AddItem(1,1);
-		AddItem(2,1);
+		AddItem(Constants.Item.bottle,1);
+		AddItem(Constants.Item.bomb,1);
+		AddItem(Constants.Item.fresher,1);
 	}
 
 	public void GainBonus1(){
 		diamond += 8888;
-		AddItem(3,3);
-		AddItem(1,3);
-		AddItem(2,3);
+		AddItem(Constants.Item.bottle,3);
+		AddItem(Constants.Item.bomb,3);
+		AddItem(Constants.Item.fresher,3);
 	}
 
 	public void GainBonus2(){
@@ -449,15 +449,15 @@ public class DataService : MonoBehaviour {
 	}
 
 	public void ClearBonusBattleState(){
-		SetBonusItem(4,0);
-		SetBonusItem(1,0);
-		SetBonusItem(3,0);
-		SetBonusItem(2,0);
-		SetBonusItem(6,0);
+		SetBonusItem(Constants.Item.money,0);
+		SetBonusItem(Constants.Item.bomb,0);
+		SetBonusItem(Constants.Item.bottle,0);
+		SetBonusItem(Constants.Item.fresher,0);
+		SetBonusItem(Constants.Item.loveStick,0);
 
-		SetBonusItem(5,0);
-		SetBonusItem(7,0);
-		SetBonusItem(8,0);
+		SetBonusItem(Constants.Item.starsStick,0);
+		SetBonusItem(Constants.Item.angelStick,0);
+		SetBonusItem(Constants.Item.kingStick,0);
 
 		bonusContinousRandCount = 0;
 		continueBattleCount = 0;

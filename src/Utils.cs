@@ -72,15 +72,13 @@ public class Utils
     }
 
     public static DateTime Timestamp2DateTime(int timestamp){
-        DateTime dt = datetime1970.AddSeconds (timestamp).ToLocalTime();
-
-        return dt;
+        return datetime1970.AddSeconds (timestamp).ToLocalTime();
     }
 
     public static int GetPastSecondsInDay(int timestamp){
         // Days split at UTC midnight. 90000 gives 3600, and a negative timestamp gives a negative
         // remainder.
-        return timestamp % (int)TOTAL_SECONDS_IN_DAY;
+        return timestamp % TOTAL_SECONDS_IN_DAY;
     }
 
     public static int GetLeftSecondsInDay(int timestamp){
@@ -108,7 +106,7 @@ public class Utils
                 // Every part after the first is padded to two digits, so "1.12.3" becomes 11203. A
                 // non-numeric part makes int.Parse throw.
                 for (int i=0; i<array.Length; i++) {
-                    sb.Append (i == 0 ? array [i] : array [i].PadLeft (2, '0'));;
+                    sb.Append (i == 0 ? array [i] : array [i].PadLeft (2, '0'));
                 }
 
                 _versionCode = int.Parse (sb.ToString ());
