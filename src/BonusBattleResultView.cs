@@ -31,38 +31,38 @@ public class BonusBattleResultView : MonoBehaviour
         EventListener.Get(_btnContinue).onClick = OnBtnContinueClick;
         // The slot order on screen differs from the item id order: slots 0..7 map to ids 1, 4, 3,
         // 2, 5, 6, 7, 8.
-        int itemNum = dataService.GetBonusItemNum(1);
+        int itemNum = dataService.GetBonusItemNum(Constants.Item.bomb);
         _itemNums[0].text = itemNum.ToString();
         // The count badge is shown only when at least one of that item was won.
         _itemNums[0].transform.parent.gameObject.SetActive(itemNum > 0);
         // Items with a count of 0 are moved to the end of their parent row. Items won move to
         // sibling index 1, so rewards are listed first.
         _itemNums[0].transform.parent.parent.SetSiblingIndex(itemNum == 0 ? -1 : 1);
-        itemNum = dataService.GetBonusItemNum(4);
+        itemNum = dataService.GetBonusItemNum(Constants.Item.money);
         _itemNums[1].text = itemNum.ToString();
         _itemNums[1].transform.parent.gameObject.SetActive(itemNum > 0);
         _itemNums[1].transform.parent.parent.SetSiblingIndex(itemNum == 0 ? -1 : 1);
-        itemNum = dataService.GetBonusItemNum(3);
+        itemNum = dataService.GetBonusItemNum(Constants.Item.bottle);
         _itemNums[2].text = itemNum.ToString();
         _itemNums[2].transform.parent.gameObject.SetActive(itemNum > 0);
         _itemNums[2].transform.parent.parent.SetSiblingIndex(itemNum == 0 ? -1 : 1);
-        itemNum = dataService.GetBonusItemNum(2);
+        itemNum = dataService.GetBonusItemNum(Constants.Item.fresher);
         _itemNums[3].text = itemNum.ToString();
         _itemNums[3].transform.parent.gameObject.SetActive(itemNum > 0);
         _itemNums[3].transform.parent.parent.SetSiblingIndex(itemNum == 0 ? -1 : 1);
-        itemNum = dataService.GetBonusItemNum(5);
+        itemNum = dataService.GetBonusItemNum(Constants.Item.starsStick);
         _itemNums[4].text = itemNum.ToString();
         _itemNums[4].transform.parent.gameObject.SetActive(itemNum > 0);
         _itemNums[4].transform.parent.parent.SetSiblingIndex(itemNum == 0 ? -1 : 1);
-        itemNum = dataService.GetBonusItemNum(6);
+        itemNum = dataService.GetBonusItemNum(Constants.Item.loveStick);
         _itemNums[5].text = itemNum.ToString();
         _itemNums[5].transform.parent.gameObject.SetActive(itemNum > 0);
         _itemNums[5].transform.parent.parent.SetSiblingIndex(itemNum == 0 ? -1 : 1);
-        itemNum = dataService.GetBonusItemNum(7);
+        itemNum = dataService.GetBonusItemNum(Constants.Item.angelStick);
         _itemNums[6].text = itemNum.ToString();
         _itemNums[6].transform.parent.gameObject.SetActive(itemNum > 0);
         _itemNums[6].transform.parent.parent.SetSiblingIndex(itemNum == 0 ? -1 : 1);
-        itemNum = dataService.GetBonusItemNum(8);
+        itemNum = dataService.GetBonusItemNum(Constants.Item.kingStick);
         _itemNums[7].text = itemNum.ToString();
         _itemNums[7].transform.parent.gameObject.SetActive(itemNum > 0);
         _itemNums[7].transform.parent.parent.SetSiblingIndex(itemNum == 0 ? -1 : 1);

@@ -29,21 +29,21 @@ public class BonusBattleSelectView : MonoBehaviour {
         _txtMonsterHp.text = string.Empty;
         // modeType is always 2 or 3 here; 3 selects the CHOUJIANG3 follow-up and the second flag,
         // anything else CHOUJIANG4 and the first flag.
-        int modeType = Utils.RandomEnum<int>(2, 3);
+        int modeType = Utils.RandomEnum<int>(BattleConstants.BattleMode.step, BattleConstants.BattleMode.timing);
         int monsterHp = RandomMonsterHp();
         DataService.GetInstance().bonusContinousRandCount++;
         _lottoAnim.gameObject.SetActive(true);
         _lottoAnim.Reset();
         _lottoAnim.skeleton.SetToSetupPose();
         _lottoAnim.state.SetAnimation(0, "CHOUJIANG2", false);
-        string secondAnimName = modeType == 3 ? "CHOUJIANG3" : "CHOUJIANG4";
+        string secondAnimName = modeType == BattleConstants.BattleMode.timing ? "CHOUJIANG3" : "CHOUJIANG4";
         _lottoAnim.state.AddAnimation(0, secondAnimName, false, 0);
         // The Complete event fires for each finished animation; the handler waits for the mode
         // reveal queued after the draw, then removes itself and shows the result panel.
         _lottoAnim.state.Complete += OnRandomComplete;
         _txtMonsterHp.text = monsterHp.ToString();
-        _flagMode1.SetActive(modeType == 2);
-        _flagMode2.SetActive(modeType == 3);
+        _flagMode1.SetActive(modeType == BattleConstants.BattleMode.step);
+        _flagMode2.SetActive(modeType == BattleConstants.BattleMode.timing);
         // Subscribers get the rolled mode and HP right away, before the animation has finished.
         onRand(modeType, monsterHp);
     }
@@ -171,7 +171,7 @@ public class BonusBattleSelectView : MonoBehaviour {
     {
         // The cost is 50 per roll counted so far, capped at 300; for example a count of 4 costs
         // 200, and a count of 7 or more costs 300.
-        int cost = DataService.GetInstance().bonusContinousRandCount * 50;
+        int cost = DataService.GetInstance().bonusContinousRandCount * BattleConstants.BONUS_BATTLE_RAND;
         return cost > 300 ? 300 : cost;
     }
 

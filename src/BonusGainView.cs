@@ -43,28 +43,28 @@ public class BonusGainView : MonoBehaviour {
         }
         switch (item)
         {
-            case 1:
+            case Constants.Item.bomb:
                 _icons[0].SetActive(true);
                 break;
-            case 4:
+            case Constants.Item.money:
                 _icons[1].SetActive(true);
                 break;
-            case 3:
+            case Constants.Item.bottle:
                 _icons[2].SetActive(true);
                 break;
-            case 2:
+            case Constants.Item.fresher:
                 _icons[3].SetActive(true);
                 break;
-            case 5:
+            case Constants.Item.starsStick:
                 _icons[4].SetActive(true);
                 break;
-            case 6:
+            case Constants.Item.loveStick:
                 _icons[5].SetActive(true);
                 break;
-            case 7:
+            case Constants.Item.angelStick:
                 _icons[6].SetActive(true);
                 break;
-            case 8:
+            case Constants.Item.kingStick:
                 _icons[7].SetActive(true);
                 break;
         }

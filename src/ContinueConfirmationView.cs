@@ -145,7 +145,7 @@ public class ContinueConfirmationView : MonoBehaviour
 		this._countdown.fillAmount = 1;
 		// The dial empties over 10 seconds and then closes the dialog as a game over, so letting
 		// the timer run out counts the same as pressing No.
-		this._countdown.DOFillAmount (0, 10).OnComplete (() => {
+		this._countdown.DOFillAmount (0, Constants.CONTINUE_VIEW_KEEPTIME).OnComplete (() => {
 			Close (true);
 		});
 
@@ -153,7 +153,7 @@ public class ContinueConfirmationView : MonoBehaviour
 		this._secPointerTF.localRotation = Quaternion.Euler (Vector3.zero);
 		// FastBeyond360 turns the hand a full circle in 10 seconds so it stays in step with the
 		// fill.
-		this._secPointerTF.DOLocalRotate (new Vector3 (0, 0, -360), 10, RotateMode.FastBeyond360);
+		this._secPointerTF.DOLocalRotate (new Vector3 (0, 0, -360), Constants.CONTINUE_VIEW_KEEPTIME, RotateMode.FastBeyond360);
 	}
 
 	/// <summary> 暂停倒计时动画 </summary>

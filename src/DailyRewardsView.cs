@@ -38,13 +38,13 @@ public class DailyRewardsView : MonoBehaviour {
 		CloseContent();
 
 		// 不到24小时
-		int num = Utils.GetDaySpan(dataService.lastGainDailyRewardsTimestamp, Utils.currentTimestamp);
-		if (num == 0) {
+		int daySpan = Utils.GetDaySpan(dataService.lastGainDailyRewardsTimestamp, Utils.currentTimestamp);
+		if (daySpan == 0) {
 			Close();
 			return;
 		}
 
-		if (num > 1 || dataService.continuousDailyLogin >= Constants.CONTINUOUS_DAYS_TOTAL) {
+		if (daySpan > 1 || dataService.continuousDailyLogin >= Constants.CONTINUOUS_DAYS_TOTAL) {
 			dataService.continuousDailyLogin = 0;
 		}
 		dataService.continuousDailyLogin++;
@@ -61,7 +61,7 @@ public class DailyRewardsView : MonoBehaviour {
 
 		// Type 4 is Item.money and is credited as diamonds. Every other type is added to the item
 		// inventory.
-		if (Constants.DAILY_REWARDS[rewardIndex][0] == 4) {
+		if (Constants.DAILY_REWARDS[rewardIndex][0] == Constants.Item.money) {
 			dataService.diamond += Constants.DAILY_REWARDS[rewardIndex][1];
 		} else {
 			dataService.AddItem(Constants.DAILY_REWARDS[rewardIndex][0], Constants.DAILY_REWARDS[rewardIndex][1]);

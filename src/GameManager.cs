@@ -154,7 +154,7 @@ public class GameManager : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// Resumes from the saved enter score, score, step, seconds and cells, with battle mode 1. It
+	/// Resumes from the saved enter score, score, step, seconds and cells, as a normal battle. It
 	/// also blocks the spread view from showing later.
 	/// </summary>
 	public void EnterBattle(LevelVO vo) {
@@ -166,11 +166,11 @@ public class GameManager : MonoBehaviour {
 			dataService.savingCurrStep,
 			dataService.savingPastSec,
 			BattleFSM.BattleFSMManager.String2ElfDictionary(dataService.savingCells),
-			dataService.savingStick, 1);
+			dataService.savingStick, BattleConstants.BattleType.normal);
 		canShowInnerGameSpreadView = false;
     }
 
-	public void EnterBonueBattle() {
+	public void EnterBonusBattle() {
 		// 固定构造一个LevelVO对象
 		LevelVO vo = new LevelVO();
 		vo.level = 100000; // level != 0 够大即可（score2/score1 = 0/0 = 0）
@@ -179,7 +179,7 @@ public class GameManager : MonoBehaviour {
 		vo.score2 = 0; // 在score1,score2不设置基准线
 
 		viewManager.ShowView(Constants.View.bonusBattle);
-		// Bonus battle uses mode 2, stick 1, no saved cells and zero score, step and time.
+		// The bonus battle uses the common stick, no saved cells and zero score, step and time.
 		BattleFSM.BattleFSMManager.GetInstance().StartBattle(
 			vo,
 			0, // enterLevelScore
@@ -187,8 +187,8 @@ public class GameManager : MonoBehaviour {
 			0, // currStep
 			0f, // pastSec
 			null,
-			1, // stick
-			2); // mode
+			BattleConstants.StickType.common,
+			BattleConstants.BattleType.bonus);
 	}
 	#endregion
 

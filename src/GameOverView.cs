@@ -90,7 +90,7 @@ public class GameOverView : MonoBehaviour
 		this._monsterAnim.skeleton.SetToSetupPose ();
 		// In no-limit mode the monster clip is chosen by the highest level passed modulo 15, so
 		// level 17 uses "lv2_idile"; other modes use "boss_idile".
-		this._monsterAnim.AnimationName = string.Format ("{0}_idile", BattleFSM.BattleFSMManager.GetInstance ().levelInfo.mode == BattleConstants.BattleMode.normal ? "lv" + currMaxPassLevel % 15 : "boss");
+		this._monsterAnim.AnimationName = string.Format ("{0}_idile", BattleFSM.BattleFSMManager.GetInstance ().levelInfo.mode == BattleConstants.BattleMode.normal ? "lv" + currMaxPassLevel % Constants.MONSTER_TOTAL : "boss");
 	}
 
 	void OnBtnRankingClick (GameObject btn, PointerEventData data)

@@ -78,9 +78,7 @@ public class InnerGameSpreadView : MonoBehaviour
 			for (int i = 0, cnt = gamesData.Count; i < cnt; i++)
 			{
 				var gameData = gamesData[i] as Hashtable;
-				InnerGameVO data;
-
-				data = new InnerGameVO();
+				InnerGameVO data = new InnerGameVO();
 				data.valid = int.Parse(gameData["valid"].ToString());
 				if (data.valid == 0)
 					continue;

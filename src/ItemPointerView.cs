@@ -26,10 +26,10 @@ public class ItemPointerView : MonoBehaviour
         _anim.skeleton.SetSlotsToSetupPose();
         switch (itemType)
         {
-            case 1:
+            case Constants.Item.bomb:
                 _anim.AnimationName = "zhishi_zadan";
                 break;
-            case 3:
+            case Constants.Item.bottle:
                 _anim.AnimationName = "zhishi";
                 break;
             // Other item types keep whatever animation name was last set, so the previous hint

@@ -58,30 +58,30 @@ public class ItemUsingTipView : MonoBehaviour
 		// Item type 1 shows the bomb content and type 3 shows the bottle content with the color
 		// picker; any other type shows only the buttons.
 		switch (itemType) {
-		case 1:
+		case Constants.Item.bomb:
 			this._bombContent.SetActive (true);
 			break;
 
-		case 3:
+		case Constants.Item.bottle:
 			this._bottleContent.SetActive (true);
 
 			EventListener.Get (this._btnRedElf).onClick = (go, data) => {
-				onElfSelect (1); // 红色
+				onElfSelect (BattleConstants.ElfType.RED); // 红色
 			};
 			EventListener.Get (this._btnYellowElf).onClick = (go, data) => {
-				onElfSelect (2); // 黄色
+				onElfSelect (BattleConstants.ElfType.YELLOW); // 黄色
 
 			};
 			EventListener.Get (this._btnBlueElf).onClick = (go, data) => {
-				onElfSelect (3); // 蓝色
+				onElfSelect (BattleConstants.ElfType.BLUE); // 蓝色
 
 			};
 			EventListener.Get (this._btnGreenElf).onClick = (go, data) => {
-				onElfSelect (4); // 绿色
+				onElfSelect (BattleConstants.ElfType.GREEN); // 绿色
 
 			};
 			EventListener.Get (this._btnPurpleElf).onClick = (go, data) => {
-				onElfSelect (5); // 紫色
+				onElfSelect (BattleConstants.ElfType.PURPLE); // 紫色
 
 			};
 
@@ -95,10 +95,10 @@ public class ItemUsingTipView : MonoBehaviour
 	/// </summary>
 	public void ShowSelectableElfColor (int orginalElfType)
 	{
-		this._btnRedElf.SetActive (1 != orginalElfType);
-		this._btnYellowElf.SetActive (2 != orginalElfType);
-		this._btnBlueElf.SetActive (3 != orginalElfType);
-		this._btnGreenElf.SetActive (4 != orginalElfType);
-		this._btnPurpleElf.SetActive (5 != orginalElfType);
+		this._btnRedElf.SetActive (BattleConstants.ElfType.RED != orginalElfType);
+		this._btnYellowElf.SetActive (BattleConstants.ElfType.YELLOW != orginalElfType);
+		this._btnBlueElf.SetActive (BattleConstants.ElfType.BLUE != orginalElfType);
+		this._btnGreenElf.SetActive (BattleConstants.ElfType.GREEN != orginalElfType);
+		this._btnPurpleElf.SetActive (BattleConstants.ElfType.PURPLE != orginalElfType);
 	}
 }

@@ -50,10 +50,10 @@ public class JoinRankingConfirmationView : MonoBehaviour
 		// The word list loads once and is shared through a static field; it is split on commas,
 		// and when a word repeats, the first index is kept.
 		if(_sensitiveWords == null){
-			var jsonObj = Resources.Load<TextAsset> ("Data/sensitivewords");
+			var wordsAsset = Resources.Load<TextAsset> ("Data/sensitivewords");
 
 			// 把所有违禁词添加到词典里面
-			string[] sensitiveWords = jsonObj.text.Split (',');
+			string[] sensitiveWords = wordsAsset.text.Split (',');
 			_sensitiveWords = new Dictionary<string, int> ();
 			for (int i = 0; i < sensitiveWords.Length; ++i) {
 				if (!_sensitiveWords.ContainsKey (sensitiveWords [i]))

@@ -24,13 +24,13 @@ public class PackageView : MonoBehaviour {
     private void Init() {
         EventListener.Get(_btnClose).onClick += OnBtnCloseClick;
         _nums[0].text = dataService.diamond.ToString();
-        _nums[1].text = dataService.GetItemNum(1).ToString();
-        _nums[2].text = dataService.GetItemNum(2).ToString();
-        _nums[3].text = dataService.GetItemNum(3).ToString();
-        _nums[4].text = dataService.GetItemNum(8).ToString();
-        _nums[5].text = dataService.GetItemNum(5).ToString();
-        _nums[6].text = dataService.GetItemNum(6).ToString();
-        _nums[7].text = dataService.GetItemNum(7).ToString();
+        _nums[1].text = dataService.GetItemNum(Constants.Item.bomb).ToString();
+        _nums[2].text = dataService.GetItemNum(Constants.Item.fresher).ToString();
+        _nums[3].text = dataService.GetItemNum(Constants.Item.bottle).ToString();
+        _nums[4].text = dataService.GetItemNum(Constants.Item.kingStick).ToString();
+        _nums[5].text = dataService.GetItemNum(Constants.Item.starsStick).ToString();
+        _nums[6].text = dataService.GetItemNum(Constants.Item.loveStick).ToString();
+        _nums[7].text = dataService.GetItemNum(Constants.Item.angelStick).ToString();
     }
 
     /// <summary>

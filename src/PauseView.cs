@@ -177,11 +177,11 @@ public class PauseView : MonoBehaviour
     {
         RemoveListeners();
         // Clear every active elf on the 10x10 grid before leaving the current state.
-        for (int row = 0; row < 10; row++)
+        for (int col = 0; col < 10; col++)
         {
-            for (int col = 0; col < 10; col++)
+            for (int row = 0; row < 10; row++)
             {
-                ElfView ev = battleManager.view.GetActiveElfView(BattleView.GetElfKey(row, col));
+                ElfView ev = battleManager.view.GetActiveElfView(BattleView.GetElfKey(col, row));
                 if (ev != null)
                 {
                     battleManager.view.DisposeElfView(ev);
@@ -208,23 +208,23 @@ public class PauseView : MonoBehaviour
         _selectView = null;
         switch (stickType)
         {
-            case 1:
+            case BattleConstants.StickType.common:
                 break;
-            case 2:
-                if (dataService.GetItemNum(5) > 0) dataService.ConsumeItem(5, 1);
-                else dataService.diamond -= 100;
+            case BattleConstants.StickType.stars:
+                if (dataService.GetItemNum(Constants.Item.starsStick) > 0) dataService.ConsumeItem(Constants.Item.starsStick, 1);
+                else dataService.diamond -= BattleConstants.StickPrice.stars;
                 break;
-            case 3:
-                if (dataService.GetItemNum(6) > 0) dataService.ConsumeItem(6, 1);
-                else dataService.diamond -= 180;
+            case BattleConstants.StickType.love:
+                if (dataService.GetItemNum(Constants.Item.loveStick) > 0) dataService.ConsumeItem(Constants.Item.loveStick, 1);
+                else dataService.diamond -= BattleConstants.StickPrice.love;
                 break;
-            case 4:
-                if (dataService.GetItemNum(7) > 0) dataService.ConsumeItem(7, 1);
-                else dataService.diamond -= 240;
+            case BattleConstants.StickType.angel:
+                if (dataService.GetItemNum(Constants.Item.angelStick) > 0) dataService.ConsumeItem(Constants.Item.angelStick, 1);
+                else dataService.diamond -= BattleConstants.StickPrice.angel;
                 break;
-            case 5:
-                if (dataService.GetItemNum(8) > 0) dataService.ConsumeItem(8, 1);
-                else dataService.diamond -= 300;
+            case BattleConstants.StickType.king:
+                if (dataService.GetItemNum(Constants.Item.kingStick) > 0) dataService.ConsumeItem(Constants.Item.kingStick, 1);
+                else dataService.diamond -= BattleConstants.StickPrice.king;
                 break;
             default:
                 GotoMain();

@@ -22,7 +22,7 @@ public class RankingRowView : MonoBehaviour {
 	public void Show(RankingRowVO vo) {
 		// Cycles the icons through indices 1 to 15. For example, level 15 maps to 15 and level 16
 		// maps to 1. Levels must be at least 1.
-		_monsterIcon.sprite = _rankingView.rankingRowIconHolder[(vo.bestScoreLevel - 1) % 15 + 1];
+		_monsterIcon.sprite = _rankingView.rankingRowIconHolder[(vo.bestScoreLevel - 1) % Constants.MONSTER_TOTAL + 1];
 		_nickname.text = vo.userName;
 
 

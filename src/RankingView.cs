@@ -15,7 +15,7 @@ public class RankingView : MonoBehaviour {
 	public Sprite[] rankingRowIconHolder;
 	public Sprite[] rankingRowBgHolder;
 	[SerializeField] private GameObject _btnReturn;
-	private Dictionary<int, RankingRowView> _rankingViewDic = new Dictionary<int, RankingRowView>();
+	private Dictionary<int, RankingRowView> _rankingRowViews = new Dictionary<int, RankingRowView>();
 	
 	public Callback onClose;
 	
@@ -39,7 +39,7 @@ public class RankingView : MonoBehaviour {
 	}
 
 	private void Show () {
-		_monsterIcon.sprite = rankingRowIconHolder[(dataService.bestScoreLevel-1)%15+1];
+		_monsterIcon.sprite = rankingRowIconHolder[(dataService.bestScoreLevel-1)%Constants.MONSTER_TOTAL+1];
 		_myRanking.text = dataService.userRankingIndex >= 0 ? (dataService.userRankingIndex + 1).ToString() : "--";
 
 		if (dataService.rankList != null) {
@@ -70,7 +70,7 @@ public class RankingView : MonoBehaviour {
 			_gridTF.GetChild(i).gameObject.SetActive(false);
 		}
 		CancelInvoke("UpdateRankingRestTimeDisplay");
-		_rankingViewDic.Clear();
+		_rankingRowViews.Clear();
 		EventListener.Get(_btnReturn).onClick -= OnBtnReturnClick;
 	}
 
@@ -83,24 +83,24 @@ public class RankingView : MonoBehaviour {
         }
         else
 		{
-			rankingRow = Instantiate(_templateRankingRow) as GameObject;
+			rankingRow = Instantiate(_templateRankingRow);
 			Transform tf = rankingRow.transform;
 			tf.SetParent(_gridTF);
 			tf.localScale = Vector3.one;
 			tf.localPosition = Vector3.zero;
         }
         
-        RankingRowView rankingView = rankingRow.GetComponent<RankingRowView>();
-        rankingView.SetRankingView(this);
-        rankingView.Show(vo);
-		_rankingViewDic.Add(vo.userId, rankingView);
+        RankingRowView rankingRowView = rankingRow.GetComponent<RankingRowView>();
+        rankingRowView.SetRankingView(this);
+        rankingRowView.Show(vo);
+		_rankingRowViews.Add(vo.userId, rankingRowView);
         
         rankingRow.SetActive(true);
 		_templateRankingRow.SetActive(false);
     }
 
 	public void OnRowViewDataChanged (RankingRowVO vo) {
-		_rankingViewDic[vo.userId].Show(vo);
+		_rankingRowViews[vo.userId].Show(vo);
 	}
 
 	public Sprite GetDevFlagSprite (int type) {

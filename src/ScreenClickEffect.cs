@@ -19,9 +19,8 @@ public class ScreenClickEffect : MonoBehaviour {
 		isInBattle = false;
 
 		for (int i = 0; i < PARTICLE_MAX; i++) {
-			GameObject pObj = Instantiate(_burstParticlePrefab) as GameObject;
-			ParticleSystem pPs = pObj.GetComponent<ParticleSystem>();
-			_burstParticlePool[i] = pPs;
+			GameObject pObj = Instantiate(_burstParticlePrefab);
+			_burstParticlePool[i] = pObj.GetComponent<ParticleSystem>();
 		}
 	}
 	

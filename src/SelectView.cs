@@ -52,14 +52,14 @@ public class SelectView : MonoBehaviour {
     /// <summary>
     /// This class only ever sets 1–5, and UpdateData and OnBtnStartClick handle only those values.
     /// </summary>
-    private int _selectedStickType = 1;     //1 basic 2 stick1 3 stick2 4 stick3 5 stick4
+    private int _selectedStickType = BattleConstants.StickType.common;     //1 basic 2 stick1 3 stick2 4 stick3 5 stick4
 
     void Start() {
         AddListeners();
         // Only for the black package with the new-player bonus available, the starting choice
         // comes from Utils.RandomEnum over 1–5 instead of the basic launcher.
         if (SDKManager.GetInstance().ispBridge.blackPackage && dataService.newPlayerBonusUsable) {
-            _selectedStickType = Utils.RandomEnum(1, 2, 3, 4, 5);
+            _selectedStickType = Utils.RandomEnum(BattleConstants.StickType.common, BattleConstants.StickType.stars, BattleConstants.StickType.love, BattleConstants.StickType.angel, BattleConstants.StickType.king);
         }
         UpdateData();
     }
@@ -109,14 +109,14 @@ public class SelectView : MonoBehaviour {
     private void UpdateData() {
         // Each paid type maps to an item id: type 2 to item 5, 3 to 6, 4 to 7, 5 to 8. A badge is
         // hidden when its count is 0.
-        _stick2UsableNum.text = dataService.GetItemNum(5).ToString();
-        _stick2UsableNum.transform.parent.gameObject.SetActive(dataService.GetItemNum(5) > 0);
-        _stick3UsableNum.text = dataService.GetItemNum(6).ToString();
-        _stick3UsableNum.transform.parent.gameObject.SetActive(dataService.GetItemNum(6) > 0);
-        _stick4UsableNum.text = dataService.GetItemNum(7).ToString();
-        _stick4UsableNum.transform.parent.gameObject.SetActive(dataService.GetItemNum(7) > 0);
-        _stick5UsableNum.text = dataService.GetItemNum(8).ToString();
-        _stick5UsableNum.transform.parent.gameObject.SetActive(dataService.GetItemNum(8) > 0);
+        _stick2UsableNum.text = dataService.GetItemNum(Constants.Item.starsStick).ToString();
+        _stick2UsableNum.transform.parent.gameObject.SetActive(dataService.GetItemNum(Constants.Item.starsStick) > 0);
+        _stick3UsableNum.text = dataService.GetItemNum(Constants.Item.loveStick).ToString();
+        _stick3UsableNum.transform.parent.gameObject.SetActive(dataService.GetItemNum(Constants.Item.loveStick) > 0);
+        _stick4UsableNum.text = dataService.GetItemNum(Constants.Item.angelStick).ToString();
+        _stick4UsableNum.transform.parent.gameObject.SetActive(dataService.GetItemNum(Constants.Item.angelStick) > 0);
+        _stick5UsableNum.text = dataService.GetItemNum(Constants.Item.kingStick).ToString();
+        _stick5UsableNum.transform.parent.gameObject.SetActive(dataService.GetItemNum(Constants.Item.kingStick) > 0);
 
         // Clear every flag first so that exactly one stays on after the switch.
         _selectFlag1.SetActive(false);
@@ -128,38 +128,38 @@ public class SelectView : MonoBehaviour {
         // shows 180 diamonds for 1000 extra. Animation names do not follow type order: type 2
         // plays mo3 and type 3 plays mo2.
         switch (_selectedStickType) {
-            case 1:
+            case BattleConstants.StickType.common:
                 _selectFlag1.SetActive(true);
                 _price.text = "0";
                 _addition.text = "0";
                 _stickAnim.AnimationName = "mo1";
                 _stickAnim.Reset();
                 break;
-            case 2:
+            case BattleConstants.StickType.stars:
                 _selectFlag2.SetActive(true);
-                _price.text = 100.ToString();
-                _addition.text = 500.ToString();
+                _price.text = BattleConstants.StickPrice.stars.ToString();
+                _addition.text = BattleConstants.StickAddition.stars.ToString();
                 _stickAnim.AnimationName = "mo3";
                 _stickAnim.Reset();
                 break;
-            case 3:
+            case BattleConstants.StickType.love:
                 _selectFlag3.SetActive(true);
-                _price.text = 180.ToString();
-                _addition.text = 1000.ToString();
+                _price.text = BattleConstants.StickPrice.love.ToString();
+                _addition.text = BattleConstants.StickAddition.love.ToString();
                 _stickAnim.AnimationName = "mo2";
                 _stickAnim.Reset();
                 break;
-            case 4:
+            case BattleConstants.StickType.angel:
                 _selectFlag4.SetActive(true);
-                _price.text = 240.ToString();
-                _addition.text = 1500.ToString();
+                _price.text = BattleConstants.StickPrice.angel.ToString();
+                _addition.text = BattleConstants.StickAddition.angel.ToString();
                 _stickAnim.AnimationName = "mo4";
                 _stickAnim.Reset();
                 break;
-            case 5:
+            case BattleConstants.StickType.king:
                 _selectFlag5.SetActive(true);
-                _price.text = 300.ToString();
-                _addition.text = 2500.ToString();
+                _price.text = BattleConstants.StickPrice.king.ToString();
+                _addition.text = BattleConstants.StickAddition.king.ToString();
                 _stickAnim.AnimationName = "mo5";
                 _stickAnim.Reset();
                 break;
@@ -194,29 +194,29 @@ public class SelectView : MonoBehaviour {
         // diamonds than its price. With 0 of item 6 and 150 diamonds, type 3 is blocked and
         // onLackMoney receives 180. Nothing is spent here; the caller only gets the type.
         switch (_selectedStickType) {
-            case 1:
+            case BattleConstants.StickType.common:
                 break;
-            case 2:
-                if (dataService.GetItemNum(5) < 1 && dataService.diamond < 100) {
-                    onLackMoney(100);
+            case BattleConstants.StickType.stars:
+                if (dataService.GetItemNum(Constants.Item.starsStick) < 1 && dataService.diamond < BattleConstants.StickPrice.stars) {
+                    onLackMoney(BattleConstants.StickPrice.stars);
                     return;
                 }
                 break;
-            case 3:
-                if (dataService.GetItemNum(6) < 1 && dataService.diamond < 180) {
-                    onLackMoney(180);
+            case BattleConstants.StickType.love:
+                if (dataService.GetItemNum(Constants.Item.loveStick) < 1 && dataService.diamond < BattleConstants.StickPrice.love) {
+                    onLackMoney(BattleConstants.StickPrice.love);
                     return;
                 }
                 break;
-            case 4:
-                if (dataService.GetItemNum(7) < 1 && dataService.diamond < 240) {
-                    onLackMoney(240);
+            case BattleConstants.StickType.angel:
+                if (dataService.GetItemNum(Constants.Item.angelStick) < 1 && dataService.diamond < BattleConstants.StickPrice.angel) {
+                    onLackMoney(BattleConstants.StickPrice.angel);
                     return;
                 }
                 break;
-            case 5:
-                if (dataService.GetItemNum(8) < 1 && dataService.diamond < 300) {
-                    onLackMoney(300);
+            case BattleConstants.StickType.king:
+                if (dataService.GetItemNum(Constants.Item.kingStick) < 1 && dataService.diamond < BattleConstants.StickPrice.king) {
+                    onLackMoney(BattleConstants.StickPrice.king);
                     return;
                 }
                 break;
@@ -240,7 +240,7 @@ public class SelectView : MonoBehaviour {
     /// </summary>
     /// <param name="go">被监听的对象</param>
     private void OnBanner1Select(GameObject go, PointerEventData data) {
-        _selectedStickType = 1;
+        _selectedStickType = BattleConstants.StickType.common;
         UpdateData();
         soundManager.PlayBtn2Sound();
     }
@@ -251,7 +251,7 @@ public class SelectView : MonoBehaviour {
     /// <param name="go">被监听的对象</param>
     private void OnBanner2Select(GameObject go, PointerEventData data) {
         soundManager.PlayBtn2Sound();
-        _selectedStickType = 2;
+        _selectedStickType = BattleConstants.StickType.stars;
         UpdateData();
     }
 
@@ -261,7 +261,7 @@ public class SelectView : MonoBehaviour {
     /// <param name="go">被监听的对象</param>
     private void OnBanner3Select(GameObject go, PointerEventData data) {
         soundManager.PlayBtn2Sound();
-        _selectedStickType = 3;
+        _selectedStickType = BattleConstants.StickType.love;
         UpdateData();
     }
 
@@ -271,7 +271,7 @@ public class SelectView : MonoBehaviour {
     /// <param name="go">被监听的对象</param>
     private void OnBanner4Select(GameObject go, PointerEventData data) {
         soundManager.PlayBtn2Sound();
-        _selectedStickType = 4;
+        _selectedStickType = BattleConstants.StickType.angel;
         UpdateData();
     }
 
@@ -281,7 +281,7 @@ public class SelectView : MonoBehaviour {
     /// <param name="go">被监听的对象</param>
     private void OnBanner5Select(GameObject go, PointerEventData data) {
         soundManager.PlayBtn2Sound();
-        _selectedStickType = 5;
+        _selectedStickType = BattleConstants.StickType.king;
         UpdateData();
     }
     #endregion

@@ -44,8 +44,8 @@ public class SettingView : MonoBehaviour {
         int ispType = SDKManager.GetInstance().ispBridge.ispType;
         // Exactly one tip is active: ispType 3 shows the ct tip, 9 to 11 the mm tip, and any other
         // value the generation tip.
-        _generationTip.SetActive(ispType != 3 && ispType != 9 && ispType != 10 && ispType != 11);
-        _ctTip.SetActive(ispType == 3);
+        _generationTip.SetActive(ispType != SDKTYPE.CT && ispType != 9 && ispType != 10 && ispType != 11);
+        _ctTip.SetActive(ispType == SDKTYPE.CT);
         _mmTip.SetActive(ispType == 9 || ispType == 10 || ispType == 11);
         UpdateView();
     }
@@ -63,7 +63,7 @@ public class SettingView : MonoBehaviour {
     }
 
     private void OnBtnMusicClick(GameObject go, PointerEventData data) {
-        bool isOn = soundManager.ToggleMusic();
+        soundManager.ToggleMusic();
         UpdateView();
         soundManager.PlayBtn2Sound();
     }
@@ -71,7 +71,7 @@ public class SettingView : MonoBehaviour {
     private void OnBtnSoundClick(GameObject go, PointerEventData data) {
         // The click sound plays after the toggle, so switching effects off is silent and switching
         // them on plays it.
-        bool isOn = soundManager.ToggleSoundEffects();
+        soundManager.ToggleSoundEffects();
         UpdateView();
         soundManager.PlayBtn2Sound();
     }

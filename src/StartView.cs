@@ -279,7 +279,7 @@ public class StartView : MonoBehaviour {
 				dataService.lastBonusBattleTime = Utils.currentTimestamp;
 				dataService.continueBonusBattleCount = 0;
 			}
-			if (dataService.continueBonusBattleCount > 2 && dataService.diamond < 50) {
+			if (dataService.continueBonusBattleCount > 2 && dataService.diamond < BattleConstants.BONUS_BATTLE_DOOR_MONEY) {
 				ShowStoreView();
 				return;
 			}
@@ -320,7 +320,7 @@ public class StartView : MonoBehaviour {
 		
 		// Paid battles need 50 diamonds; with fewer the store opens instead and listeners stay
 		// removed until the store closes.
-		if (dataService.continueBonusBattleCount > 2&&dataService.diamond < 50) {
+		if (dataService.continueBonusBattleCount > 2&&dataService.diamond < BattleConstants.BONUS_BATTLE_DOOR_MONEY) {
 			ShowStoreView();
 			return;
 		}
@@ -332,12 +332,12 @@ public class StartView : MonoBehaviour {
 		// is the first to charge 50 diamonds.
 		dataService.ClearBonusBattleState ();
 		if (dataService.continueBonusBattleCount > 2)
-			dataService.diamond -= 50;
+			dataService.diamond -= BattleConstants.BONUS_BATTLE_DOOR_MONEY;
 		dataService.bonusContinousRandCount = 0;
 		dataService.continueBonusBattleCount ++;
 
 		viewManager.CloseView (gameObject);
-		gameManager.EnterBonueBattle();
+		gameManager.EnterBonusBattle();
 	}
 		
 	private void ShowLackMoneyView() {
@@ -492,8 +492,7 @@ public class StartView : MonoBehaviour {
 	private void OnBtnRankingClick (GameObject go, PointerEventData data)
 	{
 		RemoveListeners ();
-		GameObject rankObj = viewManager.ShowView ("RankingView");
-		_rankingView = rankObj.GetComponent<RankingView>();
+		_rankingView = viewManager.ShowView<RankingView> ("RankingView");
 		_rankingView.onClose += OnRankingViewClose;
 		soundManager.PlayBtn2Sound ();
 	}
@@ -544,74 +543,74 @@ public class StartView : MonoBehaviour {
 			AddListeners();
 			return;
 		// Type 1 costs nothing but is still reported as item 13 at price 0.
-		case 1:
-			itemId = 13;
+		case BattleConstants.StickType.common:
+			itemId = Constants.Item.commonStick;
 			break;
 		// Types 2 to 5 use one owned item if possible, else pay diamonds; with neither, nothing
 		// starts and the listeners stay removed.
-		case 2:
-			if (dataService.GetItemNum(5) > 0)
+		case BattleConstants.StickType.stars:
+			if (dataService.GetItemNum(Constants.Item.starsStick) > 0)
 			{
-				dataService.ConsumeItem(5, 1);
+				dataService.ConsumeItem(Constants.Item.starsStick, 1);
 			}
-			else if (dataService.diamond >= 100)
+			else if (dataService.diamond >= BattleConstants.StickPrice.stars)
 			{
-				dataService.diamond -= 100;
+				dataService.diamond -= BattleConstants.StickPrice.stars;
 			}
 			else
 			{
 				return;
 			}
-			itemId = 5;
-			price = 100;
+			itemId = Constants.Item.starsStick;
+			price = BattleConstants.StickPrice.stars;
 			break;
-		case 3:
-			if (dataService.GetItemNum(6) > 0)
+		case BattleConstants.StickType.love:
+			if (dataService.GetItemNum(Constants.Item.loveStick) > 0)
 			{
-				dataService.ConsumeItem(6, 1);
+				dataService.ConsumeItem(Constants.Item.loveStick, 1);
 			}
-			else if (dataService.diamond >= 180)
+			else if (dataService.diamond >= BattleConstants.StickPrice.love)
 			{
-				dataService.diamond -= 180;
+				dataService.diamond -= BattleConstants.StickPrice.love;
 			}
 			else
 			{
 				return;
 			}
-			itemId = 6;
-			price = 180;
+			itemId = Constants.Item.loveStick;
+			price = BattleConstants.StickPrice.love;
 			break;
-		case 4:
-			if (dataService.GetItemNum(7) > 0)
+		case BattleConstants.StickType.angel:
+			if (dataService.GetItemNum(Constants.Item.angelStick) > 0)
 			{
-				dataService.ConsumeItem(7, 1);
+				dataService.ConsumeItem(Constants.Item.angelStick, 1);
 			}
-			else if (dataService.diamond >= 240)
+			else if (dataService.diamond >= BattleConstants.StickPrice.angel)
 			{
-				dataService.diamond -= 240;
+				dataService.diamond -= BattleConstants.StickPrice.angel;
 			}
 			else
 			{
 				return;
 			}
-			itemId = 7;
-			price = 240;
+			itemId = Constants.Item.angelStick;
+			price = BattleConstants.StickPrice.angel;
 			break;
-		case 5:
-			if (dataService.GetItemNum(8) > 0)
+		case BattleConstants.StickType.king:
+			if (dataService.GetItemNum(Constants.Item.kingStick) > 0)
 			{
-				dataService.ConsumeItem(8, 1);
+				dataService.ConsumeItem(Constants.Item.kingStick, 1);
 			}
-			else if (dataService.diamond >= 300)
+			else if (dataService.diamond >= BattleConstants.StickPrice.king)
 			{
-				dataService.diamond -= 300;
+				dataService.diamond -= BattleConstants.StickPrice.king;
 			}
 			else
 			{
 				return;
 			}
-			itemId = 8;
-			price = 300;
+			itemId = Constants.Item.kingStick;
+			price = BattleConstants.StickPrice.king;
 			break;
 		}
 
@@ -713,10 +712,10 @@ public class StartView : MonoBehaviour {
 	public void ShowBonus1View(float delay) {
 		ShowBonus1View ();
 		_bonus1View.SetBtnPurchaseVisible (false);
-		var transform = _bonus1View.contentTween.transform;
+		var contentTF = _bonus1View.contentTween.transform;
 		_bonus1View.contentTween.DOKill ();
-		transform.localScale = Vector3.zero;
-		transform.DOScale(Vector3.one, 0.5f).SetEase(Ease.InOutExpo).SetDelay(delay).OnComplete(() => {
+		contentTF.localScale = Vector3.zero;
+		contentTF.DOScale(Vector3.one, 0.5f).SetEase(Ease.InOutExpo).SetDelay(delay).OnComplete(() => {
 			_bonus1View.SetBtnPurchaseVisible (true);
 		});
 	}

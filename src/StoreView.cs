@@ -78,12 +78,12 @@ public class StoreView : MonoBehaviour {
 
 	public void ExchangeDiamondBySupportPoints()
 	{
-		if (dataService.supportPoints < 30)
+		if (dataService.supportPoints < Constants.EXCHANGE_SUPPORTPOINTS_PER_UNIT)
 		{
 			GameManager.GetInstance().ShowTextPrompt(2);
 			return;
 		}
-		dataService.ExchangeDiamondBySupportPoints(Mathf.FloorToInt(dataService.supportPoints / 30));
+		dataService.ExchangeDiamondBySupportPoints(dataService.supportPoints / Constants.EXCHANGE_SUPPORTPOINTS_PER_UNIT);
 	}
 
     public void OnBtnPurchaseDiamond(int purchaseType) {

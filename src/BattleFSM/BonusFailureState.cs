@@ -69,7 +69,7 @@ namespace BattleFSM
 				}
 				dataService.bonusContinousRandCount = 0;
 				dataService.continueBonusBattleCount++;
-				GameManager.GetInstance ().EnterBonueBattle ();
+				GameManager.GetInstance ().EnterBonusBattle ();
 			}
 			// Runs for both quit and retry; detaching before closing keeps a closed view from
 			// calling back.

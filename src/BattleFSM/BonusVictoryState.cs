@@ -71,21 +71,21 @@ namespace BattleFSM
 				} else if (randomValue < 6500) {
 					value = 50;
 				}
-				item = 4;
+				item = Constants.Item.money;
 			} else if (randomValue < 7500) {
-				item = 3;
+				item = Constants.Item.bottle;
 			} else if (randomValue < 8300) {
-				item = 2;
+				item = Constants.Item.fresher;
 			} else if (randomValue < 8950) {
-				item = 1;
+				item = Constants.Item.bomb;
 			} else if (randomValue < 9450) {
-				item = 5;
+				item = Constants.Item.starsStick;
 			} else if (randomValue < 9800) {
-				item = 6;
+				item = Constants.Item.loveStick;
 			} else if (randomValue < 9950) {
-				item = 7;
+				item = Constants.Item.angelStick;
 			} else {
-				item = 8;
+				item = Constants.Item.kingStick;
 			}
 			dataService.AddBonusItem (item, value);
 			return new KeyValuePair<int, int> (item, value);
@@ -111,18 +111,18 @@ namespace BattleFSM
 				startView.ScrollEarth (1, 0f);
 				// Only on quit are the collected bonus items moved into the normal inventory
 				// before the bonus state is cleared.
-				dataService.AddItem (1, dataService.GetBonusItemNum (1));
-				dataService.AddItem (3, dataService.GetBonusItemNum (3));
-				dataService.AddItem (2, dataService.GetBonusItemNum (2));
+				dataService.AddItem (Constants.Item.bomb, dataService.GetBonusItemNum (Constants.Item.bomb));
+				dataService.AddItem (Constants.Item.bottle, dataService.GetBonusItemNum (Constants.Item.bottle));
+				dataService.AddItem (Constants.Item.fresher, dataService.GetBonusItemNum (Constants.Item.fresher));
 				dataService.diamond += dataService.GetBonusItemNum (Constants.Item.money);
-				dataService.AddItem (5, dataService.GetBonusItemNum (5));
-				dataService.AddItem (6, dataService.GetBonusItemNum (6));
-				dataService.AddItem (7, dataService.GetBonusItemNum (7));
-				dataService.AddItem (8, dataService.GetBonusItemNum (8));
+				dataService.AddItem (Constants.Item.starsStick, dataService.GetBonusItemNum (Constants.Item.starsStick));
+				dataService.AddItem (Constants.Item.loveStick, dataService.GetBonusItemNum (Constants.Item.loveStick));
+				dataService.AddItem (Constants.Item.angelStick, dataService.GetBonusItemNum (Constants.Item.angelStick));
+				dataService.AddItem (Constants.Item.kingStick, dataService.GetBonusItemNum (Constants.Item.kingStick));
 				dataService.ClearBonusBattleState ();
 
 			} else {
-				GameManager.GetInstance ().EnterBonueBattle ();
+				GameManager.GetInstance ().EnterBonusBattle ();
 			}
 		}
 

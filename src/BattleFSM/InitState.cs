@@ -386,7 +386,7 @@ namespace BattleFSM
             {
                 // Every fifth level uses monster type 5. Other levels cycle 1 to 15, so for
                 // example level 17 gives (16 % 15) + 1 = 2. The bonus battle uses -1 instead.
-                this.battleManager.view.monsterAvatar.monsterType = this.battleManager.levelInfo.level % 5 == 0 ? 5 : (this.battleManager.levelInfo.level - 1) % 15 + 1;
+                this.battleManager.view.monsterAvatar.monsterType = this.battleManager.levelInfo.level % 5 == 0 ? 5 : (this.battleManager.levelInfo.level - 1) % Constants.MONSTER_TOTAL + 1;
             }
 
             this.battleManager.view.monsterAvatar.ActAppear(

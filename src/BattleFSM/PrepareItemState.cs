@@ -215,7 +215,7 @@ namespace BattleFSM
 					_selectedElf = elf;
 					_selectElfOrigType = elf.elfType;
 				}
-				battleManager.view.pointerAnim.Show (elf.transform.localPosition, 3);
+				battleManager.view.pointerAnim.Show (elf.transform.localPosition, Constants.Item.bottle);
 				_itemUsingView.ShowSelectableElfColor (_selectElfOrigType);
 			}
 			else if(battleManager.usableItem == Constants.Item.bomb)
@@ -223,7 +223,7 @@ namespace BattleFSM
 				_selectedElf = elf;
 				// The bomb target is stored as the board key of the piece, not its type.
 				battleManager.usableItemTarget = elf.elfKey;
-				battleManager.view.pointerAnim.Show (elf.transform.localPosition, 1);
+				battleManager.view.pointerAnim.Show (elf.transform.localPosition, Constants.Item.bomb);
 			}
 		}
 
