@@ -354,8 +354,8 @@ public class BattleView : MonoBehaviour
         for (var i = 0; i < 2; i ++) {
             // Picks random cells in 0..9 on both axes. Empty slots simply return null and are
             // skipped, so fewer than two may blink.
-            var randomX = Utils.RandomRange (0, 10);
-            var randomY = Utils.RandomRange (0, 10);
+            var randomX = Utils.RandomRange (0, BattleConstants.CellGrid.CAPACITY_WIDTH);
+            var randomY = Utils.RandomRange (0, BattleConstants.CellGrid.CAPACITY_HEIGHT);
             float delay = Utils.RandomRange (0f, 1f);
             ElfView randomElf = GetActiveElfView (GetElfKey (randomX, randomY));
             if (randomElf != null) {

@@ -177,9 +177,9 @@ public class PauseView : MonoBehaviour
     {
         RemoveListeners();
         // Clear every active elf on the 10x10 grid before leaving the current state.
-        for (int col = 0; col < 10; col++)
+        for (int col = 0; col < BattleConstants.CellGrid.CAPACITY_WIDTH; col++)
         {
-            for (int row = 0; row < 10; row++)
+            for (int row = 0; row < BattleConstants.CellGrid.CAPACITY_HEIGHT; row++)
             {
                 ElfView ev = battleManager.view.GetActiveElfView(BattleView.GetElfKey(col, row));
                 if (ev != null)

@@ -130,7 +130,7 @@ namespace BattleFSM
 			while (true) {
 				// Ten rows per column; after the last row the next queued column is scanned from
 				// the bottom.
-				if (n == 10) {
+				if (n == BattleConstants.CellGrid.CAPACITY_HEIGHT) {
 					if (fallingElfs.Count > 0) {
 						PlayContinuousBubbleAnim (fallingElfs, bottomElfs, bottomFallingTime, _seq);
 					}

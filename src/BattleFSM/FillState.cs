@@ -40,8 +40,8 @@ namespace BattleFSM {
 
             ElfView elfView;
             int emptyCount = 0;
-            for(int groupIndex = 0; groupIndex < 10; groupIndex ++) {
-                for(int elfIndex = 0; elfIndex < 10; elfIndex++) {
+            for(int groupIndex = 0; groupIndex < BattleConstants.CellGrid.CAPACITY_WIDTH; groupIndex ++) {
+                for(int elfIndex = 0; elfIndex < BattleConstants.CellGrid.CAPACITY_HEIGHT; elfIndex++) {
                     elfView = battleManager.view.GetActiveElfView(BattleView.GetElfKey(groupIndex, elfIndex));
 
                     if(elfIndex == 0) {

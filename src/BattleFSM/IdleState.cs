@@ -101,8 +101,8 @@ namespace BattleFSM {
             ElfView rightElfView;
             ElfView downElfView;
 
-            for(int groupIndex = 0; groupIndex < 10; groupIndex++) {
-                for(int elfIndex = 0; elfIndex < 10; elfIndex++) {
+            for(int groupIndex = 0; groupIndex < BattleConstants.CellGrid.CAPACITY_WIDTH; groupIndex++) {
+                for(int elfIndex = 0; elfIndex < BattleConstants.CellGrid.CAPACITY_HEIGHT; elfIndex++) {
                     elfView = battleManager.view.GetActiveElfView(BattleView.GetElfKey(groupIndex, elfIndex));
                     if(elfView == null) {
                         continue;

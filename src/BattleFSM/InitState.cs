@@ -221,9 +221,9 @@ namespace BattleFSM
             ElfView elf;
             // Elves are drawn at random without replacement from the shuffled pool. This places
             // each type's count at random cells, and the pool is empty after the 100th cell.
-            for (int i = 0; i < 10; i++)
+            for (int i = 0; i < BattleConstants.CellGrid.CAPACITY_WIDTH; i++)
             {
-                for (int k = 0; k < 10; k++)
+                for (int k = 0; k < BattleConstants.CellGrid.CAPACITY_HEIGHT; k++)
                 {
                     elfKey = BattleView.GetElfKey(i, k);
                     rndElfIndex = Utils.RandomRange(0, listElf.Count);

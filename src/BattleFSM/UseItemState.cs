@@ -227,7 +227,7 @@ namespace BattleFSM
 			ElfView elfView;
 			// A 3-wide band through a 10-cell board in each direction. Cells where the bands cross
 			// are found twice and added twice.
-			for(int i = 0; i < 10; i++)
+			for(int i = 0; i < BattleConstants.CellGrid.CAPACITY_HEIGHT; i++)
 			{
 				for(int j = -1; j < 2; j++)
 				{
@@ -242,7 +242,7 @@ namespace BattleFSM
 				}
 			}
 
-			for(int i = 0; i < 10; i++)
+			for(int i = 0; i < BattleConstants.CellGrid.CAPACITY_WIDTH; i++)
 			{
 				for(int j = -1; j < 2; j++)
 				{
@@ -264,7 +264,7 @@ namespace BattleFSM
 			int row = focusKey % BattleConstants.ELF_XY_DIV_NUM;
 			battleManager.comboElfViews.Clear ();
 			ElfView elfView;
-			for(int i = 0; i < 10; i++)
+			for(int i = 0; i < BattleConstants.CellGrid.CAPACITY_HEIGHT; i++)
 			{
 				elfView = battleManager.view.GetActiveElfView (BattleView.GetElfKey (col, i));
 				if(elfView != null)
@@ -276,7 +276,7 @@ namespace BattleFSM
 				}
 			}
 
-			for(int i = 0; i < 10; i++)
+			for(int i = 0; i < BattleConstants.CellGrid.CAPACITY_WIDTH; i++)
 			{
 				// The focused piece was already added with its column.
 				if (i == col) continue;
