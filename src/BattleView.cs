@@ -145,7 +145,6 @@ public class BattleView : MonoBehaviour
         _battleManager.OnPause ();
         _pauseView = viewManager.ShowView<PauseView> ("PauseView");
         _pauseView.onClose += OnPauseViewClose;
-        // The bonus battle has no retry button.
         if (_battleManager.battleType == BattleConstants.BattleType.bonus) { // Hide retry button for bonus battle
             _pauseView.btnRetry.SetActive (false);
         }

@@ -287,7 +287,7 @@ namespace BattleFSM
         private void SetInitPos(ElfView elf)
         {
             var t = elf.transform;
-            int col = Mathf.FloorToInt(elf.elfKey / (float)BattleConstants.ELF_XY_DIV_NUM);
+            int col = elf.elfKey / BattleConstants.ELF_XY_DIV_NUM;
             int row = elf.elfKey % BattleConstants.ELF_XY_DIV_NUM;
             t.localPosition = new Vector3(
                 col * BattleConstants.ELF_POSITION_OFFSET.x,
@@ -298,7 +298,7 @@ namespace BattleFSM
         private void SetDestPos(ElfView elf)
         {
             var t = elf.transform;
-            int col = Mathf.FloorToInt(elf.elfKey / (float)BattleConstants.ELF_XY_DIV_NUM);
+            int col = elf.elfKey / BattleConstants.ELF_XY_DIV_NUM;
             int row = elf.elfKey % BattleConstants.ELF_XY_DIV_NUM;
             t.localPosition = BattleView.GetElfPosition(col, row);
         } // end of function SetDestPos

@@ -185,7 +185,7 @@ namespace BattleFSM
 		{
 			// The board key packs column and row as col*10000+row. For example, key 30005 is column
 			// 3, row 5.
-			int col = Mathf.FloorToInt (focusKey / BattleConstants.ELF_XY_DIV_NUM);
+			int col = focusKey / BattleConstants.ELF_XY_DIV_NUM;
 			int row = focusKey % BattleConstants.ELF_XY_DIV_NUM;
 			battleManager.comboElfViews.Clear ();
 			ElfView elfView;
@@ -221,7 +221,7 @@ namespace BattleFSM
 
 		private void AddAssignUltimateCleanElfs(int focusKey)
 		{
-			int col = Mathf.FloorToInt (focusKey / BattleConstants.ELF_XY_DIV_NUM);
+			int col = focusKey / BattleConstants.ELF_XY_DIV_NUM;
 			int row = focusKey % BattleConstants.ELF_XY_DIV_NUM;
 			battleManager.comboElfViews.Clear ();
 			ElfView elfView;
@@ -260,7 +260,7 @@ namespace BattleFSM
 
 		private void AddAssignCrossCleanElfs(int focusKey)
 		{
-			int col = Mathf.FloorToInt (focusKey / BattleConstants.ELF_XY_DIV_NUM);
+			int col = focusKey / BattleConstants.ELF_XY_DIV_NUM;
 			int row = focusKey % BattleConstants.ELF_XY_DIV_NUM;
 			battleManager.comboElfViews.Clear ();
 			ElfView elfView;
