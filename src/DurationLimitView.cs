@@ -28,7 +28,7 @@ public class DurationLimitView : MonoBehaviour
 	void Update ()
 	{
 		// The label refreshes once per second of scaled game time, and only after StartCountdown
-		// has been called; it keeps to whole seconds from the last refresh, so frame overshoot
+		// has been called; it keeps to whole seconds from the countdown's start, so frame overshoot
 		// does not add up and skip a value.
 		if (this._start && Time.time - this._lastTime >= 1f) {
 			this._lastTime += Mathf.Floor (Time.time - this._lastTime);
@@ -129,6 +129,7 @@ public class DurationLimitView : MonoBehaviour
 			// The start point is set back by initPastSec on the first start only, which keeps
 			// elapsed time across a resume.
 			this.battleManager.startTimePoint = Time.time - this.battleManager.initPastSec;
+			this._lastTime = this.battleManager.startTimePoint;
 		}
 
 		this._start = true;

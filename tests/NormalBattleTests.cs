@@ -467,9 +467,9 @@ public class NormalBattleTests {
 		using (GameHarness game = Resume(5, 7000, STRIPES, d => { d.bonus1Usable = false; d.savingPastSec = 49.5f; })) {
 			Assert.Contains("[sound] _warningSound", game.output);
 			Assert.Equal("60秒", game.Text("readyGOView/_txtLimit"));
-			game.Run("wait 7");
+			game.Run("wait 6.5");
 			Assert.Equal(2, State);
-			Assert.InRange(int.Parse(game.Text("durationLimitView/_txt")), 1, 3);
+			Assert.Equal("3", game.Text("durationLimitView/_txt"));
 			game.Run("wait 3");
 			Assert.Equal(8, State);
 			Assert.Equal("0", game.Text("durationLimitView/_txt"));
